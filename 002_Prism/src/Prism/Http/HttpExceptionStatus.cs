@@ -1,0 +1,10 @@
+namespace Prism.Http {
+	public enum HttpExceptionStatus {
+		Error,
+		NetworkUnavailable,
+		ResourceNotFound,
+		RequestCanceled,
+		SecureChannelFailure,
+		Timeout
+	}
+}

@@ -1,0 +1,6 @@
+namespace Prism {
+
+	public interface ICloneable<T> {
+		T Clone();
+	}
+}

@@ -1,0 +1,6 @@
+namespace Prism {
+
+	public interface IMergeable<T> {
+		bool Merge(T other);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Prism.Models {
+
+	public enum AccountOwnerType {
+		None = 0,
+		Personal = 1,
+		Joint = 2,
+		Business = 3
+	}
+
+}

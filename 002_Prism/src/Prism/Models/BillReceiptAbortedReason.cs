@@ -1,0 +1,9 @@
+namespace Prism.Models {
+
+	public enum BillReceiptAbortedReason {
+		None = 0,
+		Outage = 1,
+		LockedIdentificationCodeRequired = 2
+	}
+
+}

@@ -1,0 +1,8 @@
+namespace Prism.Models {
+
+	public enum BillerIssueStatus {
+		Open = 0,
+		Closed = 1
+	}
+
+}

@@ -1,0 +1,10 @@
+namespace Prism.Models.Requests
+{
+    /// <summary>
+    /// Identifies which account's terms are accepted.
+    /// </summary>
+    public class AcceptAccountTermsRequest
+    {
+        public string AccountId { get; set; }
+    }
+}

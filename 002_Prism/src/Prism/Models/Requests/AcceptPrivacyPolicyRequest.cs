@@ -1,0 +1,9 @@
+namespace Prism.Models.Requests
+{
+    /// <summary>
+    /// Has no fields; it is sent as an empty body.
+    /// </summary>
+    public class AcceptPrivacyPolicyRequest
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Prism.Models.Requests
+{
+    /// <summary>
+    /// True archives the biller, false restores it.
+    /// </summary>
+    public class ArchivePartnerBillerRequest
+    {
+        public bool Archive { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Prism.Models.Requests {
+	public class MarkAccountAsReadRequest {
+		public string AccountId {
+			get;
+			set;
+		}
+	}
+
+}

@@ -1,0 +1,9 @@
+namespace Prism.Models.Requests {
+	public class MarkNotificationsAsReadRequest {
+		public string NotificationId {
+			get;
+			set;
+		}
+	}
+
+}

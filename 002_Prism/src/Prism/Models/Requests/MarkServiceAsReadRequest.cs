@@ -1,0 +1,13 @@
+namespace Prism.Models.Requests {
+	public class MarkServiceAsReadRequest {
+		public string ServiceId {
+			get;
+			set;
+		}
+		public bool SummaryRead {
+			get;
+			set;
+		}
+	}
+
+}

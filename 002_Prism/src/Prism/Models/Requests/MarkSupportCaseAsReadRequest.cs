@@ -1,0 +1,9 @@
+namespace Prism.Models.Requests {
+	public class MarkSupportCaseAsReadRequest {
+		public string SupportCaseId {
+			get;
+			set;
+		}
+	}
+
+}

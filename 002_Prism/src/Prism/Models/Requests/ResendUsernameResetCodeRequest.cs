@@ -1,0 +1,9 @@
+namespace Prism.Models.Requests {
+	public class ResendUsernameResetCodeRequest {
+		public ResendCodeMode Mode {
+			get;
+			set;
+		}
+	}
+
+}

@@ -1,0 +1,10 @@
+namespace Prism.Models.Requests {
+	public class SearchHelpTopicsRequest {
+		public string Query {
+			get;
+			set;
+		}
+	}
+
+
+}

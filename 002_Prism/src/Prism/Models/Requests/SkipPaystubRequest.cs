@@ -1,0 +1,14 @@
+namespace Prism.Models.Requests {
+
+	public class SkipPaystubRequest {
+		public string PaydayId {
+			get;
+			set;
+		}
+		public string PaystubId {
+			get;
+			set;
+		}
+	}
+
+}

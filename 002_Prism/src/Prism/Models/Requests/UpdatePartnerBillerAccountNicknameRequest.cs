@@ -1,0 +1,8 @@
+namespace Prism.Models.Requests {
+	public class UpdatePartnerBillerAccountNicknameRequest {
+		public string Nickname {
+			get;
+			set;
+		}
+	}
+}

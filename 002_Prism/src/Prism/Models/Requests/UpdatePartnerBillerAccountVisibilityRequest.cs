@@ -1,0 +1,8 @@
+namespace Prism.Models.Requests {
+	public class UpdatePartnerBillerAccountVisibilityRequest {
+		public bool IsHidden {
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Prism.Models.Requests {
+	public class UpdateUserRequest {
+
+		public string FullName {
+			get;
+			set;
+		}
+
+		public string ZipCode {
+			get;
+			set;
+		}
+	}
+}

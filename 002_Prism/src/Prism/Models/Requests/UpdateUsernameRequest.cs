@@ -1,0 +1,8 @@
+namespace Prism.Models.Requests {
+	public class UpdateUsernameRequest {
+		public string NewUsername {
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Prism.Models.Requests {
+	public class VerifyCodeRequest {
+		public string Code {
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Prism.Models.Requests {
+	public class VerifyUpdateUsernameRequest {
+		public string ResetCode {
+			get;
+			set;
+		}
+	}
+}

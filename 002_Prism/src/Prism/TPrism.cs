@@ -1,0 +1,104 @@
+using System.Drawing;
+using GraphABC;
+using PABCSystem;
+using PABCExtensions;
+namespace prism
+{
+    /// <summary>
+    /// A prism with a four-corner top face. The bottom face is the same shape shifted down by
+    /// length pixels.
+    /// </summary>
+    public class TPrism
+    {
+        public Point a;
+        
+        public Point b;
+        
+        public Point c;
+        
+        public Point d;
+        
+        public Point central_point;
+        
+        public int length;
+        
+        public double angle;
+        
+        public Color color;
+        
+        public TPrism(Point aa, Point bb, Point cc, Point dd, int len, double ang, Color col)
+        {
+            a = aa;
+            b = bb;
+            c = cc;
+            d = dd;
+            length = len;
+            // Degrees are converted to radians. For example, 1 becomes about 0.01745 rad of turn
+            // per frame.
+            angle = ang * 0.017453292519943295;
+            // This steps back from c by half the absolute distance to a on each axis. For
+            // c=(350,200) and a=(200,100), the result is (275,150).
+            central_point = new Point(c.X - PABCSystem.PABCSystem.Round(PABCSystem.PABCSystem.Sqrt(PABCSystem.PABCSystem.Sqr(c.X - a.X)) / 2),c.Y - PABCSystem.PABCSystem.Round(PABCSystem.PABCSystem.Sqrt(PABCSystem.PABCSystem.Sqr(c.Y - a.Y)) / 2));
+            color = col;
+        }
+        
+        public void render()
+        {
+            // Every edge uses the prism colour, overwriting the caller's pen colour.
+            GraphABC.GraphABC.Pen().Color = color;
+            GraphABC.GraphABC.Line(a.X,a.Y,b.X,b.Y);
+            GraphABC.GraphABC.Line(b.X,b.Y,c.X,c.Y);
+            GraphABC.GraphABC.Line(c.X,c.Y,d.X,d.Y);
+            GraphABC.GraphABC.Line(d.X,d.Y,a.X,a.Y);
+            // Each MoveTo happens before the shift, so the vertical edge runs from the top corner
+            // to the bottom corner.
+            GraphABC.GraphABC.MoveTo(a.X,a.Y);
+            a.Y += length;
+            GraphABC.GraphABC.LineTo(a.X,a.Y);
+            GraphABC.GraphABC.MoveTo(b.X,b.Y);
+            b.Y += length;
+            GraphABC.GraphABC.LineTo(b.X,b.Y);
+            GraphABC.GraphABC.MoveTo(c.X,c.Y);
+            c.Y += length;
+            GraphABC.GraphABC.LineTo(c.X,c.Y);
+            GraphABC.GraphABC.MoveTo(d.X,d.Y);
+            d.Y += length;
+            GraphABC.GraphABC.LineTo(d.X,d.Y);
+            GraphABC.GraphABC.Line(a.X,a.Y,b.X,b.Y);
+            GraphABC.GraphABC.Line(b.X,b.Y,c.X,c.Y);
+            GraphABC.GraphABC.Line(c.X,c.Y,d.X,d.Y);
+            GraphABC.GraphABC.Line(d.X,d.Y,a.X,a.Y);
+            // The corners are restored, so after render the top face is back where it started.
+            a.Y -= length;
+            b.Y -= length;
+            c.Y -= length;
+            d.Y -= length;
+        }
+        
+        /// <summary>
+        /// Point is a struct, so changing p here leaves the caller's point untouched. The result is
+        /// rounded to whole pixels.
+        /// </summary>
+        public Point rotate(Point cp, Point p)
+        {
+            p.X -= cp.X;
+            p.Y -= cp.Y;
+            Point newp = new Point(PABCSystem.PABCSystem.Round(p.X * PABCSystem.PABCSystem.Cos(angle) - p.Y * PABCSystem.PABCSystem.Sin(angle)) + cp.X,PABCSystem.PABCSystem.Round(p.X * PABCSystem.PABCSystem.Sin(angle) + p.Y * PABCSystem.PABCSystem.Cos(angle)) + cp.Y);
+            return newp;
+        }
+        
+        public void rotate_base()
+        {
+            TPrism o = this;
+            // All four top corners turn by the same angle around the fixed central point.
+            a = o.rotate(central_point,a);
+            b = o.rotate(central_point,b);
+            c = o.rotate(central_point,c);
+            d = o.rotate(central_point,d);
+        }
+        
+        protected internal TPrism()
+        {
+        }
+    }
+}
