@@ -33,11 +33,9 @@ public sealed partial class ADFSPage : Page
 
     private async void Page_Loaded(object sender, RoutedEventArgs e)
     {
-        var localSettings = ApplicationData.Current.LocalSettings;
-
-        // Only a stored boolean true counts as dismissed; a missing key or a value of any other
-        // type shows the dialog again.
-        bool dismissed = localSettings.Values.TryGetValue("AdfsBetaDisclaimerDismissed", out var val) && val is true;
+        // Only a stored "true" counts as dismissed; a missing key or any other value shows the
+        // dialog again.
+        bool dismissed = PRISM.Services.AppSettings.Get("AdfsBetaDisclaimerDismissed") == "true";
 
         if (!dismissed)
         {
@@ -80,7 +78,7 @@ public sealed partial class ADFSPage : Page
             // ticked when "Got It" was pressed.
             if (checkBox.IsChecked == true)
             {
-                localSettings.Values["AdfsBetaDisclaimerDismissed"] = true;
+                PRISM.Services.AppSettings.Set("AdfsBetaDisclaimerDismissed", "true");
             }
         }
 

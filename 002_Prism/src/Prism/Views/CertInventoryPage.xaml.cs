@@ -818,8 +818,15 @@ public sealed partial class CertInventoryPage : Page
             XamlRoot        = this.XamlRoot,
             RequestedTheme  = ElementTheme.Dark
         };
+        _detailDialog = dialog;
         await dialog.ShowAsync();
+        _detailDialog = null;
+        // WinUI opens one ContentDialog at a time: an error from a button inside the detail
+        // dialog closes it and is shown here, after it has closed.
+        if (_detailError is { } error) { _detailError = null; await error.ShowAsync(); }
     }
+
+    private ContentDialog? _detailDialog, _detailError;
 
     private async Task EnableVaultStorageAsync(InventoryEntry entry)
     {
@@ -856,7 +863,8 @@ public sealed partial class CertInventoryPage : Page
                 XamlRoot        = this.XamlRoot,
                 RequestedTheme  = ElementTheme.Dark
             };
-            await errDialog.ShowAsync();
+            _detailError = errDialog;
+            _detailDialog?.Hide();
         }
     }
 
@@ -911,7 +919,8 @@ public sealed partial class CertInventoryPage : Page
                 XamlRoot        = this.XamlRoot,
                 RequestedTheme  = ElementTheme.Dark
             };
-            await errDialog.ShowAsync();
+            _detailError = errDialog;
+            _detailDialog?.Hide();
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
         internal static void AccessWindowsAppSDK()
         {
             // Set before the load call so the runtime is found in the app's own folder.
-            System.Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", System.AppContext.BaseDirectory);
+            global::System.Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", global::System.AppContext.BaseDirectory);
             // Load the library
             NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
         }

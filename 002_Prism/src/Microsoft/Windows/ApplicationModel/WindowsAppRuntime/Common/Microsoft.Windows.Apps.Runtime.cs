@@ -6,7 +6,7 @@ class AutoInitialize
     /// Runs when this module loads, before any app code, so the runtime is present before WinUI
     /// types are touched.
     /// </summary>
-    [System.Runtime.CompilerServices.ModuleInitializer]
+    [global::System.Runtime.CompilerServices.ModuleInitializer]
     internal static void InitializeWindowsAppSDK()
     {
         Foundation.UndockedRegFreeWinRTCS.AutoInitialize.AccessWindowsAppSDK();
