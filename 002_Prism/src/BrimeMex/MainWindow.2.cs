@@ -17,14 +17,14 @@ public partial class MainWindow : Window
         internal async void OpenCommunity()
         {
             // The flag is set before the await, so a second call during loading returns at once
-            // instead of loading twice.
+            // instead of loading twice; a failed load clears it so the next visit retries.
             if (agn.communityLoaded)
             {
                 return;
             }
             agn.communityLoaded = true;
             // The delegate is cached in ago so repeat calls pass the same instance.
-            await agn.RunCommunity(ago ?? (ago = LoadSession), null, null);
+            if (!await agn.RunCommunity(ago ?? (ago = LoadSession), null, null)) agn.communityLoaded = false;
         }
 
         internal async Task LoadSession()
@@ -147,7 +147,7 @@ public partial class MainWindow : Window
         {
             // A new post goes to "posts"; an edit goes to the post's own path with its revision,
             // and the final argument is true only when editing.
-            CommunityPost result = await owner.Community.Send<CommunityPost>((original == null) ? "posts" : $"posts/{original.Id}", new
+            CommunityPost result = await owner.ProductService.Send<CommunityPost>((original == null) ? "posts" : $"posts/{original.Id}", new
             {
                 category,
                 title = title.Text.Trim(),
@@ -504,7 +504,7 @@ public partial class MainWindow : Window
                 return owner.RetryFailed();
             }
             // Failed devices are retried first; a full apply happens only when none are pending.
-            return owner.ApplyColors(false, null, null);
+            return owner.ApplyLighting(false, null, null);
         }
 
         internal void OnBrightnessChanged(object _, RoutedPropertyChangedEventArgs<double> __)

@@ -177,10 +177,10 @@ public partial class MainWindow : Window
             }, status, submit);
             IsEnabled = true; submit.Content = registering ? "创建账号" : "登录";
             // After a profile-less registration, the form returns to sign-in with a prompt. A full
-            // session continues into CompleteAccountLogin.
+            // session continues into CompleteAccountReturn.
             if (ok && createdWithoutSession)
             { ChangeMode(false); owner.AccountMessage(status, "账号已创建，请登录。", false); }
-            else if (ok) await owner.CompleteAccountLogin();
+            else if (ok) await owner.CompleteAccountReturn();
         }
         internal void ClearSecret() => secret.Clear();
     }

@@ -62,12 +62,12 @@ public partial class MainWindow : Window {
 		var targets = devices
 			.Where(d => d.Type<=1 || d.Type==4)
 			.Where(d => onlyDevices==null || onlyDevices.Contains(d.Identity))
-			.Select(d => (Device: d, Targets: LightTargets(d)))
+			.Select(d => TargetsFor(d, exact, allOff))
 			.Where(p => p.Targets.Length>0 && (exact==null || p.Targets.Any(t => exact.ContainsKey(t.Key))))
 			.ToArray();
 		var colors = targets
 			.SelectMany(p => p.Targets)
-			.ToDictionary(t => t.Key, t => allOff ? 0u : exact!=null ? exact.GetValueOrDefault(t.Key) : captured[t.Key]);
+			.ToDictionary(t => t.Key, t => ProjectedColor(t, exact, allOff, captured));
 		if(!preview && client==null)
 			throw new IOException("灯控未连接，指令尚未执行。");
 		if(!preview){

@@ -28,7 +28,7 @@ public partial class MainWindow : Window
         AutomationProperties.SetName(content, "设置内容");
         ScrollViewer scroll = new() { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = content };
         StackPanel navPanel = new();
-        Border sidebar = new() { Width = 192, Background = Brush("Panel"), BorderBrush = Brush("Line"), BorderThickness = new Thickness(0, 0, 1, 0), Padding = new Thickness(18, 26, 18, 24), Child = navPanel };
+        Border sidebar = new() { Width = 192, Background = BrushKey("Panel"), BorderBrush = BrushKey("Line"), BorderThickness = new Thickness(0, 0, 1, 0), Padding = new Thickness(18, 26, 18, 24), Child = navPanel };
         ComboBox compact = new() { HorizontalAlignment = HorizontalAlignment.Stretch, Margin = new Thickness(0, 0, 0, 8), Visibility = Visibility.Collapsed };
         UIElement prefix(string text) { return new TextBlock { Text = text, FontFamily = new FontFamily("Segoe UI Emoji"), FontSize = 16, VerticalAlignment = VerticalAlignment.Center }; }
         (string title, string icon, string note)[] sections =
@@ -47,11 +47,11 @@ public partial class MainWindow : Window
         TextBlock subtitle = Label(sections[0].note, 12, "Muted"); subtitle.Margin = new Thickness(0, 0, 0, 12);
         TextBlock saved = Label("设置自动保存", 12, "Subtle");
         Grid main = new() { Margin = new Thickness(28, 24, 28, 16) };
-        Window dialog = new() { Title = "PRISM 设置", Owner = this, Width = 960, Height = 680, MinWidth = 420, MinHeight = 420, WindowStartupLocation = WindowStartupLocation.CenterOwner, Background = Brush("Panel"), Content = root };
+        Window dialog = new() { Title = "PRISM 设置", Owner = this, Width = 960, Height = 680, MinWidth = 420, MinHeight = 420, WindowStartupLocation = WindowStartupLocation.CenterOwner, Background = BrushKey("Panel"), Content = root };
 
         // Every control change saves all preferences at once; there is no Apply or Cancel step, so
         // closing the dialog keeps what was changed.
-        void changed() { Config.SavePreferences(prefs); saved.Text = "设置已保存"; }
+        void changed() { SavePreferences(); saved.Text = "设置已保存"; }
 
         // The settings dialog is modal, so it is closed first and the next page opens only after
         // ShowDialog has returned control to the owner.

@@ -121,7 +121,7 @@ public partial class MainWindow
     {
         if (allOff) return 0u;
         return exact is null
-            ? SceneCatalog.Pack(TargetColor(t), captured.Brightness)
+            ? captured[t.Key]
             : exact.GetValueOrDefault(t.Key);
     }
 

@@ -120,24 +120,24 @@ public partial class MainWindow {
   UpdateExperienceState();
  }
 
-Task RetryFailed()=>ApplyColors(failedOff,failedColors,new(failedDevices));
+Task RetryFailed()=>ApplyLighting(failedOff,failedColors,new(failedDevices));
 void SetDeviceResult(RgbDevice d,string text,bool error,bool retryOff=false){
  if(deviceResults.TryGetValue(d.Identity,out var label)){label.Text=text;label.SetResourceReference(TextBlock.ForegroundProperty,error?"Warn":"Good");
   // The label is assumed to sit three levels below the panel that holds the retry buttons.
   var stack=(Panel)((FrameworkElement)((FrameworkElement)label.Parent).Parent).Parent;
   // Old retry buttons are removed first so a device never shows more than one.
   foreach(var old in stack.Children.OfType<Button>().Where(b=>Equals(b.Tag,"retry")).ToArray())stack.Children.Remove(old);
-  if(error){var retry=Button("重试此设备",()=>RunBusy(()=>ApplyColors(retryOff,failedColors,new HashSet<string>{d.Identity})),true);
+  if(error){var retry=Button("重试此设备",()=>RunBusy(()=>ApplyLighting(retryOff,failedColors,new HashSet<string>{d.Identity})),true);
    retry.Tag="retry";stack.Children.Add(retry);}
   }
 }
 async Task RestoreLast(){
  if(restoreColors.Count==0)return;
- // The colours are copied first because Edit and ApplyColors may change restoreColors during the
+ // The colours are copied first because Edit and ApplyLighting may change restoreColors during the
  // await.
  var colors=new Dictionary<string,uint>(restoreColors);
  if(restoreDraft!=null){prefs.Draft=restoreDraft.Copy();invalid=false;invalidRgb=false;Edit();}
- await ApplyColors(false,colors);
+ await ApplyLighting(false,colors);
  // Restore data is kept when any device failed, so the restore can be attempted again.
  if(failedDevices.Count==0)restoreColors.Clear();
  UpdateActions();
@@ -171,7 +171,7 @@ void CleanupWindow(){
  trayMenu?.Dispose();tray?.Dispose();trayIcon?.Dispose();
  SavePreferences();
  Microsoft.Win32.SystemEvents.UserPreferenceChanged-=SystemThemeChanged;
- Microsoft.Win32.SystemEvents.PowerModeChanged-=OnPowerModeChanged;
+ Microsoft.Win32.SystemEvents.PowerModeChanged-=powerModeChanged;
  Microsoft.Win32.SystemEvents.SessionEnding-=OnSessionEnding;
  Microsoft.Win32.SystemEvents.SessionSwitch-=OnSessionSwitch;
  windowSource?.RemoveHook(MonitorHook);windowSource=null;
@@ -212,7 +212,7 @@ async Task RestoreLightingSession(bool automatic=false){
  var originalDraft=prefs.Draft.Copy();var originalSelection=new Dictionary<string,bool>(prefs.Selected);var originalSync=prefs.Sync.Copy();
  replayingSession=true;
  try{
-  if(restored.Kind=="off"){await ApplyColors(true);return;}
+  if(restored.Kind=="off"){await ApplyLighting(true);return;}
   if(restored.Kind=="native"){
    foreach(var entry in restored.Native){
     // Every native entry must match exactly one current device; a missing device aborts the whole
@@ -233,7 +233,7 @@ async Task RestoreLightingSession(bool automatic=false){
    // never automatically.
    if(restored.Sync.Effect is "audio" or "screen"&&automatic)throw new IOException("音频/屏幕灯效需主动点击继续，不自动恢复捕获。");
    await StartSync();
-  }else await ApplyColors(false,restored.Colors);
+  }else await ApplyLighting(false,restored.Colors);
  }finally{replayingSession=false;prefs.Draft=originalDraft;prefs.Selected=originalSelection;prefs.Sync=originalSync;Populate();LoadSyncEditor();
   // Dirty is recomputed against the last delivered snapshot because the replay may have sent
   // colours that differ from the restored draft.
@@ -247,5 +247,4 @@ async Task ResumeLighting(){
  if(prefs.Session.Kind=="off"&&prefs.BeforeOff!=null)prefs.Session=prefs.BeforeOff.Copy();
  if(prefs.Session.Kind=="paused")prefs.Session.Kind="sync";
  await RestoreLightingSession();}
-void ShowSettings()=>CreateSettingsDialog().ShowDialog();
 }

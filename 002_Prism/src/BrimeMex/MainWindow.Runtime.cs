@@ -28,7 +28,7 @@ public partial class MainWindow
             // off request. Close is posted rather than called so the finally block completes
             // before the window goes away.
             if (pendingExit) { pendingExit = false; Dispatcher.BeginInvoke(Close); }
-            else if (offQueued) { offQueued = false; await RunBusy(() => ApplyColors(true)); }
+            else if (offQueued) { offQueued = false; await RunBusy(() => ApplyLighting(true)); }
         }
     }
 
@@ -189,7 +189,7 @@ public partial class MainWindow
             deviceResults[d.Identity] = results;
             panel.Children.Add(header);
             DeviceVisual? visual = VisualFor(d);
-            Label(visual?.Subtitle ?? (d.Type == DeviceType.Memory ? "内存灯光" : d.Name), 12, "Muted").Margin = new Thickness(0, 5, 0, 0);
+            System.Windows.Controls.TextBlock subtitle = Label(visual?.Subtitle ?? (d.Type == DeviceType.Memory ? "内存灯光" : d.Name), 12, "Muted"); subtitle.Margin = new Thickness(0, 5, 0, 0); panel.Children.Add(subtitle);
             StudioArt art = new() { Kind = visual?.Art ?? "ram", Height = 114, Margin = new Thickness(-10, 4, -10, 2), Visibility = Visibility.Collapsed, ToolTip = "棱镜品牌视觉 · 不代表设备实物或实时灯色" };
             deviceArts[d.Identity] = art;
             panel.Children.Add(art);

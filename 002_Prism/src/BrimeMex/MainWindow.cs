@@ -33,9 +33,9 @@ public partial class MainWindow : Window
         note.Margin = new Thickness(0, 16, 0, 4);
         footer.Children.Add(note);
         var actions = new WrapPanel();
-        // The update entry appears only when signed in; it is not rebuilt when the login state
-        // changes.
-        if (accountUser is not null) actions.Children.Add(AccountAction("软件更新", () => SelectPage("updates"), "QuietButton"));
+        // The update entry is offered with or without sign-in, as the help text and the settings
+        // page say.
+        actions.Children.Add(AccountAction("软件更新", () => SelectPage("updates"), "QuietButton"));
         actions.Children.Add(AccountAction("账号帮助", ShowAccountHelp, "QuietButton"));
         footer.Children.Add(actions);
         return footer;
@@ -74,13 +74,13 @@ public partial class MainWindow : Window
             SetAccountState(status, true, "退出中…");
             try
             {
-                // Drafts and the in-memory user are cleared only after LogoutAsync succeeds; on
-                // failure the message is shown and the session stays.
-                await prefs.Account.LogoutAsync();
-                prefs.Community.Drafts.Clear();
-                accountUser = null;
+                // The logout goes through the service's account/logout route; only after it
+                // succeeds does ResetAccountIdentity drop the user and the community drafts
+                // (communityDraftTitle/Body, communityReplyDrafts). On failure the message is
+                // shown and the session stays.
+                await new LogoutDialog { owner = this }.SendLogout();
                 SavePreferences();
-                ReplaceAccountPageContent();
+                RenderAccountPage();
                 SetAccountState(status, false, "已退出。");
                 await Task.Delay(450);
                 dialog.Close();
@@ -119,23 +119,23 @@ public partial class MainWindow : Window
             // This guard also covers a second press of the default button while a change is
             // already running.
             if (accountBusy) return;
-            bool busy = true;
+            // Only the running request shows the busy state; messages before and after it do not.
+            bool busy = false;
             // The mismatch is caught locally, before accountBusy is set, so no request is sent.
-            if (password.Text != confirm.Text) { SetAccountState(status, busy, "两次输入的新密码不一致。"); return; }
+            if (password.Value != confirm.Value) { SetAccountState(status, busy, "两次输入的新密码不一致。"); return; }
             accountBusy = true; dialog.ResizeMode = ResizeMode.NoResize;
-            SetAccountState(status, busy, "正在更新密码…");
+            SetAccountState(status, true, "正在更新密码…");
             try
             {
-                await prefs.Account.ChangePasswordAsync(old.Text, password.Text);
-                // A successful change ends the local session too: token, user and drafts are
-                // dropped and saved before the dialog closes.
-                prefs.Account.Token = null; prefs.Account.User = null; accountUser = null;
-                prefs.Community.Drafts.Clear(); SavePreferences();
+                await new PasswordDialog { owner = this, old = old, password = password }.SendPassword();
+                // A successful change ends the local session too: the user and the community
+                // drafts are dropped and preferences saved before the dialog closes.
+                ResetAccountIdentity(); SavePreferences();
                 accountBusy = false; dialog.ResizeMode = ResizeMode.CanResize;
                 SetAccountState(status, busy, "密码已更新，请重新登录。");
                 await Task.Delay(650);
                 dialog.Close();
-                ReplaceAccountPageContent();
+                RenderAccountPage();
                 return;
             }
             catch (Exception exception) { SetAccountState(status, busy, exception.Message); return; }
@@ -144,7 +144,7 @@ public partial class MainWindow : Window
         save.IsDefault = true;
         panel.Children.Add(save);
         // Secrets are wiped on Closed, which runs however the dialog is dismissed.
-        dialog.Closed += (_, _) => { old.Wipe(); password.Wipe(); confirm.Wipe(); };
+        dialog.Closed += (_, _) => { old.Clear(); password.Clear(); confirm.Clear(); };
         return dialog;
     }
     private void ShowAccountPassword()
@@ -333,7 +333,7 @@ public partial class MainWindow : Window
         // Sync playback starts only for a "sync" favorite with valid settings; everything else is
         // applied as static colors.
         if (favorite.Kind is "sync" && favorite.Sync is { Valid: true }) await StartSync();
-        else await ApplyColors(false);
+        else await ApplyLighting(false);
         // The cooling preset runs only after the lighting has been applied, and never in preview
         // or before the monitor view exists.
         if (!preview && favorite.CoolingMode is { } mode && monitorView is not null) SetStatus(await monitorView.ApplyGroupPresetAsync(mode), false);
@@ -370,9 +370,10 @@ public partial class MainWindow : Window
             // GetValueOrDefault returns false for them.
             foreach (var target in targets) prefs.Selected[target.Key] = favorite.Selection.GetValueOrDefault(target.Key);
         }
-        // Devices without their own color are filled in: Type 0 takes Secondary, all others take
-        // Primary. Existing per-device colors are left as they are.
-        foreach (var item in targets.Where(t => t.Device is not null)) if (!Draft.Colors.ContainsKey(item.Key)) Draft.Colors[item.Key] = item.Device!.Type == 0 ? Draft.Secondary : Draft.Primary;
+        // Devices without their own color are filled in as everywhere else: Type 0 takes
+        // Secondary, memory takes Primary under SymmetricMemory, otherwise the colour of its slot.
+        // Existing per-device colors are left as they are.
+        foreach (var item in targets.Where(t => t.Device is not null)) if (!Draft.Colors.ContainsKey(item.Key)) Draft.Colors[item.Key] = item.Device!.Type == 0 ? Draft.Secondary : prefs.SymmetricMemory ? Draft.Primary : prefs.ColorSlots.GetValueOrDefault(item.Device.Identity) == 1 ? Draft.Secondary : Draft.Primary;
         Populate(); LoadSyncEditor(); Edit(true); SelectLightSection(favorite.Kind == "sync" ? "sync" : "scenes");
     }
     private void ShowRules()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -45,9 +46,10 @@ public partial class MainWindow : Window
         // DialogResult is set before any await so the dialog closes at once; in preview mode
         // nothing is sent and only the status line changes.
         var apply=Button("应用此设备",async()=>{var mode=modes[select.SelectedIndex];window.DialogResult=true;if(preview){SetStatus(device.Name+" · "+mode.Name+" · 演示模式未发送",false);return;}
-            // SetDirect runs before SetModeAsync; afterwards the stored device entry is replaced
-            // with the mode-applied copy and the chosen index, then preferences are saved.
-            await RunBusy(async()=>{client.SetDirect(device);await client.SetModeAsync(device,mode,Draft.Primary,Draft.Secondary,(byte)speed.Value);UpdateDevice(device.Key,RgbBackend.ApplyMode(device,mode),select.SelectedIndex);SetStatus(device.Name+" · "+mode.Name+" · 尚未认证为断电保持",false);SaveSoon();});
+            // The mode goes out through ApplyNativeAsync with the whole speed value (no byte
+            // cast); afterwards the device list is read again so the card shows the active mode,
+            // then preferences are saved.
+            await RunBusy(async()=>{if(client==null)throw new IOException("请先连接设备。");await client.ApplyNativeAsync(device,new NativeModeChoice{Mode=mode.Name,Speed=mode.SpeedMax>0?(uint?)speed.Value:null});await RefreshDevices();SetStatus(device.Name+" · "+mode.Name+" · 尚未认证为断电保持",false);SaveSoon();});
         },false);
         // The apply button is disabled while another operation is busy, so two device writes
         // cannot overlap from this dialog.
@@ -197,7 +199,7 @@ public partial class MainWindow : Window
             if(e.Key==Key.Enter&&lightSection=="sync"&&SyncStart.IsEnabled){e.Handled=true;await RunBusy(StartSync);return;}
             // Ctrl+Enter retries only the failed devices when any remain, otherwise applies to
             // all.
-            if(e.Key==Key.Enter&&page=="lights"&&lightSection!="sync"&&ApplyButton.IsEnabled){e.Handled=true;await RunBusy(()=>failedDevices.Count>0?RetryFailed():ApplyColors());return;}
+            if(e.Key==Key.Enter&&page=="lights"&&lightSection!="sync"&&ApplyButton.IsEnabled){e.Handled=true;await RunBusy(()=>failedDevices.Count>0?RetryFailed():ApplyLighting(false));return;}
             // Ctrl+Z and Ctrl+Y are left to a focused text box for its own text undo.
             if(Keyboard.FocusedElement is TextBox)return;
             if(e.Key==Key.Z||e.Key==Key.Y){e.Handled=true;RestoreHistory(e.Key==Key.Z?history.Undo():history.Redo());}

@@ -349,7 +349,7 @@ public partial class MainWindow
                     // The comment is sent trimmed, but the box text and draft are cleared only
                     // after the send returns. If the send throws, the typed text and its saved
                     // draft stay in place for another try.
-                    await Community.Send<JsonElement>("posts/" + post.Id + "/comments", new { body = replyInput.Text.Trim() }, false);
+                    await ProductService.Send<JsonElement>("posts/" + post.Id + "/comments", new { body = replyInput.Text.Trim() }, false);
                     replyInput.Clear();
                     communityReplyDrafts.Remove(post.Id);
                     // Once the send has succeeded, a failed refresh is caught here, so the caught
