@@ -104,8 +104,10 @@ internal sealed class SingleInstance : IDisposable
     {
         lifetime.Cancel();
         // Only the process that created the mutex owns it, so only that process may release it.
+        // Only the thread that took it can release it; disposed from another thread, the mutex is
+        // let go when the thread that took it ends.
         if (IsFirst)
-            mutex.ReleaseMutex();
+            try { mutex.ReleaseMutex(); } catch (ApplicationException) { }
         mutex.Dispose();
     }
 }
