@@ -79,7 +79,7 @@ public sealed partial class InventoryEntry : ObservableObject
     /// Transient UI state. It is excluded from JSON so that edit mode is never saved.
     /// </summary>
     [ObservableProperty]
-    [System.Text.Json.Serialization.JsonIgnore]
+    [property: System.Text.Json.Serialization.JsonIgnore]
     private bool _isEditingMode;
 
     [System.Text.Json.Serialization.JsonIgnore] public bool HasVault => VaultEntryId.HasValue;

@@ -532,7 +532,7 @@ public static class CertificateService
 
         return new CertDetails(
             GetCN(cert.Subject), cert.Subject, cert.Issuer, GetCN(cert.Issuer),
-            cert.NotBefore, cert.NotAfter, sans.AsReadOnly(),
+            cert.NotBefore.ToUniversalTime(), cert.NotAfter.ToUniversalTime(), sans.AsReadOnly(),
             keyType, keySize, cert.SignatureAlgorithm.FriendlyName ?? "Unknown",
             cert.SerialNumber, IsSelfSigned(cert), isCA);
     }
@@ -552,6 +552,15 @@ public static class CertificateService
             // If the markers are present but no block parses, the whole file is tried as one
             // certificate.
             if (results.Count > 0) return results.AsReadOnly();
+        }
+
+        // A PKCS#7 bundle (.p7b/.p7c, DER or PEM) holds several certificates and is no single
+        // certificate, so it is read the way LoadCertificatesFromFile reads it.
+        if (extension is ".p7b" or ".p7c" || pem.Contains("-----BEGIN PKCS7-----"))
+        {
+            foreach (var c in LoadCertificatesFromFile(path))
+            { using (c) { results.Add(ParseCertDetails(c)); } }
+            return results.AsReadOnly();
         }
 
         using var single = new X509Certificate2(bytes);
@@ -588,7 +597,8 @@ public static class CertificateService
         // The signature is not checked because only display fields are read; the hash algorithm
         // given is not used when reading these fields.
         var req = CertificateRequest.LoadSigningRequestPem(pem,
-            HashAlgorithmName.SHA256, CertificateRequestLoadOptions.SkipSignatureValidation);
+            HashAlgorithmName.SHA256,
+            CertificateRequestLoadOptions.SkipSignatureValidation | CertificateRequestLoadOptions.UnsafeLoadCertificateExtensions);
 
         string subjectCN = string.Empty;
         foreach (var rdn in req.SubjectName.EnumerateRelativeDistinguishedNames(true))

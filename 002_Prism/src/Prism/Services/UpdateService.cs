@@ -12,6 +12,10 @@ public static class UpdateService
     private const string R2Base =
         "https://downloads.example";
 
+    // AppSettings values "updateAppcastUrl" and "updateDownloadBaseUrl" override the two addresses.
+    private static string AppcastAddress  => AppSettings.Get("updateAppcastUrl") ?? AppcastUrl;
+    private static string DownloadAddress => (AppSettings.Get("updateDownloadBaseUrl") ?? R2Base).TrimEnd('/');
+
     private static readonly HttpClient Http = new()
     {
         Timeout = TimeSpan.FromMinutes(10)
@@ -21,7 +25,7 @@ public static class UpdateService
     {
         try
         {
-            var xml    = await Http.GetStringAsync(AppcastUrl).ConfigureAwait(false);
+            var xml    = await Http.GetStringAsync(AppcastAddress).ConfigureAwait(false);
             var doc    = XDocument.Parse(xml);
             var sparkle = (XNamespace)"http://www.andymatuschak.org/xml-namespaces/sparkle";
 
@@ -36,7 +40,7 @@ public static class UpdateService
 
             return new UpdateInfo(
                 Version:     latestVersion,
-                DownloadUrl: $"{R2Base}/PRISM-Windows-V{latestVersion}.exe");
+                DownloadUrl: $"{DownloadAddress}/PRISM-Windows-V{latestVersion}.exe");
         }
         catch { return null; }
     }

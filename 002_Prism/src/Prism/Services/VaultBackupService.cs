@@ -158,8 +158,10 @@ public static class VaultBackupService
                     continue;
                 }
 
-                // Re-encrypt the file vault key with the current master key
-                var backupEntryDir = Path.Combine(backupVaultDir, entry.Id.ToString());
+                // Re-encrypt the file vault key with the current master key. The entry's files sit
+                // under its VaultEntryId, which a pending CSR's key gets apart from the entry's Id.
+                var vaultId = entry.VaultEntryId ?? entry.Id;
+                var backupEntryDir = Path.Combine(backupVaultDir, vaultId.ToString());
                 var backupKeyEncPath = Path.Combine(backupEntryDir, "vault_key.enc");
 
                 if (Directory.Exists(backupEntryDir) && File.Exists(backupKeyEncPath))
@@ -167,10 +169,10 @@ public static class VaultBackupService
                     try
                     {
                         var backupKeyEnc   = File.ReadAllBytes(backupKeyEncPath);
-                        var currentKeyEnc  = vault.RekeyAndCacheEntry(entry.Id, backupKeyEnc, backupMasterKey);
+                        var currentKeyEnc  = vault.RekeyAndCacheEntry(vaultId, backupKeyEnc, backupMasterKey);
 
                         // Write re-encrypted key + data files into current vault
-                        var dstDir = Path.Combine(vault.VaultDir, entry.Id.ToString());
+                        var dstDir = Path.Combine(vault.VaultDir, vaultId.ToString());
                         Directory.CreateDirectory(dstDir);
                         File.WriteAllBytes(Path.Combine(dstDir, "vault_key.enc"), currentKeyEnc);
 

@@ -141,7 +141,7 @@ public sealed partial class ChainBuilderViewModel : ObservableObject
                     throw new System.InvalidOperationException("No certificates found in the selected file.");
 
                 // P7B: certificates already in the file, just sort and write.
-                if (DetectedMode == ChainInputMode.P7B)
+                if (DetectedMode == ChainInputMode.P7BBundle)
                 {
                     StatusMessage = "Sorting P7B certificate bundle...";
                     chain = CertificateService.SortChain(inputCerts).ToList();

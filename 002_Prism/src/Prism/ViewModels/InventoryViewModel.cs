@@ -253,8 +253,8 @@ public sealed partial class InventoryViewModel : ObservableObject
             var entry = new InventoryEntry
             {
                 CommonName = row[0], IssuerCN = row[1], Subject = row[2], Issuer = row[3],
-                ValidFrom  = DateTime.TryParse(row[4], out var vf) ? vf : null,
-                ValidUntil = DateTime.TryParse(row[5], out var vu) ? vu : null,
+                ValidFrom  = DateTime.TryParse(row[4], out var vf) ? vf.ToUniversalTime() : null,
+                ValidUntil = DateTime.TryParse(row[5], out var vu) ? vu.ToUniversalTime() : null,
                 KeyAlgorithm = row[6], KeySize = int.TryParse(row[7], out var ks) ? ks : 0,
                 SignatureAlgorithm = row[8], SerialNumber = row[9],
                 IsSelfSigned = row[10] == "true", IsCA = row[11] == "true",
