@@ -23,7 +23,7 @@ namespace Prism
         /// These helpers use the static Regex methods, which rely on the framework's pattern cache
         /// instead of compiling.
         /// </summary>
-        public static bool IsMatch(string input, string regex)
+        public static bool IsMatch(this string input, string regex)
         {
             return Regex.IsMatch(input, regex);
         }

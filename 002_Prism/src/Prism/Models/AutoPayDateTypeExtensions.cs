@@ -7,7 +7,7 @@ namespace Prism.Models {
 		public static bool IsRecurring(this AutoPayDateType type) {
 			switch (type) {
 				case AutoPayDateType.Weekly:
-				case AutoPayDateType.SemiMonthly:
+				case AutoPayDateType.Semimonthly:
 				case AutoPayDateType.Monthly:
 					return true;
 				default:

@@ -36,7 +36,10 @@ namespace Prism.Models {
 		PrepaidPhone = 29,
 		PrepaidElectric = 30,
 		ProofsValid = 31,
-		Atm = 32
+		Atm = 32,
+		SuggestedCard = 33,
+		SuggestedInsurance = 34,
+		SuggestedLoan = 35
 	}
 
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Prism.Constants;
 using Prism.Models.Core;
-using Prism.Models.Extensions;
 
 namespace Prism.Models
 {
@@ -977,6 +975,82 @@ namespace Prism.Models
 			}
 		}
 
+		private string recordId;
+		public string RecordId
+		{
+			get => recordId;
+			set
+			{
+				if (recordId != value)
+				{
+					recordId = value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
+		private SyncStatus syncStatus;
+		public SyncStatus SyncStatus
+		{
+			get => syncStatus;
+			set
+			{
+				if (syncStatus != value)
+				{
+					syncStatus = value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
+		private PaymentDeadline paymentDeadline;
+		public PaymentDeadline PaymentDeadline
+		{
+			get => paymentDeadline;
+			set
+			{
+				if (paymentDeadline != value)
+				{
+					paymentDeadline = value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
+		private string paidWith;
+		/// <summary>
+		/// The account the bill was paid from, as the service reports it.
+		/// </summary>
+		public string PaidWith
+		{
+			get => paidWith;
+			set
+			{
+				if (paidWith != value)
+				{
+					paidWith = value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
+		private Bill[] paidBills;
+		/// <summary>
+		/// Earlier statements of this account that are paid, newest first as the service sends them; compared by reference like RelatedDocumentIds.
+		/// </summary>
+		public Bill[] PaidBills
+		{
+			get => paidBills;
+			set
+			{
+				if (paidBills != value)
+				{
+					paidBills = value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
 		/// <summary>
 		/// Later due dates sort first. A null other sorts before this bill.
 		/// </summary>
@@ -1082,6 +1156,11 @@ namespace Prism.Models
 				SubServiceId = update.SubServiceId;
 				LessThanOwedDisallowed = update.LessThanOwedDisallowed;
 				RelatedDocumentIds = update.RelatedDocumentIds;
+				RecordId = update.RecordId;
+				SyncStatus = update.SyncStatus;
+				PaymentDeadline = update.PaymentDeadline;
+				PaidWith = update.PaidWith;
+				PaidBills = update.PaidBills;
 
 				return tracker.ChangeCount > 0;
 			}

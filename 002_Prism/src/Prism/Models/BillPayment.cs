@@ -23,6 +23,7 @@ namespace Prism.Models
         private bool virtualCardUsed;
         private string virtualCardNumber;
         private AccountSubtype virtualCardSubtype;
+        private CardType virtualCardType;
         private string receiptId;
         private string virtualBankText;
         private string virtualCardText;
@@ -340,6 +341,27 @@ namespace Prism.Models
         }
 
         /// <summary>
+        ///     Returns the network of the virtual card (Visa, MasterCard, ...) that was used to pay
+        ///     the bill, or None if no virtual card was used.
+        /// </summary>
+        public CardType VirtualCardType
+        {
+            get
+            {
+                return this.virtualCardType;
+            }
+
+            set
+            {
+                if (this.virtualCardType != value)
+                {
+                    this.virtualCardType = value;
+                    this.OnPropertyChanged(nameof(this.VirtualCardType));
+                }
+            }
+        }
+
+        /// <summary>
         ///     Gets or sets the id of the receipt that was uploaded to Prism for this bill payment.
         /// </summary>
         /// <seealso cref="Receipt" />
@@ -529,6 +551,7 @@ namespace Prism.Models
                 this.VirtualCardHelpTopicId = other.VirtualCardHelpTopicId;
                 this.VirtualCardNumber = other.VirtualCardNumber;
                 this.VirtualCardSubtype = other.VirtualCardSubtype;
+                this.VirtualCardType = other.VirtualCardType;
                 this.VirtualCardText = other.VirtualCardText;
                 this.VirtualCardUsed = other.VirtualCardUsed;
                 // Returning inside the using block still disposes the tracker before the method

@@ -18,7 +18,12 @@ namespace Prism.Models {
 		Skipped = 14,
 		ServiceScheduled = 15,
 		Closed = 16,
-		Outage = 17
+		Outage = 17,
+		Hold = 18,
+		FreezeCollections = 19,
+		PrivateHold = 20,
+		TransferScheduled = 21,
+		PaymentScheduled = 22
 	}
 
 }

@@ -32,6 +32,8 @@ namespace Prism.Models
 		private string primaryColor;
 		private bool isManualBillerSuggested;
 		private string manualBillerId;
+		private string logoId;
+		private BalanceCollection balances;
 
 		public Biller()
 		{
@@ -60,6 +62,43 @@ namespace Prism.Models
 				{
 					this.recordId = value;
 					this.OnPropertyChanged(nameof(this.RecordId));
+				}
+			}
+		}
+
+		public string LogoId
+		{
+			get => this.logoId;
+			set
+			{
+				if (this.logoId != value)
+				{
+					this.logoId = value;
+					this.OnPropertyChanged(nameof(this.LogoId));
+				}
+			}
+		}
+
+		/// <summary>
+		/// The balances the biller reports for its accounts; created lazily like Accounts.
+		/// </summary>
+		public BalanceCollection Balances
+		{
+			get
+			{
+				if (this.balances == null)
+				{
+					this.balances = new BalanceCollection();
+				}
+
+				return this.balances;
+			}
+			set
+			{
+				if (this.balances != value)
+				{
+					this.balances = value;
+					this.OnPropertyChanged(nameof(this.Balances));
 				}
 			}
 		}
@@ -440,12 +479,19 @@ namespace Prism.Models
 				changed = true;
 			}
 
+			if (this.Balances.Merge(update.Balances))
+			{
+				this.OnPropertyChanged(nameof(this.Balances));
+				changed = true;
+			}
+
 			// set data
 
 			using (var tracker = this.GetTracker())
 			{
 				this.Id = update.Id;
 				this.RecordId = update.RecordId;
+				this.LogoId = update.LogoId;
 				this.Name = update.Name;
 				this.Nickname = update.Nickname;
 				this.Category = update.Category;

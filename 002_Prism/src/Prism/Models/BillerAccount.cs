@@ -410,6 +410,21 @@ namespace Prism.Models
 			}
 		}
 
+		public bool PaidNotificationsDisabled
+		{
+			get => this.paidNotificationsDisabled;
+			set
+			{
+				if (this.paidNotificationsDisabled != value)
+				{
+					this.paidNotificationsDisabled = value;
+					this.OnPropertyChanged(nameof(this.PaidNotificationsDisabled));
+				}
+			}
+		}
+
+		private bool paidNotificationsDisabled;
+
 		public DateTime Created
 		{
 			get => this.created;
@@ -517,6 +532,7 @@ namespace Prism.Models
 				this.SkippedDate = update.SkippedDate;
 				this.IsHidden = update.IsHidden;
 				this.IsPayable = update.IsPayable;
+				this.PaidNotificationsDisabled = update.PaidNotificationsDisabled;
 				this.DocumentEnrollmentStatus = update.DocumentEnrollmentStatus;
 				this.LatestDocumentId = update.LatestDocumentId;
 				this.RecurringRules = update.RecurringRules;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Prism.Services;
 
 namespace Prism.Models
 {
@@ -438,6 +437,118 @@ namespace Prism.Models
 			{
 				return false;
 			}
+		}
+
+		public override bool Charged
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool Dropped
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool PaidPaymentPending
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool PaidPaymentPendingConfirmed
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool Unknown
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool PaidNotificationsDisabled
+		{
+			get
+			{
+				return billerAccount.PaidNotificationsDisabled;
+			}
+		}
+
+		/// <summary>
+		/// The last paid statement is the one with the latest due date.
+		/// </summary>
+		public override decimal? SuspiciousAmountDuePrevious
+		{
+			get
+			{
+				return bill.PaidBills?.OrderByDescending(b => b.DueDate).FirstOrDefault()?.AmountDue;
+			}
+		}
+
+		public override bool SuspiciousAmountDue
+		{
+			get
+			{
+				return AmountDue.HasValue && AmountDue == SuspiciousAmountDuePrevious;
+			}
+		}
+
+		public override decimal? BalanceAvailable
+		{
+			get
+			{
+				return GetBalance()?.Available;
+			}
+		}
+
+		public override decimal? BalanceOutstanding
+		{
+			get
+			{
+				return GetBalance()?.Outstanding;
+			}
+		}
+
+		public override DateTime? BalanceSynced
+		{
+			get
+			{
+				return GetBalance()?.Synced;
+			}
+		}
+
+		public override CardType VirtualCardType
+		{
+			get
+			{
+				return CardType.None;
+			}
+		}
+
+		/// <summary>
+		/// The biller's balance for the bill's sub-service, or its first balance when the bill
+		/// names none.
+		/// </summary>
+		Balance GetBalance()
+		{
+			if (String.IsNullOrEmpty(bill.SubServiceId))
+			{
+				return biller.Balances.FirstOrDefault();
+			}
+			return biller.Balances.FirstOrDefault(b => b.SubServiceId == bill.SubServiceId);
 		}
 
 		public override decimal? AmountDue
@@ -1319,23 +1430,11 @@ namespace Prism.Models
 		{
 			switch (e.PropertyName)
 			{
-				case nameof(FusePaymentOptions.LessThanDuePaymentAmountDisabled):
+				// The amount rules are read from SupportedAmounts, which a merge replaces whole.
+				case nameof(FusePaymentOptions.SupportedAmounts):
 					OnPropertyChanged(nameof(Payable.LessThanDuePaymentAmountDisabled));
-					return;
-				case nameof(FusePaymentOptions.MinimumPaymentAmount):
 					OnPropertyChanged(nameof(Payable.MinimumPaymentAmount));
-					return;
-				case nameof(FusePaymentOptions.MoreThanDuePaymentAmountDisabled):
 					OnPropertyChanged(nameof(Payable.MoreThanDuePaymentAmountDisabled));
-					return;
-				case nameof(FusePaymentOptions.OutOfBoundPaymentDisabled):
-					OnPropertyChanged(nameof(FusePaymentOptions.OutOfBoundPaymentDisabled));
-					return;
-				case nameof(FusePaymentOptions.PaperlessEnabled):
-					OnPropertyChanged(nameof(Payable.PaperlessEnabled));
-					return;
-				case nameof(FusePaymentOptions.PaperlessRequired):
-					OnPropertyChanged(nameof(Payable.PaperlessRequired));
 					return;
 				default:
 					return;
@@ -1409,8 +1508,8 @@ namespace Prism.Models
 		{ }
 
 		/// <summary>
-		/// Only the filter flags are forwarded here. Changes to the option lists arrive through
-		/// OptionsChanged instead.
+		/// The filter, out-of-band and paperless flags are forwarded here. Changes to the option
+		/// lists arrive through OptionsChanged instead.
 		/// </summary>
 		void OnOptionsPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
@@ -1421,6 +1520,15 @@ namespace Prism.Models
 					return;
 				case nameof(BillPaymentOptions.FilteredUnsupportedAccounts):
 					OnPropertyChanged(nameof(Payable.AvailableAccountsFilteredUnsupported));
+					return;
+				case nameof(BillPaymentOptions.OutOfBandPaymentsDisabled):
+					OnPropertyChanged(nameof(Payable.OutOfBandPaymentDisabled));
+					return;
+				case nameof(BillPaymentOptions.PaperlessEnabled):
+					OnPropertyChanged(nameof(Payable.PaperlessEnabled));
+					return;
+				case nameof(BillPaymentOptions.PaperlessRequired):
+					OnPropertyChanged(nameof(Payable.PaperlessRequired));
 					return;
 				default:
 					return;

@@ -410,6 +410,89 @@ namespace Prism.Models
 			}
 		}
 
+		public override bool Charged
+		{
+			get { return bill.Status == BillStatus.Charged; }
+		}
+
+		public override bool Dropped
+		{
+			get { return bill.Status == BillStatus.Dropped; }
+		}
+
+		public override bool PaidPaymentPending
+		{
+			get { return bill.Status == BillStatus.PaidPaymentPending; }
+		}
+
+		public override bool PaidPaymentPendingConfirmed
+		{
+			get { return bill.PaidPaymentPendingConfirmed; }
+		}
+
+		public override bool Unknown
+		{
+			get { return bill.Status == BillStatus.Unknown; }
+		}
+
+		public override bool PaidNotificationsDisabled
+		{
+			get { return billerAccount.PaidNotificationsDisabled; }
+		}
+
+		/// <summary>
+		/// The last paid statement is the one with the latest due date.
+		/// </summary>
+		public override decimal? SuspiciousAmountDuePrevious
+		{
+			get { return bill.PaidBills?.OrderByDescending(b => b.DueDate).FirstOrDefault()?.AmountDue; }
+		}
+
+		public override bool SuspiciousAmountDue
+		{
+			get { return AmountDue.HasValue && AmountDue == SuspiciousAmountDuePrevious; }
+		}
+
+		public override decimal? BalanceAvailable
+		{
+			get { return GetBalance()?.Available; }
+		}
+
+		public override decimal? BalanceOutstanding
+		{
+			get { return GetBalance()?.Outstanding; }
+		}
+
+		public override DateTime? BalanceSynced
+		{
+			get { return GetBalance()?.Synced; }
+		}
+
+		public override CardType VirtualCardType
+		{
+			get
+			{
+				if (billPayment != null && billPayment.Status != PaymentStatus.Reversed)
+				{
+					return billPayment.VirtualCardType;
+				}
+				return CardType.None;
+			}
+		}
+
+		/// <summary>
+		/// The biller's balance for the bill's sub-service, or its first balance when the bill
+		/// names none.
+		/// </summary>
+		Balance GetBalance()
+		{
+			if (String.IsNullOrEmpty(bill.SubServiceId))
+			{
+				return biller.Balances.FirstOrDefault();
+			}
+			return biller.Balances.FirstOrDefault(b => b.SubServiceId == bill.SubServiceId);
+		}
+
 		public override decimal? AmountDue
 		{
 			get

@@ -16,6 +16,7 @@ namespace Prism.Models
         SubscriptionUnenrolled, ServicePaidBill, ServicePaidBillPaymentPending, UserPaidBill,
         Help, SupportCase, BillerIssue, Receipt, BankAutomaticBill,
         Syncing, Test, AutoPayScheduledBill, ReminderScheduledBill, AutoPayUpdate,
+        BankOutboundWireCancelled, BankOutboundWireSubmitted, BankDeposit, BankWithdrawal,
     };
 
     public enum PayableAccountType { Account, Biller, New };
@@ -35,7 +36,7 @@ namespace Prism.Models
     /// </summary>
     public enum PaydayDayOfWeek { None, Monday, Tuesday, Wednesday, Thursday, Friday, Saturday, Sunday };
 
-    public enum PaydayFrequency { None, Weekly, Biweekly, Semimonthly, Monthly, OneTime };
+    public enum PaydayFrequency { None, Weekly, Biweekly, Semimonthly, Monthly, OneTime, Custom };
 
     /// <summary>
     /// The values 0 to 6 match RecordPaymentType member for member. Keep the two lists lined up if
@@ -71,8 +72,6 @@ namespace Prism.Models
     [System.Flags]
     public enum ProfileFields { None = 0, BirthYear = 0x1, Name = 0x2, Address = 0x4, FirstName = 0x8, LastName = 0x10, SocialSecurityNumber = 0x20 };
 
-    public enum ProofStatus { None, Unverified, Invalid, Missing, Valid };
-
     /// <summary>
     /// Phone is 0x3, which equals Numeric | Email. Testing HasFlag(Numeric) or HasFlag(Email) is
     /// therefore also true for Phone, so compare for equality instead.
@@ -80,19 +79,6 @@ namespace Prism.Models
     public enum ProofTraits { None = 0, Numeric = 0x1, Email = 0x2, Phone = 0x3 };
 
     public enum ProofType { None, Username, Password, QuestionAnswer, Text, Date, Choice, Text2, Text3, Text4, QuestionAnswerChoice, ReverseCode, Oauth };
-
-    public enum ReceiptExtendedStatus { None, ProofsNeeded, BillerActionRequired, PaymentAmountDeclined, PaymentAccountDeclined, Outage };
-
-    public enum ReceiptFailureCode {
-        /// <summary>
-        /// The values come from position. New codes go at the end.
-        /// </summary>
-        None, ProofsInvalid, ProofsMissing, Outage, Locked, PaymentCanceled, PaymentDisabled, Subsumed, Declined, ExternalNotAllowed, ExternalNotValidated, CardOnly, ZipCodeIncorrect, CreateSecurityQuestions, CardSecurityCodeIncorrect,
-        BillNotFound, LessThanAmountDisallowed, NewLargerAmountDue, CardExpired, BankOnly, Deprecated, ComplianceDeclined, IdentificationCodeRequired, ExpirationTimeExceeded, VirtualPaymentAllocationFailure, LessThanOwedDisallowed,
-        CardSecurityCodeMissing, CardSecurityCodeTimeout
-    };
-
-    public enum ReceiptStatus { None, Scheduled, Canceled, Processing, Completed, ProofsNeeded, Failed };
 
     [System.Flags]
     public enum RecordCategories : uint {
@@ -235,7 +221,7 @@ namespace Prism.Models
 
     public enum SupportTreeItemPriority { Normal, High, Low, Urgent };
 
-    public enum SupportTreeItemType { Picker, PickBiller, PickBalance, PickBill, PickPayday, PickAccount, TextInput, Text, Help, BillerIssue, PickReceipt };
+    public enum SupportTreeItemType { Picker, PickBiller, PickBalance, PickBill, PickPayday, PickAccount, TextInput, Text, Help, BillerIssue, PickReceipt, PickService };
 
     public enum SupportTreeType { User, Partner };
 
@@ -247,7 +233,7 @@ namespace Prism.Models
     /// </summary>
     public enum SyncStatus {
         None, Syncing, Synced, ProofsInvalid, Locked, Available, Pending, Closed, ProofsValid, ProofsMissing, Outage, SyncedPartial, Unavailable, Debit, Credit, Dismissed, Forwarded, Confirmed, Unconfirmed, SyncingProofsVerified,
-        Deprecated, ProofsAccepted
+        Deprecated, ProofsAccepted, Verifying, VerificationFailed, EnrollmentInvalid, EnrollmentMissing
     };
 
     public enum SyncStatusCode { None, Success, Error, TimeOut, Outage };

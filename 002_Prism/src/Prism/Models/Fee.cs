@@ -1,4 +1,3 @@
-using Prism.Common;
 using Prism.Models.Core;
 using Prism.Utilities;
 using System;

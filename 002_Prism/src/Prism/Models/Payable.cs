@@ -56,6 +56,26 @@ namespace Prism.Models
         public abstract bool Unpaid { get; }
         public abstract bool Undismissable { get; }
         public abstract bool Unskippable { get; }
+        public abstract bool Charged { get; }
+        public abstract bool Dropped { get; }
+        public abstract bool PaidPaymentPending { get; }
+        public abstract bool PaidPaymentPendingConfirmed { get; }
+        public abstract bool Unknown { get; }
+        public abstract bool PaidNotificationsDisabled { get; }
+
+        /// <summary>
+        /// The amount due of the last paid bill, and whether this bill asks for that same amount
+        /// again, which suggests a statement that is already paid.
+        /// </summary>
+        public abstract decimal? SuspiciousAmountDuePrevious { get; }
+        public abstract bool SuspiciousAmountDue { get; }
+
+        /// <summary>
+        /// The biller's balance for this bill's account; null when the biller reports none.
+        /// </summary>
+        public abstract decimal? BalanceAvailable { get; }
+        public abstract decimal? BalanceOutstanding { get; }
+        public abstract DateTime? BalanceSynced { get; }
 
         /// <summary>
         /// Amounts are nullable so an unknown value stays distinct from zero.
@@ -109,6 +129,7 @@ namespace Prism.Models
         public abstract string VirtualBankText { get; }
         public abstract bool VirtualCardUsed { get; }
         public abstract string VirtualCardNumber { get; }
+        public abstract CardType VirtualCardType { get; }
         public abstract AccountSubtype VirtualCardSubtype { get; }
         public abstract string VirtualCardHelpTopicId { get; }
         public abstract string VirtualCardText { get; }

@@ -336,8 +336,8 @@ namespace Prism.Models
             {
                 case PaydayFrequency.Custom:
                 case PaydayFrequency.Weekly:
-                case PaydayFrequency.BiWeekly:
-                case PaydayFrequency.FirstAndFifteenth:
+                case PaydayFrequency.Biweekly:
+                case PaydayFrequency.Semimonthly:
                 case PaydayFrequency.Monthly:
                     return true;
                 default:

@@ -10,7 +10,7 @@ namespace Prism.Models
         {
             switch (frequency)
             {
-                case PaydayFrequency.FirstAndFifteenth:
+                case PaydayFrequency.Semimonthly:
                 case PaydayFrequency.Monthly:
                     return true;
                 default:

@@ -1,8 +1,5 @@
 using System;
-using Prism.Interactions;
 using Prism.Models.Core;
-using Prism.Services;
-using Prism.Utility;
 
 namespace Prism.Models
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Prism.Interactions;
 using Prism.Models.Core;
-using Prism.Services;
-using Prism.Utility;
 
 namespace Prism.Models
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Prism.Models.Properties;
-using Prism.Util;
 
 namespace Prism.Models
 {

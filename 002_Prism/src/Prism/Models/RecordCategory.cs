@@ -1,7 +1,5 @@
 using System;
 using Prism.Models.Core;
-using Prism.Models.Properties;
-using Prism.Util;
 
 namespace Prism.Models
 {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Prism.Models.Core {
 
@@ -20,7 +21,7 @@ namespace Prism.Models.Core {
 		/// A null name is rejected rather than forwarded. Subclasses that override this method
 		/// should keep that check, because trackers and bindings receive the same name.
 		/// </summary>
-		protected virtual void OnPropertyChanged(string propertyName) {
+		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) {
 
 			if(propertyName == null) {
 				throw new ArgumentNullException("propertyName");
