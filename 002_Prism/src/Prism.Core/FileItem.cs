@@ -8,7 +8,7 @@ namespace Prism.Core;
 /// Home and This PC views, or an entry of an archive (Path is then the inner path, folders with a
 /// trailing slash).
 /// </summary>
-public sealed partial class FileItem : INotifyPropertyChanged
+public sealed class FileItem : INotifyPropertyChanged
 {
     public FileItem(string name, string path, bool isDirectory, long size, DateTime? modified, bool isArchive, bool encrypted)
     {
@@ -32,15 +32,23 @@ public sealed partial class FileItem : INotifyPropertyChanged
     public string Extension => IsDirectory ? "" : System.IO.Path.GetExtension(Name).ToLowerInvariant();
 
     /// <summary>The size column's sort key: a folder's measured total, or -1 while it is unknown.</summary>
-    public long SortSize => IsDirectory ? folderBytes ?? -1 : Size;
-    public string SizeText => IsDirectory ? folderBytes is { } bytes ? FormatSize(bytes) : "—" : Size < 0 ? "" : FormatSize(Size);
+    public long SortSize => IsDirectory ? FolderBytes ?? -1 : Size;
+    public string SizeText => IsDirectory ? FolderBytes is { } bytes ? FormatSize(bytes) : "—" : Size < 0 ? "" : FormatSize(Size);
     public string Kind => IsDirectory ? "Folder"
         : Extension.Length == 0 ? "File"
         : Extension.TrimStart('.').ToUpperInvariant() + (IsArchive ? " archive" : " file");
     public string ModifiedText => Modified is { } value ? value.ToLocalTime().ToString("g") : "";
     public string Glyph => IsDirectory ? "\uE8B7" : Encrypted ? "\uE72E" : IsArchive ? "\uF012" : "\uE8A5";
 
-    private long? folderBytes;
+    /// <summary>The measured size of a folder row, or null while unknown.</summary>
+    public FolderSizeSnapshot? FolderSize { get; private set; }
+    private long? FolderBytes => FolderSize?.Result.Bytes;
+
+    public void SetFolderSize(FolderSizeSnapshot? value)
+    {
+        FolderSize = value;
+        Changed(nameof(FolderSize)); Changed(nameof(SortSize)); Changed(nameof(SizeText));
+    }
 
     public event PropertyChangedEventHandler? PropertyChanged;
     private void Changed([CallerMemberName] string? name = null) => PropertyChanged?.Invoke(this, new(name));
