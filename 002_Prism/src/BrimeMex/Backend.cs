@@ -86,7 +86,7 @@ internal sealed class Backend
         if (server is not null)
         {
             try { if (!server.HasExited) { server.Kill(); await server.WaitForExitAsync().WaitAsync(TimeSpan.FromSeconds(10)); } }
-            catch (Exception ex) when (ex is InvalidOperationException or TimeoutException or System.ComponentModel.Win32Exception) { Log("控制模块结束未确认：" + ex.Message); }
+            catch (Exception ex) when (ex is InvalidOperationException or System.TimeoutException or System.ComponentModel.Win32Exception) { Log("控制模块结束未确认：" + ex.Message); }
             server.Dispose();
             server = null;
         }

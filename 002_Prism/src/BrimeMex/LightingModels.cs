@@ -145,6 +145,21 @@ public sealed record GuideTopic(string Title, string[] Lines)
         query.Length == 0 || Title.Contains(query, StringComparison.OrdinalIgnoreCase)
         || Lines.Any(line => line.Contains(query, StringComparison.OrdinalIgnoreCase));
     public override string ToString() => Title;
+
+    /// <summary>The offline guide, in reading order.</summary>
+    public static readonly IReadOnlyList<GuideTopic> All =
+    [
+        new("快速开始", ["### 第一次使用", "首次运行需要安装 PawnIO 驱动，并以管理员身份连接设备。", "连接后，设备页列出主板与内存灯光；选择场景或颜色，点击“应用”才会发送到灯上。", "### 预览", "界面演示模式只显示示例设备，不发送任何指令。"]),
+        new("灯光场景与配色", ["选择专注、夜间、清爽或极光场景，再用色轮、十六进制颜色或“换一组”微调。", "“保持亮度”“保持主色”“内存对称”决定切换场景时保留哪些设置。", "撤销 / 重做记录每一次编辑；收藏可保存当前配色、设备选择与亮度。"]),
+        new("动态同步灯效", ["同步呼吸、双色渐变、色彩循环与波浪、追逐、环形灯效由本程序逐帧发送，运行期间请勿用其他软件控制灯光。", "暂停后保持最后的颜色；退出或断开时恢复设备原来的模式。"]),
+        new("原生灯效与校准", ["原生灯效由控制器自己运行，程序只写入模式与速度并读回确认；会自动保存到设备的模式不写入。", "色彩与方向校准按设备保存，重新应用灯效后生效。"]),
+        new("设备与接口", ["主板 ARGB 接口需先配置灯珠数量，才能按区域配色或运行逐灯珠灯效。", "“全部关灯”会关闭所有已配置区域；“恢复”回到关灯前最近一次应用的灯效。"]),
+        new("监控与风扇", ["监控由单独的管理员后台读取传感器；只有经过验证的主板与 Super I/O 才允许软件调速。", "调速前请确认每一路是风扇而不是水泵；转速回读中断或 PWM 回读异常时，程序自动恢复主板原控制。", "CPU 温度达到 80°C 或不可读时，风扇以 100% 输出。"]),
+        new("自动规则", ["按时间、锁屏、解锁或唤醒执行关灯、暂停动态或载入收藏场景。", "仅在程序运行并已连接时执行；手动操作后 60 分钟内规则不覆盖。"]),
+        new("托盘与开机启动", ["关闭窗口时可收起到托盘，托盘菜单提供打开、暂停 / 继续、关灯、场景与设置。", "开机启动通过 Windows 任务计划在登录后以托盘方式运行。"]),
+        new("账号、社区与更新", ["登录仅在本次运行期间有效；社区发帖与回复需要通过安全验证和审核。", "在线更新只接受发布方签名、版本更高的安装包，校验大小与摘要后安装到新的版本目录，旧版本保留。"]),
+        new("数据与诊断", ["设置、日志与备份保存在 %LOCALAPPDATA%\\PRISM（便携版为程序旁的 data 文件夹）。", "诊断中心可导出兼容报告，并恢复华硕灯效服务原来的启动方式。"]),
+    ];
 }
 
 /// <summary>The user's settings, saved as preferences.json under Program.DataDir; a file with SchemaVersion above 2 is not read or overwritten.</summary>

@@ -31,7 +31,7 @@ public static class SceneCatalog
         color = Colors.Black;
         string value = (text ?? "").Trim().TrimStart('#');
         if (value.Length != 6 || !uint.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint rgb)) return false;
-        color = Color.FromRgb((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+        color = System.Windows.Media.Color.FromRgb((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
         return true;
     }
 
