@@ -81,7 +81,10 @@ public sealed partial class ADFSViewModel : ObservableObject
         IsBusy = true;
         try
         {
-            var script = $"$ErrorActionPreference = 'Stop'; (Get-Service -Name {AdfsServiceName}).Status";
+            // Errors are caught and written as plain text: PowerShell run with -EncodedCommand
+            // and redirected output would otherwise report them as CLIXML.
+            var script = $"try {{ (Get-Service -Name {AdfsServiceName} -ErrorAction Stop).Status }} "
+                + "catch { Write-Output \"ERROR: $($_.Exception.Message)\"; exit 1 }";
             if (IsLocalMode)
             {
                 var (exit, output) = await RunLocalPowerShellAsync(script);
@@ -247,6 +250,7 @@ public sealed partial class ADFSViewModel : ObservableObject
     {
         var sb = new StringBuilder();
         sb.AppendLine("$ErrorActionPreference = 'Stop'");
+        sb.AppendLine("$ProgressPreference = 'SilentlyContinue'");
         sb.AppendLine("try {");
         sb.AppendLine($"    $pfxPassword = ConvertTo-SecureString -String {Quote(PfxPassword)} -AsPlainText -Force");
         sb.AppendLine($"    $cert = Import-PfxCertificate -FilePath {Quote(pfxPath)} -CertStoreLocation Cert:\\LocalMachine\\My -Password $pfxPassword -Exportable |");
