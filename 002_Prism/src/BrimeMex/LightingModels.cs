@@ -36,6 +36,9 @@ public sealed class SceneState
     public bool Customized { get; set; }
     public string Recommendation { get; set; } = "";
 
+    /// <summary>The packed colour a target gets from this draft: its own colour (or the primary) at the draft's brightness.</summary>
+    public uint this[string key] => SceneCatalog.Pack(Colors.GetValueOrDefault(key, Primary), Brightness);
+
     public SceneState Copy() => new()
     {
         Scene = Scene, Variation = Variation, Brightness = Brightness, Primary = Primary, Secondary = Secondary,
