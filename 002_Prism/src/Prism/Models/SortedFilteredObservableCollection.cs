@@ -92,7 +92,6 @@ namespace Prism.Models
 
             foreach(var item in collection.Where((item) => filterCallback(item))) {
                 this.Add(item);
-                OnItemAdded(item);
             }
         }
 
@@ -126,7 +125,6 @@ namespace Prism.Models
 
                 foreach(var item in matches) {
                     this.Add(item);
-                    OnItemAdded(item);
                 }
                 break;
             }
@@ -141,7 +139,6 @@ namespace Prism.Models
 
                 foreach(var item in matches) {
                     Remove(item);
-                    OnItemRemoved(item);
                 }
                 break;
             }
@@ -159,13 +156,11 @@ namespace Prism.Models
                     if(index == -1) {
                         if(filterCallback(newItem)) {
                             this.Add(newItem);
-                            OnItemAdded(newItem);
                         }
                     }
                     else {
                         if(!filterCallback(newItem)) {
                             Remove(oldItem);
-                            OnItemRemoved(oldItem);
                         }
                         else {
                             // Replaced in place, which may break the sort order when the new item
@@ -219,12 +214,10 @@ namespace Prism.Models
                 if(filterCallback(item)) {
                     if(!Contains(item)) {
                         this.Add(item);
-                        OnItemAdded(item);
                     }
                 }
                 else if(Contains(item)) {
                     this.Remove(item);
-                    OnItemRemoved(item);
                 }
             }
             if(sortPropertyNames.Contains(e.PropertyName)) {
@@ -233,9 +226,7 @@ namespace Prism.Models
                 // alone.
                 if(Contains(item)) {
                     Remove(item);
-                    OnItemRemoved(item);
                     this.Add(item);
-                    OnItemAdded(item);
                 }
             }
         }

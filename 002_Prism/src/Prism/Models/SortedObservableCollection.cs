@@ -302,7 +302,6 @@ namespace Prism.Models
 			foreach (var item in items)
 			{
 				Add(item);
-				OnItemAdded(item);
 			}
 		}
 
@@ -340,14 +339,12 @@ namespace Prism.Models
 
 			if (index >= 0)
 			{
-				// RemoveAt reaches RemoveItem, which already calls OnItemRemoved, so this call
-				// raises the hook a second time.
+				// RemoveAt reaches RemoveItem, which calls OnItemRemoved.
 				RemoveAt(index);
-				OnItemRemoved(item);
 			}
-			else if (Remove(item))
+			else
 			{
-				OnItemRemoved(item);
+				Remove(item);
 			}
 		}
 	}

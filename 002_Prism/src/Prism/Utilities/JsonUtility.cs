@@ -109,7 +109,8 @@ namespace Prism.Utilities
                     var type = item.GetType();
 
                     // Dictionary targets receive every key; any other type gets only the keys that
-                    // match a public property name exactly.
+                    // match a public property's [JsonProperty] name or, failing that, its own name
+                    // exactly.
                     if (item is IDictionary dict)
                     {
                         var valueType = GetDictionaryValueType(dict);
@@ -152,7 +153,8 @@ namespace Prism.Utilities
                             // had.
                             if (itemToken.Type != JsonTokenType.Null)
                             {
-                                var property = type.GetProperty(key);
+                                var property = type.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName == key)
+                                    ?? type.GetProperty(key);
 
                                 if (property != null)
                                 {
@@ -188,9 +190,9 @@ namespace Prism.Utilities
                 case JsonTokenType.DateTime:
                     return token.Value<DateTime>();
                 case JsonTokenType.Double:
-                    // JSON decimals are read as float, so digits beyond float precision are lost
+                    // JSON decimals are read as decimal, so amounts of money keep every digit
                     // before conversion to the target type.
-                    return token.Value<float>();
+                    return token.Value<decimal>();
                 case JsonTokenType.Integer:
                     // Whole numbers come back as long and are narrowed later through ChangeType,
                     // which throws if the value does not fit.
