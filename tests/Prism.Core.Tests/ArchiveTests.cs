@@ -41,6 +41,12 @@ public sealed class ArchiveTests : IDisposable
         var rows = archives.List(folder, null).Entries.Select(x => new FileItem(folder, x)).ToArray();
         Assert.Equal(["bundle.zip", "src"], rows.Select(x => x.Name).Order());
         Assert.True(rows.Single(x => x.Name == "bundle.zip").IsArchive);
+        // An archive behind an unfamiliar extension is found by its content.
+        File.Copy(zip, Path.Combine(root, "package.custom"));
+        Assert.True(ArchiveService.CanOpen(Path.Combine(root, "package.custom"), default));
+        File.WriteAllBytes(Path.Combine(root, "zeros.bin"), new byte[1024]);
+        Assert.False(ArchiveService.CanOpen(Path.Combine(root, "zeros.bin"), default));
+        Assert.False(ArchiveService.CanOpen(Path.Combine(root, "src", "README.md"), default));
 
         var inside = new Location(root, zip);
         var top = archives.List(inside, null);

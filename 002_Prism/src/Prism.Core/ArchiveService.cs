@@ -26,7 +26,8 @@ public sealed partial class ArchiveService
     public static bool CanOpen(string path, CancellationToken cancellation)
     {
         cancellation.ThrowIfCancellationRequested();
-        try { return ArchiveFactory.IsArchive(path, out _, 65536); }
+        // Zero-filled files pass as empty tar archives, so a tar counts only with an entry in it.
+        try { return ArchiveFactory.IsArchive(path, out var type, 65536) && (type != ArchiveType.Tar || new ArchiveService().List(path).Entries.Count > 0); }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException or SharpCompressException) { return false; }
     }
 

@@ -37,7 +37,8 @@ public sealed class FileItem : INotifyPropertyChanged
     public string Kind => IsDirectory ? "Folder"
         : Extension.Length == 0 ? "File"
         : Extension.TrimStart('.').ToUpperInvariant() + (IsArchive ? " archive" : " file");
-    public string ModifiedText => Modified is { } value ? value.ToLocalTime().ToString("g") : "";
+    /// <summary>Times of unspecified kind (ZIP stores local times) are shown as they are.</summary>
+    public string ModifiedText => Modified is { } value ? (value.Kind == DateTimeKind.Unspecified ? value : value.ToLocalTime()).ToString("g") : "";
     public string Glyph => IsDirectory ? "\uE8B7" : Encrypted ? "\uE72E" : IsArchive ? "\uF012" : "\uE8A5";
 
     /// <summary>The measured size of a folder row, or null while unknown.</summary>
