@@ -19,6 +19,8 @@ internal sealed class FolderNode
     public DateTime Updated { get; set; }
     public bool Stale { get; set; }
     public List<string> Children { get; set; } = [];
+    /// <summary>The snapshot handed out last; cleared whenever the node or its watching changes.</summary>
+    internal FolderSizeSnapshot? Cached;
 
     public FolderSizeResult Result() =>
         new(ArchivePath.Empty, null, !Partial, Skipped, Bytes, Allocated, Files + Folders, Folders, Files, Folders + 1);
