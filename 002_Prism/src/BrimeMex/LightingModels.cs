@@ -25,7 +25,7 @@ public static class DeviceType
 }
 
 /// <summary>The lighting draft: scene, palette variation, brightness and per-target colours (#RRGGBB).</summary>
-public sealed class SceneState
+public sealed partial class SceneState
 {
     public string Scene { get; set; } = "focus";
     public int Variation { get; set; }
@@ -35,9 +35,6 @@ public sealed class SceneState
     public Dictionary<string, string> Colors { get; set; } = [];
     public bool Customized { get; set; }
     public string Recommendation { get; set; } = "";
-
-    /// <summary>The packed colour a target gets from this draft: its own colour (or the primary) at the draft's brightness.</summary>
-    public uint this[string key] => SceneCatalog.Pack(Colors.GetValueOrDefault(key, Primary), Brightness);
 
     public SceneState Copy() => new()
     {

@@ -3,6 +3,12 @@ using System.Windows.Media;
 
 namespace BrimeMex;
 
+public sealed partial class SceneState
+{
+    /// <summary>The packed colour a target gets from this draft: its own colour (or the primary) at the draft's brightness.</summary>
+    public uint this[string key] => SceneCatalog.Pack(Colors.GetValueOrDefault(key, Primary), Brightness);
+}
+
 public sealed record ScenePalette(string Label, string Primary, string Secondary);
 
 /// <summary>A built-in scene: its default brightness, what it is for, and its palettes (the first is the default).</summary>
