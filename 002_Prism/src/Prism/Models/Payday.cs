@@ -324,7 +324,7 @@ namespace Prism.Models
 
         public static bool IsCountValid(int count)
         {
-            return count > Payday.MaxPaydays;
+            return count <= Payday.MaxPaydays;
         }
 
         /// <summary>
