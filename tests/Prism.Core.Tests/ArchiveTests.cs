@@ -130,6 +130,19 @@ public sealed class ArchiveTests : IDisposable
     }
 
     [Fact]
+    public void An_entry_is_not_written_through_a_link_in_the_destination()
+    {
+        var zip = Path.Combine(root, "link.zip");
+        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(archive.CreateEntry("dir/evil.txt").Open())) writer.Write("x");
+        var outside = Write("outside/target.txt", "keep");
+        Directory.CreateDirectory(Path.Combine(root, "dst", "dir"));
+        File.CreateSymbolicLink(Path.Combine(root, "dst", "dir", "evil.txt"), outside);
+        Assert.Throws<IOException>(() => archives.Extract(zip, new(Path.Combine(root, "dst"), ConflictPolicy.Overwrite, 1 << 20, 100), null, null, null, default));
+        Assert.Equal("keep", File.ReadAllText(outside));
+    }
+
+    [Fact]
     public void A_nested_archive_is_staged_and_opened()
     {
         var inner = Bundle("inner.zip");

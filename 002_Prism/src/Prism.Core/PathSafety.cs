@@ -28,7 +28,7 @@ public static class PathSafety
 
     /// <summary>
     /// An archive entry's path ("a/b/c.txt") under the destination, one checked name at a time, so
-    /// no entry lands outside it, not even through a linked folder already there.
+    /// no entry lands outside it, not even through a link already inside the destination.
     /// </summary>
     internal static string Inside(string destination, string relative)
     {
@@ -37,8 +37,8 @@ public static class PathSafety
         {
             foreach (var part in relative.Split('/', StringSplitOptions.RemoveEmptyEntries))
             {
-                RejectReparsePoints(path);
                 path = ChildName(path, part);
+                RejectReparsePoints(path);
             }
         }
         catch (ArgumentException)
