@@ -246,7 +246,7 @@ public partial class MainWindow : Window
         // Motherboards always get the secondary colour; other devices get the primary under
         // symmetric memory, otherwise the secondary only when their colour slot is 1.
         foreach(var target in targets.Where(t=>t.Device!=null))
-        Draft.Colors[target.Key]=target.Device.Type==RgbDeviceType.Motherboard?Draft.Secondary:prefs.SymmetricMemory?Draft.Primary:prefs.ColorSlots.GetValueOrDefault(target.Device.Identity)==1?Draft.Secondary:Draft.Primary;
+        Draft.Colors[target.Key]=target.Device.Type==DeviceType.Motherboard?Draft.Secondary:prefs.SymmetricMemory?Draft.Primary:prefs.ColorSlots.GetValueOrDefault(target.Device.Identity)==1?Draft.Secondary:Draft.Primary;
     }
     private void SuggestPalette(string intent="balanced")
     {
