@@ -69,7 +69,8 @@ public sealed class ArchiveTests : IDisposable
     [InlineData("out.7z", CreateFormat.SevenZip, ArchiveFormat.SevenZip)]
     public void Each_format_is_created_and_read_back(string name, CreateFormat format, ArchiveFormat read)
     {
-        Write("src/notes/empty.txt", "");
+        // A time ZIP can't hold (before 1980) doesn't stop the archive from being written.
+        File.SetLastWriteTimeUtc(Write("src/notes/empty.txt", ""), DateTime.UnixEpoch);
         var path = Bundle(name, format);
         var listing = archives.List(path, null, default);
         Assert.Equal(read, listing.Format);

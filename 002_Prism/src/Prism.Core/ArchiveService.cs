@@ -182,7 +182,9 @@ public sealed partial class ArchiveService
                         foreach (var item in items)
                         {
                             var entry = zip.CreateEntry(item.Name, item.Directory ? CompressionLevel.NoCompression : CompressionLevel.Optimal);
-                            entry.LastWriteTime = item.Directory ? Directory.GetLastWriteTime(item.Source) : File.GetLastWriteTime(item.Source);
+                            // ZIP keeps times from 1980 to 2107 only; others keep the time of writing.
+                            var time = item.Directory ? Directory.GetLastWriteTime(item.Source) : File.GetLastWriteTime(item.Source);
+                            if (time.Year is >= 1980 and <= 2107) entry.LastWriteTime = time;
                             if (item.Directory) continue;
                             using var source = OpenSource(item);
                             using var target = entry.Open();
