@@ -202,8 +202,10 @@ public sealed class ArchiveTests : IDisposable
         Assert.True(archives.List(zip).Entries.Single().Encrypted);
         var options = new ExtractionOptions(Path.Combine(root, "dst"), ConflictPolicy.KeepBoth, 1 << 20, 100);
         Assert.Contains("password", Assert.Throws<ArchivePasswordException>(() => archives.Extract(zip, options, null, null, null, default)).Message);
-        Assert.Contains("wrong", Assert.Throws<ArchivePasswordException>(() => archives.Extract(zip, options, null, "nope", null, default)).Message);
-        Assert.False(File.Exists(Path.Combine(root, "dst", "secret.txt")));
+        // A file that would be replaced survives a refused password.
+        Write("dst/secret.txt", "mine");
+        Assert.Contains("wrong", Assert.Throws<ArchivePasswordException>(() => archives.Extract(zip, options with { Policy = ConflictPolicy.Overwrite }, null, "nope", null, default)).Message);
+        Assert.Equal("mine", File.ReadAllText(Path.Combine(root, "dst", "secret.txt")));
         Assert.Equal("top secret", Encoding.ASCII.GetString(archives.Preview(zip, "secret.txt", "right", default, 100)));
     }
 

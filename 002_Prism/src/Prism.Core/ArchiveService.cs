@@ -123,9 +123,9 @@ public sealed partial class ArchiveService
                 if (options.Policy == ConflictPolicy.KeepBoth) target = FileOperations.FreeName(target, false);
             }
             progress?.Report(new("Extracting " + relative, total > 0 ? Math.Min(100, written * 100d / total) : 0, total));
+            using var source = OpenEntry(entry, open, password);
             try
             {
-                using var source = OpenEntry(entry, open, password);
                 using var output = new FileStream(target, FileMode.Create, FileAccess.Write);
                 written = Copy(source, output, written, options.MaxBytes, cancellation);
             }
