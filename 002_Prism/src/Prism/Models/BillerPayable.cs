@@ -1706,7 +1706,7 @@ namespace Prism.Models
 					OnPropertyChanged(nameof(PaidVia));
 					break;
 				// Must match the name the Bill raises exactly; it forwards to PaidWith.
-				case "PaidWidth":
+				case nameof(Bill.PaidWith):
 					OnPropertyChanged(nameof(PaidWith));
 					break;
 				case nameof(Bill.PastDue):
@@ -1829,23 +1829,11 @@ namespace Prism.Models
 		{
 			switch (e.PropertyName)
 			{
-				case "LessThanDuePaymentAmountDisabled":
+				// The amount rules are read from SupportedAmounts, which a merge replaces whole.
+				case nameof(FusePaymentOptions.SupportedAmounts):
 					OnPropertyChanged(nameof(LessThanDuePaymentAmountDisabled));
-					break;
-				case "MinimumPaymentAmount":
 					OnPropertyChanged(nameof(MinimumPaymentAmount));
-					break;
-				case "MoreThanDuePaymentAmountDisabled":
 					OnPropertyChanged(nameof(MoreThanDuePaymentAmountDisabled));
-					break;
-				case "OutOfBoundPaymentDisabled":
-					OnPropertyChanged("OutOfBoundPaymentDisabled");
-					break;
-				case "PaperlessEnabled":
-					OnPropertyChanged(nameof(PaperlessEnabled));
-					break;
-				case "PaperlessRequired":
-					OnPropertyChanged(nameof(PaperlessRequired));
 					break;
 			}
 		}
@@ -1916,10 +1904,19 @@ namespace Prism.Models
 			switch (e.PropertyName)
 			{
 				case nameof(BillPaymentOptions.FilteredExternalAccounts):
-					OnPropertyChanged("FilteredExternalAccounts");
+					OnPropertyChanged(nameof(AvailableAccountsFilteredExternal));
 					break;
 				case nameof(BillPaymentOptions.FilteredUnsupportedAccounts):
-					OnPropertyChanged("FilteredUnsupportedAccounts");
+					OnPropertyChanged(nameof(AvailableAccountsFilteredUnsupported));
+					break;
+				case nameof(BillPaymentOptions.OutOfBandPaymentsDisabled):
+					OnPropertyChanged(nameof(OutOfBandPaymentDisabled));
+					break;
+				case nameof(BillPaymentOptions.PaperlessEnabled):
+					OnPropertyChanged(nameof(PaperlessEnabled));
+					break;
+				case nameof(BillPaymentOptions.PaperlessRequired):
+					OnPropertyChanged(nameof(PaperlessRequired));
 					break;
 			}
 		}

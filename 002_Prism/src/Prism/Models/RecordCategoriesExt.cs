@@ -31,7 +31,8 @@ namespace Prism.Models
 			// Then check extended categories.
 			if(categories == 0) {
 				// Extended categories are read only when no primary flag is set. PrepaidPhone maps
-				// to Phone.
+				// to Phone, and Subscription to Media (media subscriptions), which has a bill
+				// category and labels.
 				switch(categories2) {
 					case RecordCategories2.Gift:
 						return BillerCategory.Gift;
@@ -44,7 +45,7 @@ namespace Prism.Models
 					case RecordCategories2.Collections:
 						return BillerCategory.Collections;
 					case RecordCategories2.Subscription:
-						return BillerCategory.Subscription;
+						return BillerCategory.Media;
 				}
 			}
 			// If multiple loan types,
