@@ -27,7 +27,9 @@ internal sealed class VerificationChallenge
     /// scene, and an expiry within the next six minutes.
     /// </summary>
     internal bool Valid => Guid.TryParseExact(Id, "N", out _) && Nonce.Length == 48 && Nonce.All(c => c is >= '0' and <= '9' or >= 'a' and <= 'f') && Scene is "login" or "register" or "content" && ExpiresUtc > DateTime.UtcNow && ExpiresUtc <= DateTime.UtcNow.AddMinutes(6);
-    internal Uri Page(bool dark) => new($"https://tool.example/api/account/verification/{Id}?nonce={Nonce}&theme={(dark ? "dark" : "light")}");
+    /// <summary>The service origin the challenge came from; ProductClient sets it, the server's JSON cannot.</summary>
+    internal Uri Origin { get; set; } = new("https://tool.example/");
+    internal Uri Page(bool dark) => new(Origin, $"api/account/verification/{Id}?nonce={Nonce}&theme={(dark ? "dark" : "light")}");
     internal string? ProofFrom(string source, string raw, bool dark)
     {
         // The proof must come from exactly this challenge's page and theme, and payloads over 8192
@@ -134,6 +136,7 @@ internal sealed class ProductClient : IDisposable
             if (!document.RootElement.TryGetProperty("verification", out var item))
                 throw new ServiceFailure("安全验证无法启动，请稍后重试。");
             var challenge = item.Deserialize<VerificationChallenge>(Json) ?? throw new ServiceFailure("安全验证无法启动，请稍后重试。");
+            challenge.Origin = http.BaseAddress!;
             // A challenge that fails validation, or a missing verifier callback, stops the request
             // without prompting the user.
             if (!challenge.Valid || VerifyChallenge is null) throw new ServiceFailure("请使用支持安全验证的新版 PRISM 完成此操作。");
