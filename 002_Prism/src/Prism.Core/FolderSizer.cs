@@ -54,6 +54,13 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
                 cancellation.ThrowIfCancellationRequested();
                 MetadataRead?.Invoke();
                 if (ExcludePath?.Invoke(info.FullName) == true) continue;
+                if (!info.Exists)
+                {
+                    // Listed but its metadata can't be read (a name the system can't open, or gone).
+                    node.Partial = true;
+                    Skip(node, info.FullName, "The item could not be read.");
+                    continue;
+                }
                 if (info is DirectoryInfo)
                 {
                     // Junctions and links to folders are not followed, so nothing counts twice.
@@ -76,9 +83,7 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
         catch (Exception error) when (error is IOException or UnauthorizedAccessException or System.Security.SecurityException)
         {
             node.Partial = true;
-            node.Skipped = error.Message;
-            Interlocked.CompareExchange(ref skipped, error.Message, null);
-            SkippedItem?.Invoke(path, error.Message);
+            Skip(node, path, error.Message);
         }
         DirectoryCompleted?.Invoke(path);
         var children = new FolderNode[subfolders.Count];
@@ -112,6 +117,13 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
         FolderCompleted?.Invoke(node);
         Report();
         return node;
+    }
+
+    private void Skip(FolderNode node, string path, string reason)
+    {
+        node.Skipped ??= reason;
+        Interlocked.CompareExchange(ref skipped, reason, null);
+        SkippedItem?.Invoke(path, reason);
     }
 
     private void Report()

@@ -189,12 +189,11 @@ public sealed class SearchCatalog : IDisposable
             ("$extension", entry.IsDirectory ? "" : Path.GetExtension(entry.Name).ToLowerInvariant()), ("$directory", entry.IsDirectory ? 1 : 0),
             ("$size", entry.Size), ("$updated", entry.Updated.ToUniversalTime().Ticks), ("$generation", generation));
 
-    /// <summary>Limits a query to root and what lies under it: items on disk, and entries of archives there.</summary>
+    /// <summary>Limits a query to what lies under root: items on disk, and entries of archives there.</summary>
     private static void Within(string root, List<string> where, List<(string, object)> values)
     {
         if (root.Length == 0) return;
-        where.Add("((archive = '' AND (path = $root OR substr(path, 1, length($prefix)) = $prefix COLLATE NOCASE)) OR substr(archive, 1, length($prefix)) = $prefix COLLATE NOCASE)");
-        values.Add(("$root", Path.TrimEndingDirectorySeparator(root)));
+        where.Add("substr(CASE archive WHEN '' THEN path ELSE archive END, 1, length($prefix)) = $prefix COLLATE NOCASE");
         values.Add(("$prefix", Prefix(root)));
     }
 
