@@ -1,7 +1,7 @@
 namespace Prism.Core;
 
 /// <summary>The batch-rename dialog's fields: find/replace, prefix, suffix and numbering.</summary>
-public sealed record BatchRenameOptions(string Find, string Replace, string Prefix, string Suffix, bool Numbering, int Start = 1);
+public sealed record BatchRenameOptions(string Find, string Replace, string Prefix, string Suffix, bool Numbering);
 
 /// <summary>One planned rename: <see cref="Source"/> becomes <see cref="Name"/> in the same folder.</summary>
 public sealed record RenameChange(string Source, string Name)
@@ -24,7 +24,7 @@ public static class BatchRename
 
     /// <summary>The dialog's form: (Original, Updated) per name, in order; Updated is null when the name stays.</summary>
     public static (string Original, string? Updated)[] Plan(IEnumerable<string> names, BatchRenameOptions options) =>
-        Plan(names.ToArray(), options.Find, options.Replace, options.Prefix, options.Suffix, options.Numbering, options.Start)
+        Plan(names.ToArray(), options.Find, options.Replace, options.Prefix, options.Suffix, options.Numbering, 1)
             .Select(change => (Path.GetFileName(change.Source), change.Changed ? change.Name : null)).ToArray();
 
     public static RenameChange[] Plan(string[] sources, string find, string replace, string prefix, string suffix, bool numbering, int start)
