@@ -57,7 +57,6 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
                 if (!info.Exists)
                 {
                     // Listed but its metadata can't be read (a name the system can't open, or gone).
-                    node.Partial = true;
                     Skip(node, info.FullName, "The item could not be read.");
                     continue;
                 }
@@ -82,7 +81,6 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException or System.Security.SecurityException)
         {
-            node.Partial = true;
             Skip(node, path, error.Message);
         }
         DirectoryCompleted?.Invoke(path);
@@ -121,6 +119,7 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
 
     private void Skip(FolderNode node, string path, string reason)
     {
+        node.Partial = true;
         node.Skipped ??= reason;
         Interlocked.CompareExchange(ref skipped, reason, null);
         SkippedItem?.Invoke(path, reason);
