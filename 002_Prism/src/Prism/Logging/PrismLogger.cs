@@ -13,8 +13,8 @@ namespace Prism.Logging
     public class PrismLogger : IDisposable
     {
         /// <summary>
-        /// The check in Log runs before the enqueue and trims only when the count is over this
-        /// value, so the queue settles at 201 entries.
+        /// The check in Log runs before the enqueue and trims once the count reaches this value,
+        /// so the queue keeps the last 200 entries.
         /// </summary>
         private const int MaxEntryCount = 200;
 
@@ -87,7 +87,7 @@ namespace Prism.Logging
         {
             // Only one entry is dropped per call, so concurrent callers can briefly push the count
             // a little past the cap.
-            if (this.entries.Count > MaxEntryCount)
+            if (this.entries.Count >= MaxEntryCount)
             {
                 this.entries.TryDequeue(out var entry);
             }
