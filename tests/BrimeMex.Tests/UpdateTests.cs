@@ -66,3 +66,17 @@ public sealed class UpdateTests
         Assert.Throws<IOException>(() => OnlineUpdate.Install(file, manifest, Path.Combine(folder, "install"), "1.0.0"));
     }
 }
+
+public sealed class ShippedDataTests
+{
+    [Fact]
+    public void The_shipped_trust_and_compatibility_files_load()
+    {
+        var trust = OnlineUpdate.Trust();
+        using var rsa = RSA.Create();
+        rsa.ImportFromPem(trust.PublicKeyPem);
+        Assert.True(rsa.KeySize >= 3072);
+        Assert.NotEmpty(trust.AllowedHosts);
+        Assert.Contains(CompatibilityCatalog.Load().Families, f => f.Category == "内存");
+    }
+}
