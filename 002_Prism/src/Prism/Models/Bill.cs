@@ -1036,7 +1036,8 @@ namespace Prism.Models
 
 		private Bill[] paidBills;
 		/// <summary>
-		/// Earlier statements of this account that are paid, newest first as the service sends them; compared by reference like RelatedDocumentIds.
+		/// Earlier statements of this account that are paid; compared by reference like
+		/// RelatedDocumentIds.
 		/// </summary>
 		public Bill[] PaidBills
 		{
