@@ -40,6 +40,7 @@ public sealed class FolderSizeTests : IDisposable
         var result = new FolderSizer(default, null).Measure(root);
         Assert.Equal((1244L, 3 * 4096L, 3L, 3L, 6L, false), (result.Bytes, result.Allocated, result.Files, result.Folders, result.Items, result.IsPartial));
         Assert.Contains("3 files · 3 folders", result.Summary);
+        Assert.Throws<DirectoryNotFoundException>(() => new FolderSizer(default, null).Measure(Path.Combine(root, "missing")));
     }
 
     [DllImport("libc")]

@@ -28,8 +28,10 @@ public sealed class FolderSizer(CancellationToken cancellation, IProgress<Folder
 
     private static readonly EnumerationOptions Options = new() { IgnoreInaccessible = false, AttributesToSkip = 0, RecurseSubdirectories = false };
 
+    /// <summary>The totals of a folder tree; DirectoryNotFoundException when the folder isn't there.</summary>
     public FolderSizeResult Measure(string path)
     {
+        if (!Directory.Exists(path)) throw new DirectoryNotFoundException($"Location is unavailable: {path}");
         var root = Walk(Path.TrimEndingDirectorySeparator(Path.GetFullPath(path)), Parallel);
         var result = root.Result();
         result.Tree = tree;
