@@ -193,7 +193,7 @@ public partial class MainWindow : Window
             {
                 StackPanel scenes = group("场景与联动");
                 action(scenes, "场景与迁移", "分享配色、导入场景与备份本机配置", () => open(ShowDataSettings));
-                action(scenes, "自动规则", "按时间、锁屏或唤醒状态切换灯效", () => open(ShowRules));
+                action(scenes, "自动规则", "按时间、锁屏或唤醒状态切换灯效", () => open(ShowRuleEditor));
                 action(scenes, "监控提醒", "设置 CPU / GPU 温度提醒", () => open(ShowAlertSettings));
                 StackPanel devices = group("设备支持");
                 action(devices, "硬件兼容", "查看设备支持范围与能力说明", () => open(ShowCompatibility));

@@ -34,8 +34,12 @@ public sealed class SyncAnimator
     /// </summary>
     public void SetEconomy(bool value) => Volatile.Write(ref interval, value ? 167 : 100);
 
+    /// <summary>
+    /// The lambda reads its colours from a copy taken here, never from the caller's object, so an
+    /// edit (even an invalid one) after construction cannot reach the running loop.
+    /// </summary>
     public SyncAnimator(SyncSettings settings, Func<uint, CancellationToken, Task> write, Func<Task> finish, bool economy = false)
-        : this(settings, (seconds, token) => write(settings.ColorAt(seconds), token), finish, economy, true)
+        : this(settings = settings.Copy(), (seconds, token) => write(settings.ColorAt(seconds), token), finish, economy, true)
     {
     }
 
