@@ -33,8 +33,11 @@ public sealed class RgbClientTests : IAsyncLifetime
     {
         var (board, memory) = await Read();
         await client.ApplyAsync(memory[0], new Dictionary<int, uint> { [0] = 0x123456 });
+        await client.BroadcastBoardAsync(board, false, 0xFF0000);
         await client.ResizeAsync(board, board.Zones[1], 10);
         var (boardAfter, memoryAfter) = await Read();
+        Assert.Equal("Static", boardAfter.Modes[(int)boardAfter.ActiveMode].Name);
+        Assert.Equal(0xFF0000u, server.Devices[0].Modes[(int)boardAfter.ActiveMode].Colors.Single());
         Assert.All(memoryAfter[0].Colors, c => Assert.Equal(0x123456u, c));
         Assert.Equal("Direct", memoryAfter[0].Modes[(int)memoryAfter[0].ActiveMode].Name);
         Assert.Equal([0, 10, 0], boardAfter.Zones.Select(z => z.Count));
