@@ -62,7 +62,7 @@ public sealed class FileItem : INotifyPropertyChanged
         double value = bytes;
         var unit = -1;
         while (value >= 1024 && unit < units.Length - 1) { value /= 1024; unit++; }
-        return $"{value:0.#} {units[unit]}";
+        return $"{value:0.##} {units[unit]}";
     }
 
     private static string NameOf(Location location, string path)
