@@ -74,3 +74,20 @@ public sealed class FanTests
         await worker.WaitAsync(TimeSpan.FromSeconds(10));
     }
 }
+
+public sealed class MonitorConnectionTests
+{
+    [Fact]
+    public async Task Connection_starts_the_worker_reads_snapshots_and_has_a_fan_command_confirmed()
+    {
+        if (!Program.IsAdmin) return; // the worker runs only elevated
+        string launcher = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "BrimeMex.Tests.exe" : "BrimeMex.Tests");
+        var start = new System.Diagnostics.ProcessStartInfo(launcher, "--connection") { RedirectStandardOutput = true, UseShellExecute = false };
+        start.Environment["PRISM_DATA_DIR"] = Path.Combine(Path.GetTempPath(), "brimemex-monitor-" + Guid.NewGuid().ToString("N"));
+        using var process = System.Diagnostics.Process.Start(start)!;
+        string output = await process.StandardOutput.ReadToEndAsync().WaitAsync(TimeSpan.FromSeconds(60));
+        await process.WaitForExitAsync();
+        Assert.Equal(0, process.ExitCode);
+        Assert.Equal("{\"CanSetFans\":true,\"Accepted\":true,\"Duty\":60,\"Rpm\":900,\"Mode\":\"manual\"}", output.Trim());
+    }
+}
