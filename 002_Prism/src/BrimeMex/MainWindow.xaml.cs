@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -46,10 +45,11 @@ public partial class MainWindow : Window
         // DialogResult is set before any await so the dialog closes at once; in preview mode
         // nothing is sent and only the status line changes.
         var apply=Button("应用此设备",async()=>{var mode=modes[select.SelectedIndex];window.DialogResult=true;if(preview){SetStatus(device.Name+" · "+mode.Name+" · 演示模式未发送",false);return;}
-            // The mode goes out through ApplyNativeAsync with the whole speed value (no byte
-            // cast); afterwards the device list is read again so the card shows the active mode,
-            // then preferences are saved.
-            await RunBusy(async()=>{if(client==null)throw new IOException("请先连接设备。");await client.ApplyNativeAsync(device,new NativeModeChoice{Mode=mode.Name,Speed=mode.SpeedMax>0?(uint?)speed.Value:null});await RefreshDevices();SetStatus(device.Name+" · "+mode.Name+" · 尚未认证为断电保持",false);SaveSoon();});
+            // The choice goes through NativeModeApply (sync stopped, exclusivity checked,
+            // ApplyNativeAsync with the whole speed value, the native session kept for restore);
+            // afterwards the device list is read again so the card shows the active mode, then
+            // preferences are saved.
+            await RunBusy(async()=>{await new NativeModeApply{scope=new NativeModeScope{owner=this,device=device},choice=new NativeModeChoice{Mode=mode.Name,Speed=mode.SpeedMax>0?(uint?)speed.Value:null}}.Run();await RefreshDevices();SetStatus(device.Name+" · "+mode.Name+" · 尚未认证为断电保持",false);SaveSoon();});
         },false);
         // The apply button is disabled while another operation is busy, so two device writes
         // cannot overlap from this dialog.
