@@ -43,7 +43,7 @@ internal sealed class Backend
             int port = FreePort();
             job = new OwnedProcessJob();
             var start = new ProcessStartInfo(ServerPath) { UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = Path.GetDirectoryName(ServerPath)! };
-            foreach (string argument in new[] { "--server", "--server-host", "127.0.0.1", "--server-port", port.ToString(System.Globalization.CultureInfo.InvariantCulture) }) start.ArgumentList.Add(argument);
+            foreach (string argument in new[] { "--server", "--server-port", port.ToString(System.Globalization.CultureInfo.InvariantCulture) }) start.ArgumentList.Add(argument);
             server = job.Start(start);
             Log("控制模块已启动，端口 " + port);
             // The server opens its port only after it has scanned the devices, which can take a while.
