@@ -4,6 +4,8 @@ using BrimeMex;
 
 namespace BrimeMex.Tests;
 
+// The worker admits one instance per machine (a named mutex), so its tests do not run side by side.
+[Collection("monitor worker")]
 public sealed class FanTests
 {
     private static FanRequest Fan(string mode, string id = "/lpc/nct6798d/0/control/0") =>
@@ -75,6 +77,7 @@ public sealed class FanTests
     }
 }
 
+[Collection("monitor worker")]
 public sealed class MonitorConnectionTests
 {
     [Fact]

@@ -97,3 +97,14 @@ public sealed class LightingLogicTests
         Assert.False(new AutomationRule { Trigger = "time", Time = "25:00" }.Valid);
     }
 }
+
+public sealed class CalibrationTests
+{
+    [Theory]
+    [InlineData(1, 1, 1, 1, 255, 0x336699u, 0x336699u)]
+    [InlineData(1, 0.5, 2, 1, 255, 0x336699u, 0x33CC4Cu)]
+    [InlineData(1, 1, 1, 1, 0x40, 0xFF8010u, 0x404010u)]
+    [InlineData(2, 1, 1, 1, 255, 0x0000FFu, 0x0000FFu)]
+    public void Calibration_scales_each_wire_channel_and_caps_it(double gamma, double red, double green, double blue, int limit, uint color, uint expected) =>
+        Assert.Equal(expected, new DeviceCalibration { Gamma = gamma, Red = red, Green = green, Blue = blue, Limit = limit }.Apply(color));
+}
