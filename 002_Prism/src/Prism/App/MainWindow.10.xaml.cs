@@ -15,18 +15,6 @@ using System.Windows.Threading;
 
 namespace Prism.App;
 public partial class MainWindow : Window, INotifyPropertyChanged {
-    private sealed partial class EntryMatch {
-        internal bool IsChild(FileItem x) => x.Path == child;
-        internal bool IsDeep(FileItem x) => x.Path == deep;
-        internal bool IsChildEntry(FileItem x) => x.Path == child;
-        internal bool IsChildRow(FileItem x) => x.Path == child;
-        internal async Task SettleLayout() {
-            // Waits for the dispatcher queue to drain at idle priority before forcing layout.
-            await host.Dispatcher.InvokeAsync(() => { }, DispatcherPriority.ApplicationIdle);
-            await Task.Delay(30);
-            host.UpdateLayout();
-        }
-    }
     private sealed class ElementCapture {
         public string output = "";
         internal async Task SavePng(FrameworkElement element, string name) {

@@ -80,22 +80,21 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			Check(allItems.Count == 7, "Local folder listing");
 			Check(!Items.IsEmpty, "File list populated");
 			FileList.SelectedItem = allItems.First(x => x.Name == "Project bundle.zip");
-			await Shot("01-files-dark.png");
+			await SaveScreenshotAsync(this, output, "01-files-dark.png");
 
 			await OpenSelected();
 			Check(InArchive && allItems.Any(x => x.Name == "Project notes"), "Open ZIP as a folder");
-			await Shot("02-archive-dark.png");
+			await SaveScreenshotAsync(this, output, "02-archive-dark.png");
 			FileList.SelectedItem = allItems.First(x => x.Name == "README.md");
 			await PreviewSelected();
 			Check(PreviewText.Contains("modern file"), "Archive text preview");
-			await Shot("03-preview-dark.png");
+			await SaveScreenshotAsync(this, output, "03-preview-dark.png");
 
 			Search = "settings";
 			Check(Items.Cast<FileItem>().Count() == 1, "Filter archive entries");
 			Search = "";
 			var extracted = Path.Combine(output, "extracted");
-			var result = await Task.Run(() => archives.Extract(archives.List(zip), ArchiveService.Sources(allItems),
-				extracted, archives.List(zip), null, default));
+			var result = await Task.Run(() => ExtractCheckArchive(zip, extracted));
 			Check(result.Written == 3 && File.Exists(Path.Combine(extracted, "Project notes", "release.md")),
 				"Extract archive with directory structure");
 			var dialogArchive = Path.Combine(output, "Dialog-created.zip");
@@ -104,7 +103,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			if (File.Exists(dialogArchive)) File.Delete(dialogArchive);
 			await OpenPath(fixture);
 			FileList.SelectedItem = allItems.First(x => x.Name == "README.md");
-			await Dialog(() => SelectionCompress(this, new RoutedEventArgs()),
+			await RunDialogOperationAsync(() => CompressClick(this, new RoutedEventArgs()),
 				window =>
 				{
 					((TextBox)window.FindName("Name")!).Text = "Dialog-created";
@@ -117,7 +116,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			// A fresh folder name per run stops earlier extractions from satisfying the file check
 			// below.
 			var dialogOutput = Path.Combine(output, "dialog-extracted-" + Guid.NewGuid().ToString("N"));
-			await Dialog(() => ExtractHere(this, new RoutedEventArgs()),
+			await RunDialogOperationAsync(() => ExtractClick(this, new RoutedEventArgs()),
 				window =>
 				{
 					var folder = window.FindName("Folder") as TextBox;
@@ -151,7 +150,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			// should reach.
 			var parentLocation = active.History[active.HistoryIndex - 1];
 			BackClick(this, new RoutedEventArgs());
-			await WaitForIdle();
+			await WaitForUiIdleAsync();
 			Check(active.Location == parentLocation && CanForward, "History back and forward state");
 			await OpenPath(fixture);
 			var previous = active.Location;
@@ -167,7 +166,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				new IntPtr(1), IntPtr.Zero) != IntPtr.Zero, "Window and taskbar icon assigned");
 			ThemeChoice.SelectedIndex = 1;
 			Check(!ThemeManager.IsDark, "Light theme setting applies");
-			await Shot("04-files-light.png");
+			await SaveScreenshotAsync(this, output, "04-files-light.png");
 			SettingsClick(this, new RoutedEventArgs());
 			Check(SettingsPanel.Visibility == Visibility.Visible, "Integrated settings");
 			for (var i = 0; i < SettingsTabs.Items.Count; i++)
@@ -181,18 +180,18 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 					$"Settings tab fits and opens: {item.Header}");
 			}
 			SettingsTabs.SelectedIndex = 0;
-			await Shot("05-settings-light.png");
+			await SaveScreenshotAsync(this, output, "05-settings-light.png");
 
 			SettingsPanel.Visibility = Visibility.Collapsed;
 			ThemeChoice.SelectedIndex = 2;
 			Check(ThemeManager.IsDark, "Dark theme setting applies");
 			DetailsColumn.Width = new GridLength(0);
 			Width = 1080; Height = 650;
-			await Shot("06-small-dark.png");
+			await SaveScreenshotAsync(this, output, "06-small-dark.png");
 			Check(FileList.ActualHeight > 100, "Usable minimum window size");
-			await RunEnhancedUiChecks(output, Check, Shot);
-			await RunScanUiChecks(output, Check, Shot);
-			await RunExpansionUiChecks(output, Check, Shot);
+			await RunEnhancedUiChecks(output, Check, name => SaveScreenshotAsync(this, output, name));
+			await RunScanUiChecks(output, Check, name => SaveScreenshotAsync(this, output, name));
+			await RunExpansionUiChecks(output, Check, name => SaveScreenshotAsync(this, output, name));
 			await RunIntegrationChecks(output, Check);
 			// Binding errors are collected over the whole run, so this check must stay last among
 			// the checks.
@@ -267,7 +266,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 		if (settingUp || SortChoice.SelectedIndex < 0) return;
 		// The order must match the entries in SortChoice; SortSize is the sort key used for the
 		// size column.
-		sortColumn = new[] { "Name", "Modified", "Kind", "SortSize" }[SortChoice.SelectedIndex];
+		SortColumn = sortColumn = new[] { "Name", "Modified", "Kind", "SortSize" }[SortChoice.SelectedIndex];
 		ApplyFilter();
 	}
 
@@ -472,8 +471,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 		await Run("Opening folder…", async token =>
 		{
 			var warnings = new List<string>();
-			var items = await Task.Run(() => archives.List(location, t => ProgressReporter().Report(t))
+			// One reporter for the whole listing, so its throttle lets reports through.
+			var progress = ProgressReporter();
+			var items = await Task.Run(() => archives.List(location, progress.Report)
 				.Entries.Select(e => new FileItem(location, e)).ToArray(), token);
+			// The tab keeps the whole archive's listing (for its summary, passwords and sizes);
+			// it is read once per archive.
+			string? password = active.Password;
+			var archive = !location.InArchive ? null : active.Archive is { } open && open.Path == location.ArchivePath ? open
+				: await Task.Run(() => archives.List(location.ArchivePath!, password, token), token);
 			// The listing is built on a worker thread, but history, items, sort and filter are
 			// published together on the dispatcher so bindings never see a half-updated folder.
 			Dispatcher.Invoke(() =>
@@ -481,7 +487,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				// Restoring a session or stepping through history passes history false, so the
 				// entry list is not pushed again.
 				if (history) active.Navigate(location);
+				else active.SetLocation(location, false);
+				active.Archive = archive;
 				allItems = items;
+				Items = System.Windows.Data.CollectionViewSource.GetDefaultView(allItems);
+				ApplyFolderSizes();
+				BuildBreadcrumbs();
+				Address = active.Location.Address;
 				// With OriginalOrder set, an empty sort column keeps archive or disk order; the
 				// chosen column stays in sortColumn for later folders.
 				SortColumn = preferences.OriginalOrder ? "" : sortColumn;

@@ -172,7 +172,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         foreach(var style in styles)
         {
             ViewChoice.SelectedItem=style;
-            await WaitForLayoutAsync();
+            await SettleLayoutAsync();
             check(FileList.SelectedItem is FileItem selected && selected.Path==png,$"{style} view preserves selection");
             if(style!="Details")await capture($"10-view-{style.ToLowerInvariant()}.png");
         }
@@ -195,17 +195,17 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
         preferences.AutoPreview=false;ResetDetailsWork();FileList.SelectedItems.Clear();
         allItems=Enumerable.Range(0,10000).Select(index=>new FileItem($"file-{index:D5}.txt",$"fixture-{index}",false,index,null,false,false)).ToArray();
-        Items=CollectionViewSource.GetDefaultView(allItems);Search="";ApplyFilter();RefreshBindings();await WaitForLayoutAsync();
+        Items=CollectionViewSource.GetDefaultView(allItems);Search="";ApplyFilter();RefreshBindings();await SettleLayoutAsync();
         foreach(var style in new[]{"Icons","Tiles"})
         {
             ViewChoice.SelectedItem=style;
-            await WaitForLayoutAsync();
+            await SettleLayoutAsync();
             var panel=FindVisual<VirtualizingWrapPanel>(FileList);
             check(panel is not null && panel.Children.Count<150,$"{style} view virtualizes 10,000 items");
             foreach(var offset in new[]{0d,1600d,3200d,1600d,0d,8000d,3200d,0d})
             {
                 panel.SetVerticalOffset(offset);
-                await WaitForLayoutAsync();
+                await SettleLayoutAsync();
                 var columns=Math.Max(1,(int)(panel.ViewportWidth/panel.ItemWidth));
                 var firstVisible=(int)(panel.VerticalOffset/panel.ItemHeight)*columns;
                 var lastVisible=Math.Min(
@@ -226,12 +226,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             FileList.SelectedItem=allItems[^1];
             FileList.ScrollIntoView(allItems[^1]);
-            await WaitForLayoutAsync();
+            await SettleLayoutAsync();
             check(FileList.ItemContainerGenerator.ContainerFromItem(allItems[^1])!=null,
                 $"{style} view scrolls to final item");
-            Search="file-00042";await WaitForLayoutAsync();
+            Search="file-00042";await SettleLayoutAsync();
             check(Items.Cast<FileItem>().Count()==1,$"{style} view supports filtering after scrolling");
-            Search="";await WaitForLayoutAsync();
+            Search="";await SettleLayoutAsync();
         }
         preferences.AutoPreview=true;
         ViewChoice.SelectedItem="Details";ThemeChoice.SelectedIndex=2;await OpenPath(fixture);

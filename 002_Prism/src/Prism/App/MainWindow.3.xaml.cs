@@ -37,8 +37,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         check(RichPreview.Visibility == Visibility.Visible, "Markdown preview renders a formatted document");
         await capture("22-rich-preview-dark.png");
         var image1 = allItems.First(x => x.Name == "image.png");
-        var first = await Task.Run(() => previewCache.Load(image1));
-        var second = await Task.Run(() => previewCache.Load(image1));
+        var first = await Task.Run(() => previewCache.Load(image1, null, null, 0, default));
+        var second = await Task.Run(() => previewCache.Load(image1, null, null, 0, default));
         // The cache bound is 16 MiB (16,777,216 bytes). Loading the same image twice must return
         // the same object.
         check(ReferenceEquals(first, second) && previewCache.RetainedBytes <= 16 * 1024 * 1024,
@@ -357,6 +357,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         if (await QueueFileWork($"Rename {plan.Length} items", async (token, progress) =>
         {
             var completed = new List<(string Source, string Target)>();
+            var temporaries = new List<(string Source, string Target)>();
             try
             {
                 // Grouping by parent folder, ignoring case, keeps every temporary name and target
@@ -380,6 +381,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         token.ThrowIfCancellationRequested();
                         if (Directory.Exists(item.Source)) Directory.Move(item.Source, temporary);
                         else File.Move(item.Source, temporary);
+                        temporaries.Add((item.Source, temporary));
                         // The array slot is updated in place so the second pass moves from the
                         // temporary path and not from the old name, which no longer exists.
                         int index = Array.IndexOf(items, item);
@@ -406,15 +408,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             catch (Exception exception)
             {
                 // Rollback runs in two steps: items that reached their new name go back first,
-                // then every planned name is tried against its source. The notice reports how many
+                // then every temporary and planned name is tried against its source. The notice reports how many
                 // were restored or cleaned, and the original exception stays as the inner
                 // exception.
                 var rollback = new List<string>();
                 var restoreCompleted = RestoreSources(completed);
                 if (restoreCompleted.Length > 0) rollback.Add("restored " + restoreCompleted.Length);
-                var restorePending = RestoreSources(changes.Select((_, i) =>
-                    (Source: changes[i].Updated is { } name ? Path.Combine(Path.GetDirectoryName(sources[i])!, name) : sources[i],
-                     Target: sources[i])));
+                var restorePending = RestoreSources(temporaries.Concat(changes.Select((_, i) =>
+                    (Source: sources[i],
+                     Target: changes[i].Updated is { } name ? Path.Combine(Path.GetDirectoryName(sources[i])!, name) : sources[i]))));
                 if (restorePending.Length > 0) rollback.Add("cleaned " + restorePending.Length);
                 string detail = rollback.Count > 0 ? " Rollback: " + string.Join(", ", rollback) + "." : "";
                 throw new IOException(FriendlyError(exception) + detail, exception);

@@ -34,7 +34,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         FileList.SelectedItems.Clear();
         MeasureSizeClick(this, new());
         await folderSizeTask!;
-        await Settle();
+        await SettleLayoutAsync();
 
         // The measured folder appears in the exact explorer row while it remains in one tab.
         var row = allItems.Single(x => x.Path == child);
@@ -43,7 +43,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         check(row.SortSize == 4096 + 200 && row.SizeText != "—", "Calculated size appears on the folder row");
         check(CalculateSizeButton.Visibility == Visibility.Collapsed, "Completed calculation button is hidden");
         FileList.SelectedItem = row;
-        await Settle();
+        await SettleLayoutAsync();
         check(HasFolderSize && !ShowMeasureSize, "Child folder inherits calculated size");
         await OpenSelected();
         var deepRow = allItems.Single(x => x.Path == deep);
@@ -64,20 +64,20 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         check(row.SortSize == 8192 + 200 && folderIndex.MetadataReads - reads < 10,
             "Live file edit updates the row without rescanning unchanged files");
         FileList.SelectedItem = row;
-        await Settle();
+        await SettleLayoutAsync();
         check(FolderSizeText.Contains(FileItem.FormatSize(8192 + 200)) && !ShowMeasureSize,
             "Live details total stays synchronized with the row");
         foreach (var view in new[] { "Details", "List", "Tiles", "Icons" })
         {
             ViewChoice.SelectedItem = view;
-            await Settle();
+            await SettleLayoutAsync();
             check(allItems.Single(x => x.Path == child).SizeText == FileItem.FormatSize(8192 + 200),
                 view + " view keeps calculated folder sizes");
         }
         await capture("12-folder-sizes-icons-dark.png");
         ViewChoice.SelectedItem = "Details";
         SortChoice.SelectedIndex = 3;
-        await Settle();
+        await SettleLayoutAsync();
         // Sort index 3 is expected to put the smallest calculated total first; the empty folder
         // totals zero.
         check(Items.Cast<FileItem>().First().Name == "Empty folder", "Size sorting uses calculated folder totals");
@@ -94,7 +94,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             Source = CrumbPanel
         };
         CrumbPanel.RaiseEvent(address);
-        await Settle();
+        await SettleLayoutAsync();
         check(AddressBox.Visibility == Visibility.Visible && AddressBox.SelectedText == active.Location.Address,
             "Clicking address whitespace edits and selects the full address");
         await capture("13-address-edit-dark.png");
@@ -126,7 +126,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         await OpenPath(archive);
         MeasureSizeClick(this, new());
         await folderSizeTask!;
-        await Settle();
+        await SettleLayoutAsync();
         check(allItems.Single().SortSize == 8192 + 200 && !ShowMeasureSize,
             "Archive folders show cached unpacked size in explorer");
         FileList.SelectedItem = allItems.Single();
@@ -137,13 +137,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
         await OpenPath(root);
         ThemeChoice.SelectedIndex = 2;
-        await Settle();
+        await SettleLayoutAsync();
         check(((SolidColorBrush)FindResource("PanelBrush")).Color.ToString() == "#FF1D2838" &&
               ((SolidColorBrush)FindResource("BorderBrush")).Color.ToString() == "#FF344458",
               "Dark surfaces use Pulse colours");
         await capture("14-pulse-style-dark.png");
         ThemeChoice.SelectedIndex = 1;
-        await Settle();
+        await SettleLayoutAsync();
         check(((SolidColorBrush)FindResource("BackgroundBrush")).Color.ToString() == "#FFF1F5FA" &&
               ((SolidColorBrush)FindResource("AccentBrush")).Color.ToString() == "#FF067B63",
               "Light surfaces use Pulse colours");
@@ -173,10 +173,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             check(dialog.FormatChoice.Items.Count == ArchiveFormats.Choices.Length
                   && dialog.EstimateText.Text.StartsWith("Estimated archive:"),
                 "Compression dialog estimates size with all supported methods available");
-            await Capture(dialog, "28-compression-estimate-dark.png");
+            await SaveScreenshotAsync(dialog, output, "28-compression-estimate-dark.png");
             preferences.Theme = "Light";
             ThemeManager.Apply();
-            await Capture(dialog, "28-compression-estimate-light.png");
+            await SaveScreenshotAsync(dialog, output, "28-compression-estimate-light.png");
             preferences.Theme = "Dark";
             ThemeManager.Apply();
             dialog.FormatChoice.SelectedIndex = Array.FindIndex(ArchiveFormats.Choices,
@@ -256,7 +256,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         SettingsPanel.Visibility = Visibility.Visible;
         SettingsTabs.SelectedIndex = 2;
         ((FrameworkElement)ExplorerIntegrationHeading.Parent).BringIntoView();
-        await Capture(this, "29-explorer-settings-dark.png");
+        await SaveScreenshotAsync(this, output, "29-explorer-settings-dark.png");
         SettingsPanel.Visibility = Visibility.Collapsed;
     }
 

@@ -94,7 +94,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var selected = Selection;
         // If any one item is not on a fixed drive, the whole batch is refused and nothing is
         // recycled.
-        if (selected.Any(item => new DriveInfo(Path.GetPathRoot(item.Path)!).DriveType != DriveType.Fixed))
+        if (selected.Any(item => item.Path.StartsWith(@"\\", StringComparison.Ordinal) || new DriveInfo(Path.GetPathRoot(item.Path)!).DriveType != DriveType.Fixed))
         { ShowNotice("Recycle Bin actions are available on local fixed drives. Use Windows Explorer for this location.", false); return; }
         var dialog = new DialogWindow(this, "Move to Recycle Bin?", "Recycle");
         dialog.Note(selected.Length == 1 ? selected[0].Name : $"{selected.Length} selected items");
@@ -161,7 +161,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     {
         scanMode = preferences.ScanMode;
         // Checkpoint failures are swallowed so a failed index save never aborts the running scan.
-        folderIndex.Checkpoint = () => { try { SaveIndex(); } catch (Exception) { } };
+        folderIndex.Checkpoint = () => { try { SaveIndex(false); } catch (Exception) { } };
         string stateFolder = Path.GetDirectoryName(IndexPath)!;
         // The app's own state files in its state folder are left out of scans. Their size changes
         // as they are saved. The prefix match also covers sibling files whose names extend these,
@@ -227,8 +227,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 {
                     // The view switches to the growing list on the first item, so results appear
                     // before enumeration finishes.
-                    if (first) { Items = stream; BusyVisual.Visibility = Visibility.Collapsed; }
-                    Changed(nameof(BrowseCount)); BrowseProgressText.Text = $"Loading… {stream.Count:N0} items found";
+                    if (first) { Items = System.Windows.Data.CollectionViewSource.GetDefaultView(stream); BusyVisual.Visibility = Visibility.Collapsed; }
+                    Changed(nameof(Items)); BrowseProgressText.Text = $"Loading… {stream.Count:N0} items found";
                     first = false;
                 }, System.Windows.Threading.DispatcherPriority.Background);
             }, false, token), token);

@@ -159,7 +159,7 @@ namespace Prism.App
             tray.Menu.HorizontalOffset = 700;
             tray.Menu.VerticalOffset = 350;
             tray.Menu.IsOpen = true;
-            await RenderSurface(tray.Menu, "21-tray-dark.png");
+            await new ElementCapture { output = output }.SavePng(tray.Menu, "21-tray-dark.png");
             check(tray.Menu.ActualWidth > 150, "The themed tray menu opens with scan controls");
             tray.Menu.IsOpen = false;
             var instanceName = "Prism-ui-check-" + Guid.NewGuid().ToString("N");
@@ -324,7 +324,7 @@ namespace Prism.App
                             // false so the gate is not released twice.
                             await sizeGate.WaitAsync(cancellation.Token);
                             entered = true;
-                            var progress = new Progress<FolderSizeResult>(result => job.Progress = result);
+                            var progress = CreateFolderSizeProgress(job, cancellation);
                             var archive = job.Archive;
                             var result = await Task.Factory.StartNew(() =>
                             {
@@ -335,16 +335,17 @@ namespace Prism.App
                                     // reused; an empty cached set counts as not yet measured.
                                     var sizes = archiveSizes.TryGetValue(archive, out var cached) ? cached : new(StringComparer.OrdinalIgnoreCase);
                                     if (sizes.Count == 0) { foreach (var entry in new FolderSizer(cancellation.Token, progress).MeasureArchive(archive)) sizes[entry.Path] = entry; archiveSizes.AddOrUpdate(archive, sizes); }
-                                    // The archive total is the sum over all measured entries, with
-                                    // the entry count as the last field.
-                                    var archiveResult = new FolderSizeResult(ArchivePath.Empty, new(archive.Format, archive.Path, archive.Root, [.. sizes.Values], true), true, null, sizes.Sum(x => x.Value.Result.Bytes), sizes.Sum(x => x.Value.Result.Allocated), sizes.Sum(x => x.Value.Result.Items), sizes.Sum(x => x.Value.Result.Folders), sizes.Sum(x => x.Value.Result.Files), sizes.Count);
+                                    // The archive total is the root folder's total (it already holds every
+                                    // nested folder), with the folder count as the last field.
+                                    var total = sizes[""].Result;
+                                    var archiveResult = new FolderSizeResult(ArchivePath.Empty, new(archive.Format, archive.Path, archive.Root, [.. sizes.Values], true), true, null, total.Bytes, total.Allocated, total.Items, total.Folders, total.Files, sizes.Count);
                                     // Tuple is (folder snapshot, archive sizes); exactly one side
                                     // is non-null, which the code after the await relies on.
                                     return ((FolderSizeSnapshot)null, new System.Collections.Generic.Dictionary<string, FolderSizeSnapshot> { [""] = new(DateTime.UtcNow, null, archiveResult) });
                                 }
                                 // Folder results are recorded in folderIndex so later navigation
                                 // can show the total without rescanning.
-                                var scanResult = folderIndex.Record(job.Path, new FolderSizer(cancellation.Token, progress).Measure(job.Path));
+                                var scanResult = MeasureFolderSizes(job, null, progress, cancellation.Token).Folder!;
                                 return (scanResult, (System.Collections.Generic.Dictionary<string, FolderSizeSnapshot>)null);
                             }, cancellation.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                             // A scan that finished after cancellation was requested is still

@@ -37,7 +37,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             // Folders sort before files regardless of the chosen column, because true sorts above
             // false when descending.
             Items.SortDescriptions.Add(new SortDescription(nameof(FileItem.IsDirectory), ListSortDirection.Descending));
-            Items.SortDescriptions.Add(new SortDescription(sortColumn, sortDirection));
+            if (SortColumn.Length > 0) Items.SortDescriptions.Add(new SortDescription(SortColumn, sortDirection));
         }
         // Counted after DeferRefresh is disposed so the filter and sort have been applied to the
         // view.
@@ -298,7 +298,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         if ((sender as FrameworkElement)?.Tag is not string column) return;
         // Clicking the current column toggles its direction; a new column always starts ascending.
         sortDirection = sortColumn == column && sortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-        sortColumn = column;
+        SortColumn = sortColumn = column;
         ApplyFilter();
     }
     void EditAddressClick(object sender, RoutedEventArgs e)
@@ -429,7 +429,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             {
                 await Task.WhenAll(ScanJobs.Where(x => x.IsPending).Select<FolderScanJob, Task>(x => x.Completion.Task)
                     .Concat(FileJobs.Where(x => x.IsPending).Select<FileJob, Task>(x => x.Completion.Task))
-                    .Append(folderUpdateTask));
+                    .Append(folderUpdateTask ?? Task.CompletedTask));
                 await Task.Run(() => { SaveIndex(true); catalog?.Dispose(); });
             }
             catch (Exception) { }

@@ -54,6 +54,7 @@ public partial class MainWindow : INotifyPropertyChanged
         {
             var roots = SearchRootBox.Text.Trim().Length > 0 ? new[] { ScanLocations.Normalize(SearchRootBox.Text) } : ScanSetup.SelectedRoots();
             if (roots.Length == 0) { CatalogStatus.Text = "Enter a folder or choose scan locations in Settings."; return; }
+            catalogError = "";
             CatalogStatus.Text = "Indexing in the background. Search will include committed batches as scanning progresses.";
             await Task.WhenAll(roots.Select(path => QueueScan(path, null, true)));
             CatalogStatus.Text = catalogError.Length == 0 ? "Index update finished. Partial scans are listed in Folder scans." : "Index update: " + catalogError;
@@ -119,7 +120,7 @@ public partial class MainWindow : INotifyPropertyChanged
         if (!await NavigateTarget(entry.IsDirectory ? entry.Path : Path.GetDirectoryName(entry.Path) ?? entry.Path)) return;
         if (!entry.IsDirectory)
         {
-            var item = active.Items.OfType<FileItem>().FirstOrDefault(item => item.Path == entry.Path);
+            var item = allItems.FirstOrDefault(item => item.Path == entry.Path);
             if (item is not null) SelectPathSingle(item);
         }
     }
@@ -230,7 +231,7 @@ public partial class MainWindow : INotifyPropertyChanged
         }
         // Results are re-filtered only when a size actually changed and the list is sorted by
         // size, to avoid needless re-sorting.
-        if (changedSort && sortColumn == "SortSize") ApplyFilter();
+        if (changedSort && SortColumn == "SortSize") ApplyFilter();
     }
 
     private void UpdateSizeDetails()

@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using System.Windows;
+using System.Windows.Input;
 
 namespace Prism.App;
 
@@ -11,6 +13,26 @@ public partial class ScanSetupWindow : Window
         Icon = owner.Icon;
         DataContext = model;
         Height = Math.Min(690, SystemParameters.WorkArea.Height - 48);
+        OKButton.Command = new StartCommand(() => StartClick(OKButton, new RoutedEventArgs()));
+    }
+
+    /// <summary>Folders chosen in this dialog; they join the model's folders when the scan starts.</summary>
+    public ObservableCollection<string> ScanFolders { get; } = [];
+
+    /// <summary>Chooses a folder to scan (starting at the clicked row's Tag); false when cancelled.</summary>
+    public bool AddFolderClick(object sender, RoutedEventArgs e)
+    {
+        var dialog = new Microsoft.Win32.OpenFolderDialog { Title = "Choose a folder to scan", InitialDirectory = (sender as FrameworkElement)?.Tag as string ?? "" };
+        if (dialog.ShowDialog(this) != true) return false;
+        ScanFolders.Add(dialog.FolderName);
+        return true;
+    }
+
+    private sealed class StartCommand(Action start) : ICommand
+    {
+        public event EventHandler? CanExecuteChanged { add { } remove { } }
+        public bool CanExecute(object? parameter) => true;
+        public void Execute(object? parameter) => start();
     }
 
     private void SkipClick(object sender, RoutedEventArgs e) => DialogResult = false;
@@ -18,6 +40,8 @@ public partial class ScanSetupWindow : Window
     private void StartClick(object sender, RoutedEventArgs e)
     {
         var model = (ScanSetupModel)DataContext;
+        foreach (var folder in ScanFolders) model.AddFolder(folder);
+        ScanFolders.Clear();
         try
         {
             // SelectedRoots can throw ArgumentException when combining; the message is shown and
