@@ -474,7 +474,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			// One reporter for the whole listing, so its throttle lets reports through.
 			var progress = ProgressReporter();
 			var items = await Task.Run(() => archives.List(location, progress.Report)
-				.Entries.Select(e => new FileItem(location, e)).ToArray(), token);
+				.Entries.Where(e => preferences.ShowHidden || location.InArchive || location.Path is "Home" or "This PC" || !IsHidden(e.Path))
+				.Select(e => new FileItem(location, e)).ToArray(), token);
 			// The tab keeps the whole archive's listing (for its summary, passwords and sizes);
 			// it is read once per archive.
 			string? password = active.Password;

@@ -148,6 +148,12 @@ public partial class MainWindow
         return restored.ToArray();
     }
 
+    private static bool IsHidden(string path)
+    {
+        try { return (File.GetAttributes(path) & FileAttributes.Hidden) != 0; }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException) { return false; }
+    }
+
     /// <summary>Screenshots of the self-test show English input whatever the machine's keyboard.</summary>
     private static void ApplyInputLanguageForSmokeTest(Window window) =>
         InputLanguageManager.SetInputLanguage(window, CultureInfo.GetCultureInfo("en-US"));

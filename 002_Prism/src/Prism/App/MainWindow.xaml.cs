@@ -143,7 +143,8 @@ public partial class MainWindow : Window, System.ComponentModel.INotifyPropertyC
         previewTask = LoadPreview(true);
     }
     private async Task PreviewSelected() {
-        if (!CanPreview) return;
+        // An explicit preview asks for the password of an encrypted archive, as other archive work does.
+        if (!CanPreview || !RequestArchivePassword()) return;
         DetailsColumn.Width = new GridLength(320);
         previewTask = LoadPreview(false);
         await previewTask;
