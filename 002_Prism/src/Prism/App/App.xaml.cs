@@ -28,7 +28,10 @@ public partial class App : Application
             var folder = e.Args[1];
             var smoke = e.Args[0] == "--smoke-test";
             var settings = smoke ? Path.GetFullPath(folder) : Path.Combine(Path.GetTempPath(), "Prism-startup-" + Guid.NewGuid().ToString("N"));
-            var test = Open(AppPreferences.Load(Path.Combine(settings, "preferences.json")));
+            var preferences = AppPreferences.Load(Path.Combine(settings, "preferences.json"));
+            // The start-up check measures a plain start, without the first-run scan prompt.
+            if (!smoke) preferences.ScanSetupCompleted = true;
+            var test = Open(preferences);
             _ = smoke ? test.RunSmokeTest(folder) : test.RunStartupCheck(folder);
             return;
         }
@@ -57,7 +60,10 @@ public partial class App : Application
             if (forwarded.Paths.Length == 0) window.ActivateFromLaunch(null);
             else window.EnqueueLaunch(forwarded);
         }));
-        if (request.Action == "open" && request.Paths.Length <= 1) _ = window.OpenInitial(request.Paths.FirstOrDefault()!);
+        // A folder opens at once; files (an archive by its content, or a file to preview) and the
+        // shell commands go through the window's launch queue.
+        if (request.Paths.Length == 0 || request.Action == "open" && request.Paths is [var only] && Directory.Exists(only))
+            _ = window.OpenInitial(request.Paths.FirstOrDefault()!);
         else
         {
             _ = window.OpenInitial(null!);

@@ -296,12 +296,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var dialog = new DialogWindow(this, "Extract archive", "Extract");
         dialog.Note(Path.GetFileName(archivePath));
         var destination = dialog.Input("Destination folder",
-            Path.Combine(Path.GetDirectoryName(archivePath)!, ArchiveStem(archivePath)));
+            Path.Combine(Path.GetDirectoryName(archivePath)!, ArchiveStem(archivePath)), "Folder");
         dialog.BrowseButton("Choose folder…", () =>
         {
             var folder = new OpenFolderDialog { Title = "Extract into", Multiselect = false };
             if (folder.ShowDialog(dialog) == true) destination.Text = folder.FolderName;
-        });
+        }, "Browse");
         var scope = dialog.Choice("Files",
             selectedPaths.Length == 0
                 ? new[] { "Everything in the archive" }
