@@ -492,12 +492,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				active.Archive = archive;
 				allItems = items;
 				Items = System.Windows.Data.CollectionViewSource.GetDefaultView(allItems);
-				ApplyFolderSizes();
 				BuildBreadcrumbs();
 				Address = active.Location.Address;
 				// With OriginalOrder set, an empty sort column keeps archive or disk order; the
 				// chosen column stays in sortColumn for later folders.
 				SortColumn = preferences.OriginalOrder ? "" : sortColumn;
+				ApplyFolderSizes();
 				ApplyFilter();
 				ForbiddenSizeRoots = warnings;
 			});
