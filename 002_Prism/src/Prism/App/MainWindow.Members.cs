@@ -148,6 +148,9 @@ public partial class MainWindow
         return restored.ToArray();
     }
 
+    /// <summary>A breadcrumb's button, by mouse or keyboard, opens the crumb's location.</summary>
+    private void CrumbClick(object sender, RoutedEventArgs e) => NavigateTabCrumb(sender, null!);
+
     private static bool IsHidden(string path)
     {
         try { return (File.GetAttributes(path) & FileAttributes.Hidden) != 0; }
