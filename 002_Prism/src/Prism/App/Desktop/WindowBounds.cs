@@ -27,10 +27,12 @@ public static class WindowBounds
             }
         }
         catch (Exception error) when (error is IOException or JsonException or UnauthorizedAccessException) { }
-        // Only a real close saves: hiding to the tray cancels Closing and never reaches Closed.
-        window.Closed += (_, _) =>
+        // Only a real close saves: hiding to the tray cancels Closing. (After Closed the window
+        // no longer knows its bounds.)
+        window.Closing += (_, e) =>
         {
             var bounds = window.RestoreBounds;
+            if (e.Cancel) return;
             if (bounds.IsEmpty || !OnScreen(bounds)) return;
             try
             {
