@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 
@@ -19,12 +20,20 @@ public partial class ScanSetupWindow : Window
     /// <summary>Folders chosen in this dialog; they join the model's folders when the scan starts.</summary>
     public ObservableCollection<string> ScanFolders { get; } = [];
 
-    /// <summary>Chooses a folder to scan (starting at the clicked row's Tag); false when cancelled.</summary>
+    /// <summary>
+    /// Adds a folder to scan: the clicked element's Tag when it names one, else the one chosen in
+    /// the folder dialog. False when nothing was added (a folder that is gone, a cancelled dialog).
+    /// </summary>
     public bool AddFolderClick(object sender, RoutedEventArgs e)
     {
-        var dialog = new Microsoft.Win32.OpenFolderDialog { Title = "Choose a folder to scan", InitialDirectory = (sender as FrameworkElement)?.Tag as string ?? "" };
-        if (dialog.ShowDialog(this) != true) return false;
-        ScanFolders.Add(dialog.FolderName);
+        var folder = (sender as FrameworkElement)?.Tag as string;
+        if (folder is null)
+        {
+            var dialog = new Microsoft.Win32.OpenFolderDialog { Title = "Choose a folder to scan" };
+            folder = dialog.ShowDialog(this) == true ? dialog.FolderName : null;
+        }
+        if (folder is null || !Directory.Exists(folder)) return false;
+        ScanFolders.Add(folder);
         return true;
     }
 
