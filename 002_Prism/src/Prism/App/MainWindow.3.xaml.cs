@@ -408,9 +408,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             catch (Exception exception)
             {
                 // Rollback runs in two steps: items that reached their new name go back first,
-                // then every temporary and planned name is tried against its source. The notice reports how many
-                // were restored or cleaned, and the original exception stays as the inner
-                // exception.
+                // then every temporary and planned name is tried against its source. The notice
+                // reports how many were restored or cleaned, and the original exception stays as
+                // the inner exception.
                 var rollback = new List<string>();
                 var restoreCompleted = RestoreSources(completed);
                 if (restoreCompleted.Length > 0) rollback.Add("restored " + restoreCompleted.Length);
