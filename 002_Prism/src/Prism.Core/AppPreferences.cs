@@ -38,6 +38,8 @@ public sealed class AppPreferences
     public bool KeepRunningInTray { get; set; }
     public bool IndexDuringScans { get; set; } = true;
     public string ScanMode { get; set; } = "Balanced";
+    /// <summary>The release feed the update check asks (JSON with "version" and "url"); none by default.</summary>
+    public string UpdateFeed { get; set; } = "";
 
     public static AppPreferences Load(string? path = null)
     {

@@ -58,7 +58,7 @@ public static class UpdateFlyout
         _ = Check();
         async Task Check()
         {
-            try { status.Text = await AppUpdates.CheckAsync(""/*TODO UpdateFeed*/, cancellation.Token); }
+            try { status.Text = await AppUpdates.CheckAsync(window.Preferences.UpdateFeed, cancellation.Token); }
             catch (OperationCanceledException) { }
             catch (Exception error) when (error is HttpRequestException or JsonException or FormatException or ArgumentException or KeyNotFoundException or InvalidOperationException)
             { status.Text = "The update check failed: " + error.Message; }
