@@ -78,6 +78,16 @@ internal sealed class Backend
 
     internal void AssertExclusive() => ownership.AssertExclusive();
 
+    /// <summary>A backed-up configuration of the ASUS service that can be given back.</summary>
+    internal bool CanRestore => ownership.CanRestore;
+
+    /// <summary>Ends the server first, so the service is given back a board nothing else holds.</summary>
+    internal async Task RestoreAsync()
+    {
+        await StopAsync();
+        await ownership.RestoreAsync();
+    }
+
     /// <summary>Closes the client, ends the server and gives back an unconfirmed takeover.</summary>
     internal async Task StopAsync()
     {
