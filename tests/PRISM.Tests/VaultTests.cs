@@ -40,6 +40,21 @@ public class VaultTests
     }
 
     [Fact]
+    public void ChangePassword_WhileLocked_KeepsStoredKey()
+    {
+        Vault.InitializeVault("first");
+        var id = Guid.NewGuid();
+        Vault.StoreFile([4, 5, 6], id, "privateKey");
+        Vault.Lock();
+
+        Vault.ChangePassword("first", "second");
+        Vault.Lock();
+
+        Assert.True(Vault.TryUnlock("second"));
+        Assert.Equal([4, 5, 6], Vault.GetFile(id, "privateKey"));
+    }
+
+    [Fact]
     public void Backup_ExportThenImportReplaceAndMerge_KeepsKeys()
     {
         var dir = TestSetup.NewDir();

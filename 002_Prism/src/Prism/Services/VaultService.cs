@@ -118,6 +118,7 @@ public sealed class VaultService
                 foreach (var k in _entryKeys.Values) CryptographicOperations.ZeroMemory(k);
                 _entryKeys.Clear();
             }
+            ResetAutoLockTimer();
         }
         catch
         {
@@ -200,8 +201,9 @@ public sealed class VaultService
 
     public void ChangePassword(string oldPassword, string newPassword)
     {
-        // ChangePassword does not require the vault to be unlocked first, but the `_masterKey!`
-        // step further down assumes it is.
+        // A locked vault holds no entry keys to re-seal, so it is unlocked with the old password
+        // first; a wrong one fails the verifier check below.
+        if (!IsUnlocked) TryUnlock(oldPassword);
         var saltPath = Path.Combine(_vaultDir, "app.salt");
         var salt     = File.ReadAllBytes(saltPath);
         var oldKey   = DeriveKey(oldPassword, salt);
@@ -251,9 +253,6 @@ public sealed class VaultService
 
                 lock (_lock)
                 {
-                    // If the vault was locked during the change, _masterKey is null here. The new
-                    // key is still installed, which unlocks the vault without a verified
-                    // TryUnlock.
                     CryptographicOperations.ZeroMemory(_masterKey!);
                     _masterKey = newKey;
                 }
