@@ -26,6 +26,8 @@ public partial class App : Application
         // Runs before the window is built so controls resolve the overridden accent resources on
         // first load instead of the WinUI defaults.
         ApplyAccentTheme();
+        if (int.TryParse(PRISM.Services.AppSettings.Get("vaultLockTimeout") ?? "15", out int lockMinutes))
+            PRISM.Services.VaultService.Instance.SetAutoLockTimeout(lockMinutes);
         MainWindow = new MainWindow();
         MainWindow.Activate();
     }
