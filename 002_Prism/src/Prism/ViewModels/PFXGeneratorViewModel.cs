@@ -103,7 +103,7 @@ public sealed partial class PFXGeneratorViewModel : ObservableObject
                     var arcDomain = string.IsNullOrWhiteSpace(csrCn)
                         ? Path.GetFileNameWithoutExtension(ChainFilePath ?? "pfx")
                         : csrCn;
-                    ArchiveService.Archive(saveDir, arcDomain, new[] { outFile });
+                    ArchiveService.Archive(saveDir, arcDomain, new[] { outFile }, App.ViewModel.ArchiveDirectory);
                 }
                 InventoryStore.AddFromFile(outFile);
             }
