@@ -107,4 +107,11 @@ public sealed class CalibrationTests
     [InlineData(2, 1, 1, 1, 255, 0x0000FFu, 0x0000FFu)]
     public void Calibration_scales_each_wire_channel_and_caps_it(double gamma, double red, double green, double blue, int limit, uint color, uint expected) =>
         Assert.Equal(expected, new DeviceCalibration { Gamma = gamma, Red = red, Green = green, Blue = blue, Limit = limit }.Apply(color));
+
+    [Fact]
+    public void Calibration_places_the_effect_from_the_start_offset_and_reverses_it()
+    {
+        Assert.Equal([3, 0, 1, 2], Enumerable.Range(0, 4).Select(i => new DeviceCalibration { Offset = 1 }.Position(i, 4)));
+        Assert.Equal([1, 0, 3, 2], Enumerable.Range(0, 4).Select(i => new DeviceCalibration { Offset = 1, Reverse = true }.Position(i, 4)));
+    }
 }

@@ -109,6 +109,13 @@ public sealed class DeviceCalibration
         }
         return Channel(0, Red) | Channel(8, Green) << 8 | Channel(16, Blue) << 16;
     }
+
+    /// <summary>The place along the effect of the LED at index of count: the effect starts at LED Offset and runs backwards when Reverse.</summary>
+    public int Position(int index, int count)
+    {
+        int step = Reverse ? Offset - index : index - Offset;
+        return (step % count + count) % count;
+    }
 }
 
 /// <summary>
