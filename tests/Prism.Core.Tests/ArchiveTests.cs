@@ -210,6 +210,19 @@ public sealed class ArchiveTests : IDisposable
     }
 
     [Fact]
+    public void A_password_protected_7z_lists_its_names_and_asks_for_the_password()
+    {
+        // locked.7z: "7z a -psecret" of secret.txt ("top secret"), names not encrypted. 7z keeps no
+        // password check, so "wrong" is one whose decoding fails (some others decode to garbage).
+        var seven = Path.Combine(AppContext.BaseDirectory, "locked.7z");
+        Assert.True(archives.List(new Location(root, seven), null).Entries.Single(x => x.Path == "secret.txt").Encrypted);
+        var options = new ExtractionOptions(Path.Combine(root, "dst"), ConflictPolicy.KeepBoth, 1 << 20, 100);
+        archives.Extract(seven, options, null, "secret", null, default);
+        Assert.Equal("top secret", File.ReadAllText(Path.Combine(root, "dst", "secret.txt")));
+        Assert.Equal("The password is wrong.", Assert.Throws<ArchivePasswordException>(() => archives.Extract(seven, options, null, "wrong", null, default)).Message);
+    }
+
+    [Fact]
     public void Tab_history_steps_back_and_forward_and_forgets_a_left_archive()
     {
         var tab = new ExplorerTab();

@@ -34,7 +34,7 @@ public sealed partial class ArchiveService
     /// <summary>Every entry of an archive, folders ending in '/'.</summary>
     public ArchiveListing List(string path, string? password = null, CancellationToken cancellation = default)
     {
-        using var reading = new Reading(path, password);
+        using var reading = new Reading(path, password, true);
         var entries = new List<ArchiveEntry>();
         foreach (var (entry, _) in reading.Entries)
         {
@@ -96,7 +96,11 @@ public sealed partial class ArchiveService
     /// limits stop the extraction; a file cut off by an error or cancellation is removed.
     /// </summary>
     public ExtractionResult Extract(string archive, ExtractionOptions options, IReadOnlyCollection<string>? entries, string? password,
-        IProgress<WorkProgress>? progress, CancellationToken cancellation, string prefix = "")
+        IProgress<WorkProgress>? progress, CancellationToken cancellation, string prefix = "") =>
+        Decrypting(password, () => ExtractEntries(archive, options, entries, password, progress, cancellation, prefix));
+
+    private ExtractionResult ExtractEntries(string archive, ExtractionOptions options, IReadOnlyCollection<string>? entries, string? password,
+        IProgress<WorkProgress>? progress, CancellationToken cancellation, string prefix)
     {
         var destination = System.IO.Path.GetFullPath(options.Destination);
         bool Chosen(string key) => entries is null || entries.Any(x => key == x || key.StartsWith(x.TrimEnd('/') + "/", StringComparison.Ordinal));
@@ -222,7 +226,10 @@ public sealed partial class ArchiveService
     }
 
     /// <summary>The first bytes of one entry, at most max.</summary>
-    public byte[] Preview(string archive, string entry, string? password, CancellationToken cancellation, int max)
+    public byte[] Preview(string archive, string entry, string? password, CancellationToken cancellation, int max) =>
+        Decrypting(password, () => PreviewEntry(archive, entry, password, cancellation, max));
+
+    private byte[] PreviewEntry(string archive, string entry, string? password, CancellationToken cancellation, int max)
     {
         using var reading = new Reading(archive, password);
         foreach (var (item, open) in reading.Entries)
@@ -258,6 +265,14 @@ public sealed partial class ArchiveService
         catch (CryptographicException) { throw new ArchivePasswordException("The password is wrong."); }
     }
 
+    /// <summary>A wrong 7z password shows as the decoder's data error, not as a CryptographicException.</summary>
+    private static T Decrypting<T>(string? password, Func<T> read)
+    {
+        try { return read(); }
+        catch (SharpCompressException error) when (!string.IsNullOrEmpty(password) && error.GetType().Name == "DataErrorException")
+        { throw new ArchivePasswordException("The password is wrong."); }
+    }
+
     /// <summary>Copies with cancellation, stopping once the running total passes the limit.</summary>
     private static long Copy(Stream source, Stream target, long written, long limit, CancellationToken cancellation)
     {
@@ -285,7 +300,7 @@ public sealed partial class ArchiveService
     {
         private readonly List<IDisposable> owned = [];
 
-        public Reading(string path, string? password)
+        public Reading(string path, string? password, bool names = false)
         {
             var options = new ReaderOptions { Password = password };
             try
@@ -309,7 +324,9 @@ public sealed partial class ArchiveService
                     if (reader.ArchiveType == ArchiveType.Tar) Format = ArchiveFormat.TarGz;
                     Entries = Forward(reader);
                 }
-                else if (archive.IsSolid || archive.Type == ArchiveType.SevenZip)
+                // 7z names come from the archive's header, which marks encrypted entries without
+                // decrypting them; its contents are read front to back.
+                else if (archive.Type == ArchiveType.SevenZip ? !names : archive.IsSolid)
                 {
                     var reader = archive.ExtractAllEntries();
                     owned.Add(reader);
