@@ -82,6 +82,15 @@ public sealed class LightingLogicTests
         Assert.Throws<ArgumentException>(() => new SyncAnimator(new SyncSettings { PeriodSeconds = 0 }, (_, _) => Task.CompletedTask, () => Task.CompletedTask));
     }
 
+    private sealed record Captured(double Level, uint Color) : ISyncCapture;
+
+    [Fact]
+    public void Audio_level_scales_the_primary_and_the_screen_effect_sends_the_captured_colour()
+    {
+        Assert.Equal(0x004080u, new SyncSettings { Effect = "audio", Brightness = 100, Primary = "#FF8000", Capture = new Captured(.5, 0) }.Copy().ColorAt(0));
+        Assert.Equal(0x302010u, new SyncSettings { Effect = "screen", Brightness = 50, Capture = new Captured(0, 0x204060) }.Copy().ColorAt(0));
+    }
+
     [Fact]
     public void Preferences_round_trip_with_unset_window_bounds_and_a_newer_schema_is_not_supported()
     {

@@ -2,6 +2,13 @@ using System;
 
 namespace BrimeMex;
 
+/// <summary>What the audio and screen effects follow: the sound's level from 0 to 1 and the screen's average colour as 0xRRGGBB.</summary>
+public interface ISyncCapture
+{
+    double Level { get; }
+    uint Color { get; }
+}
+
 public sealed partial class SyncSettings
 {
     public string Effect { get; set; } = "breath";
@@ -9,6 +16,9 @@ public sealed partial class SyncSettings
     public int Brightness { get; set; } = 30;
     public string Primary { get; set; } = "#86DFFF";
     public string Secondary { get; set; } = "#C29CFF";
+    /// <summary>The running capture of an audio or screen effect; not saved, and carried by Copy into the animator's copies.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public ISyncCapture? Capture { get; set; }
 
     public SyncSettings Copy() => new()
     {
@@ -16,7 +26,8 @@ public sealed partial class SyncSettings
         PeriodSeconds = PeriodSeconds,
         Brightness = Brightness,
         Primary = Primary,
-        Secondary = Secondary
+        Secondary = Secondary,
+        Capture = Capture
     };
 
     public string Name => Effect switch
@@ -57,7 +68,13 @@ public sealed partial class SyncSettings
             green = green * (1 - breath) + ((warm >> 8) & 255) * breath;
             blue = blue * (1 - breath) + (warm & 255) * breath;
         }
-        else if (Effect is "audio" or "screen") { }
+        // Without a capture the audio effect keeps its full brightness and the screen effect the primary colour.
+        else if (Effect == "audio") scale *= Math.Clamp(Capture?.Level ?? 1, 0, 1);
+        else if (Effect == "screen")
+        {
+            uint seen = Capture?.Color ?? cold;
+            red = (seen >> 16) & 255; green = (seen >> 8) & 255; blue = seen & 255;
+        }
         else if (Effect == "chase") scale *= Math.Pow(Math.Max(0, 1 - phase / .22), 2);
         else
         {
