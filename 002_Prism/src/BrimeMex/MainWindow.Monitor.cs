@@ -25,7 +25,6 @@ public partial class MainWindow
         private readonly Dictionary<string, FanRow> fanRows = [];
         private readonly Dictionary<string, bool> alerted = [];
         private DateTimeOffset lastAlert = DateTimeOffset.MinValue, nextRestart = DateTimeOffset.MinValue;
-        internal readonly SampleHistory CpuHistory = new();
 
         internal FrameworkElement Monitor { get; }
         internal FrameworkElement Cooling { get; }
@@ -113,8 +112,6 @@ public partial class MainWindow
         {
             if (!preview)
             {
-                foreach (var sample in connection.DrainSamples())
-                    CpuHistory.Add(sample.Time, MonitorReadings.Find(sample, "Cpu", "Temperature", "CPU Package")?.Value);
                 Latest = connection.Latest;
                 // A worker that went away is started again, at most every 30 seconds.
                 if (started && !suspended && !connection.Running && DateTimeOffset.Now >= nextRestart) { nextRestart = DateTimeOffset.Now.AddSeconds(30); _ = StartAsync(); }
