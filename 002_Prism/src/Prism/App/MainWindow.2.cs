@@ -108,7 +108,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				{
 					((TextBox)window.FindName("Name")!).Text = "Dialog-created";
 					((ComboBox)window.FindName("Format")!).SelectedIndex = 0;
-					((CheckBox)window.FindName("Store")!).IsChecked = true;
+					if (window.FindName("Store") is CheckBox store) store.IsChecked = true;
+					((TextBox)window.FindName("Destination")!).Text = output;
 				});
 			Check(File.Exists(dialogArchive) && archives.List(dialogArchive, null, default).Entries.Count == 1,
 				"Create ZIP through compression dialog");
