@@ -45,7 +45,7 @@ namespace Prism.App
             {
                 try
                 {
-                    var dialog = new ScanSetupWindow(this, ScanSetup);
+                    var dialog = Application.Current.Windows.OfType<ScanSetupWindow>().FirstOrDefault() ?? throw new Exception("Scan setup dialog did not open");
                     await Task.Delay(300);
                     dialog.ScanOption.IsChecked = true;
                     dialog.ScanFolders.Add(root);
@@ -54,8 +54,8 @@ namespace Prism.App
                     dialog.ScanFolders.Add(Path.Combine(output, "cancel-dialog"));
                     if (dialog.AddFolderClick(new Button { Tag = dialog.ScanFolders[2] }, new()) || dialog.ScanFolders.Count != 3) throw new Exception("A cancelled folder chooser must not add a location");
                     dialog.ScanFolders.RemoveAt(dialog.ScanFolders.Count - 1);
-                    if (dialog.ScanOption.ActualWidth > 220) throw new Exception("RadioButton content must not use the shared textbox style");
-                    if (dialog.ScanOption.Foreground != Resources["TextBrush"]) throw new Exception("RadioButton text is not readable");
+                    if (dialog.ScanOption.DesiredSize.Width > 220) throw new Exception("RadioButton content must not use the shared textbox style");
+                    if (dialog.ScanOption.Foreground != FindResource("TextBrush")) throw new Exception("RadioButton text is not readable");
                     if (!dialog.OKButton.IsDefault || dialog.CancelButton.IsDefault) throw new Exception("Setup buttons do not use Enter and Escape defaults");
                     ApplyInputLanguageForSmokeTest(dialog);
                     await capture("17-scan-setup-dark.png");
@@ -80,7 +80,6 @@ namespace Prism.App
                     if (dialog is null) throw new Exception("Scan setup dialog did not open");
                     dialog.ScanBackgroundOption.IsChecked = true;
                     dialog.ScanFolders.Add(root);
-                    dialog.ScanFolders.Add(other);
                     dialog.OKButton.Command.Execute(null);
                 }, System.Windows.Threading.DispatcherPriority.Background);
                 await OfferScanSetup();
