@@ -211,7 +211,7 @@ public partial class MainWindow : Window
                     string path = Path.Combine(AppContext.BaseDirectory, "setup", "PawnIO_setup.exe");
                     // If the bundled setup file is missing, a message is shown in the status line
                     // instead of trying to start the process.
-                    if (File.Exists(path)) { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); return; }
+                    if (File.Exists(path)) { try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); } catch (Exception) { saved.Text = "未能启动安装程序。"; } return; }
                     saved.Text = "缺少安装组件，请使用完整运行包。";
                 });
                 TextBlock footer = Label("动态灯效需要后台运行；退出或断电后的静态灯效保持由设备决定。", 12, "Muted"); footer.LineHeight = 21; content.Children.Add(footer);
