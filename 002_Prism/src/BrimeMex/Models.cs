@@ -61,9 +61,9 @@ public static class FanReadings
         }
 
         var cpu = Pick(sensors, false); var gpu = Pick(sensors, true);
-        // A missing CPU reading, or one at or above 80, returns null for every source, including
+        // A missing CPU reading returns null for every source, including
         // "gpu".
-        if (!cpu.HasValue || cpu.Value >= 80) return null;
+        if (!cpu.HasValue) return null;
         // "max" needs both readings; without a GPU value it returns null, not the CPU value.
         return source == "gpu" ? gpu : source == "max" ? (gpu is { } g ? (double?)Math.Max(cpu.Value, g) : null) : cpu;
     }
