@@ -82,7 +82,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             PathSafety.RejectReparsePoints(item.Path);
             // Both File.Exists and Directory.Exists are checked because a file and a folder cannot
             // share a name, whichever kind is being renamed.
-            if (File.Exists(path) || Directory.Exists(path)) throw new IOException("An item with that name already exists.");
+            if (!string.Equals(path, item.Path, StringComparison.OrdinalIgnoreCase) && (File.Exists(path) || Directory.Exists(path))) throw new IOException("An item with that name already exists.");
             if (item.IsDirectory) Directory.Move(item.Path, path); else File.Move(item.Path, path);
             success = true; return Task.CompletedTask;
         });
