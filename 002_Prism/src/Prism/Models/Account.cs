@@ -1204,8 +1204,8 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Every subtype other than AmericanExpress needs exactly 3 digits, including the mixed
-		/// subtype, unlike the 4-digit limit that GetSecurityCodeMaxLength returns for it.
+		/// Every subtype other than AmericanExpress and the mixed subtype needs exactly 3 digits;
+		/// the mixed subtype accepts 3 or 4, matching the limit GetSecurityCodeMaxLength returns.
 		/// </summary>
 		public static bool IsSecurityCodeValid(string securityCode, AccountSubtype subtype, out string message)
 		{
@@ -1218,7 +1218,7 @@ namespace Prism.Models
 				return false;
 			}
 
-			if (subtype != AccountSubtype.AmericanExpress && securityCode.Length != 3)
+			if (subtype != AccountSubtype.AmericanExpress && subtype != AccountSubtype.VisaOrMasterCardOrDiscoverOrAmericanExpress && securityCode.Length != 3)
 			{
 				message = Strings.VisaMasterCardDiscoverSecurityCodeInvalid;
 				return false;
