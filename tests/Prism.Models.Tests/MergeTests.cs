@@ -21,6 +21,7 @@ public class MergeTests
     public void ModelMergeReportsRealChangesOnly()
     {
         var bill = NewBill("a", 1);
+        bill.Name = "Power Co";
         var changed = new List<string>();
         bill.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
@@ -29,6 +30,7 @@ public class MergeTests
         update.AmountDue = 20;
         Assert.True(bill.Merge(update));
         Assert.Equal(new[] { nameof(Bill.AmountDue) }, changed);
+        Assert.False(new Bill().Equals(bill));
     }
 
     [Fact]

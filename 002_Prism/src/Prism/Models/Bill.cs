@@ -1065,7 +1065,7 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Identity is the Id alone. This throws when this bill's Id is null. GetHashCode is not
+		/// Identity is the Id alone. A null Id equals only another null Id. GetHashCode is not
 		/// overridden here, so hash-based sets do not follow this equality.
 		/// </summary>
 		public bool Equals(Bill other)
@@ -1073,7 +1073,7 @@ namespace Prism.Models
 			if (other == null)
 				return false;
 
-			return Id.Equals(other.Id);
+			return String.Equals(Id, other.Id);
 		}
 
 		/// <summary>
@@ -1090,9 +1090,8 @@ namespace Prism.Models
 
 		/// <summary>
 		/// Overwrites every listed property from update and returns true when at least one value
-		/// changed. Created and InFlux, HasNoPaymentHistory, HasStatementAmountOnly,
-		/// VirtualBankUsed, VirtualBankSubtype, VirtualBankRoutingNumber and
-		/// VirtualBankAccountNumber are not copied. Fees, Payments and RelatedDocumentIds are
+		/// changed. Created and InFlux, HasNoPaymentHistory and HasStatementAmountOnly
+		/// are not copied. Fees, Payments and RelatedDocumentIds are
 		/// assigned by reference. update must not be null.
 		/// </summary>
 		public bool Merge(Bill update)
@@ -1101,10 +1100,11 @@ namespace Prism.Models
 			{
 				Id = update.Id;
 				Status = update.Status;
-				// Runs before Name and Nickname, so it assigns the update's nickname, or its name
-				// when that is empty, into the nickname field. The Nickname assignment below then
+				// Runs before Name and Nickname, only when the update has a nickname, so it assigns
+				// that nickname into the nickname field. The Nickname assignment below then
 				// sets the update's real value.
-				DisplayName = update.DisplayName;
+				if (!String.IsNullOrEmpty(update.Nickname))
+					DisplayName = update.DisplayName;
 				Name = update.Name;
 				Nickname = update.Nickname;
 				Notice = update.Notice;
@@ -1135,6 +1135,10 @@ namespace Prism.Models
 				Dismissed = update.Dismissed;
 				Skipped = update.Skipped;
 				Deleted = update.Deleted;
+				VirtualBankUsed = update.VirtualBankUsed;
+				VirtualBankSubtype = update.VirtualBankSubtype;
+				VirtualBankRoutingNumber = update.VirtualBankRoutingNumber;
+				VirtualBankAccountNumber = update.VirtualBankAccountNumber;
 				VirtualCardUsed = update.VirtualCardUsed;
 				VirtualCardSubtype = update.VirtualCardSubtype;
 				VirtualCardNumber = update.VirtualCardNumber;
