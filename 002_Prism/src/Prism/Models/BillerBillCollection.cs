@@ -37,8 +37,8 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Prefix match on the key, so billerId "12" also collects bills stored under "123_x". Null
-		/// or empty matches every group. Returns a fresh collection, so adding to it never alters
+		/// Matches keys starting with billerId followed by "_", so billerId "12" does not collect bills
+		/// stored under "123_x". Null or empty matches every group. Returns a fresh collection, so adding to it never alters
 		/// the stored groups.
 		/// </summary>
 		public BillCollection GetById(string billerId)
@@ -46,9 +46,10 @@ namespace Prism.Models
 			var result = new BillCollection();
 
 			var id = billerId ?? "";
+			var prefix = id.Length == 0 ? "" : id + "_";
 			foreach (var kvp in this.Collections)
 			{
-				if (kvp.Key.StartsWith(id))
+				if (kvp.Key.StartsWith(prefix))
 				{
 					result.AddRange(kvp.Value);
 				}
