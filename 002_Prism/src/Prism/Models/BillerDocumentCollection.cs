@@ -63,11 +63,15 @@ namespace Prism.Models
 
         public BillerDocumentCollection Clone()
         {
-            // Merging into an empty instance stores the source's DocumentCollection objects by
-            // reference. The clone therefore shares its per-key collections with this instance
-            // rather than copying them.
+            // Each per-key DocumentCollection is copied into a new list, so the clone does not
+            // share its per-key collections with this instance.
             var result = new BillerDocumentCollection();
-            result.Merge(this);
+            foreach (var item in this.Collections)
+            {
+                var copy = new DocumentCollection();
+                copy.AddRange(item.Value);
+                result.Collections[item.Key] = copy;
+            }
             return result;
         }
 
