@@ -85,4 +85,19 @@ public class PayableTests
         Assert.True(payable.OutOfBandPaymentDisabled);
         Assert.Equal(7m, payable.MinimumPaymentAmount);
     }
+
+    [Fact]
+    public void EmptyPayableWithoutHardMaximumsOffersTheBalanceAndLaterDates()
+    {
+        bill.RemainingAmountDue = 100;
+        fuse.SupportedAmounts.Balance = "300";
+        var empty = new BillerEmptyPayable(new AccountCollection(), new BillerCollection { biller }, biller, billerAccount, bill, null, fuse, new Settings(), null);
+
+        Assert.Contains(empty.AvailableAmounts, a => a.Type == PayableAmountType.Balance && a.Amount == 300m);
+        Assert.DoesNotContain(empty.AvailableAmounts, a => a.Type == PayableAmountType.Maximum);
+        Assert.Contains(empty.AvailableDates, d => d.Type == PayableDateType.Tomorrow);
+        Assert.Contains(empty.AvailableDates, d => d.Type == PayableDateType.Other);
+        Assert.Null(empty.HardMaximumPaymentDate);
+        Assert.False(empty.PaperlessEnabled);
+    }
 }

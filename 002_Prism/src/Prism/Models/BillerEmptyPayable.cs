@@ -251,7 +251,7 @@ namespace Prism.Models
 		{
 			get
 			{
-				return options.VirtualCardPaymentAllowed;
+				return (options != null) ? options.VirtualCardPaymentAllowed : false;
 			}
 		}
 
@@ -694,9 +694,9 @@ namespace Prism.Models
 		{
 			get
 			{
-				// The latest allowed payment date is always today's date, not the bill's
-				// HardMaximumPaymentDate, which PopulateDates reads instead.
-				return DateTime.Now.GetDateOf();
+				// The latest allowed payment date is the bill's HardMaximumPaymentDate, which
+				// PopulateDates also reads.
+				return bill.HardMaximumPaymentDate;
 			}
 		}
 
@@ -764,7 +764,7 @@ namespace Prism.Models
 		{
 			get
 			{
-				return options.PaperlessEnabled;
+				return (options != null) ? options.PaperlessEnabled : false;
 			}
 		}
 
@@ -772,7 +772,7 @@ namespace Prism.Models
 		{
 			get
 			{
-				return options.PaperlessRequired;
+				return (options != null) ? options.PaperlessRequired : false;
 			}
 		}
 
@@ -1035,10 +1035,14 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// options is read without a null check.
+		/// Returns null when options is null.
 		/// </summary>
 		public override decimal? GetHighestPreviousAmountDue()
 		{
+			if (options == null)
+			{
+				return null;
+			}
 			return options.HighestPreviousAmountDue;
 		}
 
@@ -1121,11 +1125,11 @@ namespace Prism.Models
 			{
 				if (balance > 0)
 				{
-					// When HardMaximumPaymentAmount is null, this comparison uses zero. With a
+					// When HardMaximumPaymentAmount is null, the balance is offered. With a
 					// cap, the lower of cap and balance is offered. Example: balance 250 with a
 					// cap of 200 adds 200 as Maximum, and balance 150 with a cap of 200 adds 150
 					// as Balance.
-					decimal maximum = HardMaximumPaymentAmount ?? default;
+					decimal maximum = HardMaximumPaymentAmount ?? balance;
 					if (maximum < balance)
 					{
 						amounts.Add(new PayableAmount
@@ -1192,7 +1196,7 @@ namespace Prism.Models
 					{
 						// Tomorrow is left out when today is the due date, or when it falls after
 						// the bill's hard maximum payment date.
-						if ((today != dueDate) && (tomorrow <= maximumDate.Value))
+						if ((today != dueDate) && (!maximumDate.HasValue || tomorrow <= maximumDate.Value))
 						{
 							dates.Add(new PayableDate { Date = tomorrow, Type = PayableDateType.Tomorrow });
 						}
@@ -1210,7 +1214,7 @@ namespace Prism.Models
 						}
 						// The free-choice entry is offered only while today is on or before the
 						// hard maximum payment date.
-						if (today <= maximumDate.Value)
+						if (!maximumDate.HasValue || today <= maximumDate.Value)
 						{
 							dates.Add(new PayableDate { Type = PayableDateType.Other });
 						}
