@@ -234,7 +234,7 @@ namespace Prism.Models
 
 		public override bool VirtualCardPaymentAllowed
 		{
-			get { return options.VirtualCardPaymentAllowed; }
+			get { return options != null && options.VirtualCardPaymentAllowed; }
 		}
 
 		public override bool DocumentsSupported
@@ -716,12 +716,12 @@ namespace Prism.Models
 
 		public override bool PaperlessEnabled
 		{
-			get { return options.PaperlessEnabled; }
+			get { return options != null && options.PaperlessEnabled; }
 		}
 
 		public override bool PaperlessRequired
 		{
-			get { return options.PaperlessRequired; }
+			get { return options != null && options.PaperlessRequired; }
 		}
 
 		public override BillPaidVia PaidVia
@@ -815,7 +815,7 @@ namespace Prism.Models
 
 		public override bool OutOfBandPaymentDisabled
 		{
-			get { return options.OutOfBandPaymentsDisabled; }
+			get { return options != null && options.OutOfBandPaymentsDisabled; }
 		}
 
 		public override bool VirtualBankUsed
@@ -1377,7 +1377,7 @@ namespace Prism.Models
 
 		public override decimal? GetHighestPreviousAmountDue()
 		{
-			return options.HighestPreviousAmountDue;
+			return options?.HighestPreviousAmountDue;
 		}
 
 		private void PopulateAccounts()
@@ -1496,9 +1496,9 @@ namespace Prism.Models
 			decimal balance;
 			if (!string.IsNullOrEmpty(fuseOptions?.SupportedAmounts.Balance) && decimal.TryParse(fuseOptions.SupportedAmounts.Balance, out balance) && balance > 0)
 			{
-				// A missing hard maximum becomes 0, so any positive balance yields a Maximum entry
-				// of 0.
-				decimal maximum = HardMaximumPaymentAmount.GetValueOrDefault();
+				// A missing hard maximum counts as the balance, so the Balance entry is offered
+				// then.
+				decimal maximum = HardMaximumPaymentAmount.GetValueOrDefault(balance);
 				if (maximum < balance)
 				{
 					var payableAmount = new PayableAmount()
