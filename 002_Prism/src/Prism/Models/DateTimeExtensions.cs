@@ -994,7 +994,7 @@ namespace Prism.Models
             int      endOfMonthRaw = calendar.GetWeekOfYear(endOfMonth, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
 
             // Return how many weeks the month spans.
-            return endOfMonthRaw - startOfMonthRaw;
+            return endOfMonthRaw - startOfMonthRaw + 1;
         }
 
         public static int GetWeekInMonth(this DateTime dateTime) {
