@@ -147,6 +147,7 @@ namespace Prism.Models
 			switch (topicId)
 			{
 				case AccountTerms:
+				case AddAccount:
 				case AddBankAccount:
 				case AddBillers:
 				case AddCardAccount:
@@ -160,6 +161,7 @@ namespace Prism.Models
 				case AvantOffer:
 				case AvantVariantOffer:
 				case HowAccountLinkingWorks:
+				case HowPrismWorks:
 				case HowPayingWorks:
 				case HowSyncingWorks:
 				case IdentificationCodes:
