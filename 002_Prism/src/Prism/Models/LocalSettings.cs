@@ -836,6 +836,7 @@ namespace Prism.Models
 
                 this.BillersLastRefreshed = update.BillersLastRefreshed;
                 this.BiometricsEnabled = update.BiometricsEnabled;
+                this.HomeScreenMinimumDate = update.HomeScreenMinimumDate;
                 this.HomeScreenMaximumDate = update.HomeScreenMaximumDate;
                 this.Integration = update.Integration;
                 this.IntegrationFuseHost = update.IntegrationFuseHost;
