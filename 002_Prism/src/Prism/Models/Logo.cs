@@ -59,7 +59,7 @@ namespace Prism.Models
             // Merge shares the source's array, so the next line gives the copy its own buffer;
             // without it, editing one logo's bytes would change the other's.
             copy.Merge(this);
-            copy.Data = ArrayUtility.ClonePrimitive<byte>(copy.Data);
+            copy.data = ArrayUtility.ClonePrimitive<byte>(copy.Data);
             return copy;
         }
 
