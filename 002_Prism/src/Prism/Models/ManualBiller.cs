@@ -59,18 +59,18 @@ namespace Prism.Models
 
         public string Name {
             get { return name; }
-            set { if (name != value) { name = value; OnPropertyChanged(nameof(Name)); } }
+            set { if (name != value) { name = value; OnPropertyChanged(nameof(Name)); OnPropertyChanged(nameof(DisplayName)); } }
         }
 
         public string Nickname {
             get { return nickname; }
-            set { if (nickname != value) { nickname = value; OnPropertyChanged(nameof(Nickname)); } }
+            set { if (nickname != value) { nickname = value; OnPropertyChanged(nameof(Nickname)); OnPropertyChanged(nameof(DisplayName)); } }
         }
 
         /// <summary>
         /// Nickname wins unless it is null, empty or whitespace; e.g. Nickname "  " with Name
-        /// "Power Co" shows "Power Co". Setting Nickname or Name raises no change for DisplayName,
-        /// only Category does.
+        /// "Power Co" shows "Power Co". Setting Nickname, Name or Category raises a change for
+        /// DisplayName.
         /// </summary>
         public string DisplayName {
             get { return !string.IsNullOrWhiteSpace(nickname) ? nickname : name; }
