@@ -32,9 +32,9 @@ namespace Prism.Models
 
         public bool Merge(ICollection<Paystub> other)
         {
-            // Unlike the notification merge, null entries are not filtered out here, so a null pay
+            // As in the notification merge, null entries are filtered out here, so no null pay
             // stub reaches the comparers.
-            return this.Merge(other, (Paystub p1, Paystub p2) =>
+            return this.Merge(other.Where(p => p != null).ToList(), (Paystub p1, Paystub p2) =>
             {
                 return p1.Id.CompareTo(p2.Id);
             }, (Paystub p1, Paystub p2) =>
