@@ -124,7 +124,7 @@ namespace Prism.Models
                 }
                 else if (this.biller != null)
                 {
-                    return this.biller.RecordId;
+                    return this.biller.LogoId;
                 }
                 else
                 {
@@ -355,9 +355,8 @@ namespace Prism.Models
             // A null argument sorts before this instance.
             if (account == null) return 1;
 
-            // When both are New this still returns 1, so the order of two New options is not
-            // symmetric.
-            if (this.Type == PayableAccountType.New) return 1;
+            // When both are New they compare as equal.
+            if (this.Type == PayableAccountType.New) return account.Type == PayableAccountType.New ? 0 : 1;
             if (account.Type == PayableAccountType.New) return -1;
 
             if (this.AccountType == AccountType.Bank)
