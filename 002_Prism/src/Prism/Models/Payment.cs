@@ -149,6 +149,7 @@ namespace Prism.Models
                 this.Id = update.Id;
                 this.PaidDate = update.PaidDate;
                 this.AmountPaid = update.AmountPaid;
+                this.ReceiptId = update.ReceiptId;
                 this.Updated = update.Updated;
 
                 return tracker.ChangeCount > 0;
