@@ -152,8 +152,10 @@ namespace Prism.Models
                 this.AccountId == other.AccountId &&
                 this.BillerId == other.BillerId &&
                 this.FundingType == other.FundingType &&
-                this.Fees.Length == other.Fees.Length &&
-                !this.Fees.Where((t, i) => !t.Equals(other.Fees[i])).Any())
+                (this.Fees == other.Fees ||
+                 (this.Fees != null && other.Fees != null &&
+                  this.Fees.Length == other.Fees.Length &&
+                  !this.Fees.Where((t, i) => !t.Equals(other.Fees[i])).Any())))
             {
                 return true;
             }
