@@ -705,6 +705,8 @@ namespace Prism.Models
                 VirtualCardSubtype = update.VirtualCardSubtype;
                 VirtualCardNumber = update.VirtualCardNumber;
                 ExtendedStatus = update.ExtendedStatus;
+                FailureCode = update.FailureCode;
+                PaymentAccountName = update.PaymentAccountName;
                 Notice = update.Notice;
                 Created = update.Created;
                 Updated = update.Updated;
