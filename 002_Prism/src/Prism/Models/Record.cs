@@ -195,6 +195,7 @@ namespace Prism.Models
               Proofs = new List<Proof>(Proofs.Select(p => p.Clone())),
               Regions = new List<string>(Regions),
               ResetPasswordUrl = ResetPasswordUrl,
+              OneTimePaymentEntryPointUrl = OneTimePaymentEntryPointUrl,
               Status = Status,
               Status2 = Status2,
               Status3 = Status3,
@@ -266,6 +267,7 @@ namespace Prism.Models
                 Proofs = new List<Proof>(other.Proofs.Select(p => p.Clone()));
                 Regions = new List<string>(other.Regions);
                 ResetPasswordUrl = other.ResetPasswordUrl;
+                OneTimePaymentEntryPointUrl = other.OneTimePaymentEntryPointUrl;
                 Status = other.Status;
                 Status2 = other.Status2;
                 Status3 = other.Status3;
