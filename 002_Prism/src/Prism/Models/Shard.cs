@@ -1090,6 +1090,7 @@ namespace Prism.Models
 				ReminderId = update.ReminderId;
 				SubServiceId = update.SubServiceId;
 				PaydayId = update.PaydayId;
+				PaystubId = update.PaystubId;
 				SuggestionId = update.SuggestionId;
 				BillId = update.BillId;
 				Uri = update.Uri;
