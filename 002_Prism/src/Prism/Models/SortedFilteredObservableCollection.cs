@@ -17,6 +17,7 @@ namespace Prism.Models
         private readonly Func<T, bool> filterCallback;
         private readonly HashSet<string> filterPropertyNames;
         private readonly HashSet<string> sortPropertyNames;
+        private readonly List<T> subscribedItems = new List<T>();
         private bool events;
 
         public SortedFilteredObservableCollection(ObservableCollection<T> collection)
@@ -101,7 +102,7 @@ namespace Prism.Models
         /// </summary>
         private new void Clear()
         {
-            DetachPropertyChanged(collection);
+            DetachPropertyChanged(subscribedItems.ToList());
 
             foreach(var item in Items) {
                 OnItemRemoved(item);
@@ -149,6 +150,8 @@ namespace Prism.Models
             case NotifyCollectionChangedAction.Replace: {
                 var oldItems = e.OldItems.Cast<T>().ToList();
                 var newItems = e.NewItems.Cast<T>().ToList();
+                DetachPropertyChanged(oldItems);
+                AttachPropertyChanged(newItems);
                 for(int i = 0; i < oldItems.Count; i++) {
                     var oldItem = oldItems[i];
                     var newItem = newItems[i];
@@ -186,6 +189,7 @@ namespace Prism.Models
                 var inpc = item as INotifyPropertyChanged;
                 if(inpc != null) {
                     inpc.PropertyChanged += OnItemPropertyChanged;
+                    subscribedItems.Add(item);
                 }
             }
         }
@@ -199,6 +203,7 @@ namespace Prism.Models
                 var inpc = item as INotifyPropertyChanged;
                 if(inpc != null) {
                     inpc.PropertyChanged -= OnItemPropertyChanged;
+                    subscribedItems.Remove(item);
                 }
             }
         }
