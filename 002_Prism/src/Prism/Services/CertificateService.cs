@@ -223,7 +223,9 @@ public static class CertificateService
                 X509VerificationFlags.AllowUnknownCertificateAuthority;
             // Any exception, such as an unsupported key or a malformed certificate, counts as "not
             // the issuer" rather than stopping the chain walk.
-            return chain.Build(cert);
+            return chain.Build(cert) &&
+                   chain.ChainElements.Count > 1 &&
+                   chain.ChainElements[1].Certificate.RawData.SequenceEqual(issuer.RawData);
         }
         catch
         {
