@@ -90,4 +90,25 @@ public class VaultTests
         Assert.Equal("KEY"u8.ToArray(), Vault.GetFile(pending.VaultEntryId.Value, "privateKey"));
         Assert.Equal("CERT"u8.ToArray(), Vault.GetFile(signed.Id, "signedCert"));
     }
+
+    [Fact]
+    public void Backup_ReplaceWithUnreadableInventory_FailsAndKeepsTheVault()
+    {
+        var zip = Path.Combine(TestSetup.NewDir(), "backup.zip");
+        Vault.InitializeVault("backup-pw");
+        var entry = new InventoryEntry { CommonName = "s.example", SerialNumber = "0A", Issuer = "CN=I" };
+        Vault.StoreFile("CERT"u8.ToArray(), entry.Id, "signedCert");
+        InventoryStore.AddEntry(entry);
+        VaultBackupService.ExportBackup(zip);
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+        {
+            archive.GetEntry("inventory.json")!.Delete();
+            using var writer = new StreamWriter(archive.CreateEntry("inventory.json").Open());
+            writer.Write("not json");
+        }
+
+        Assert.Throws<InvalidDataException>(() => VaultBackupService.ImportBackup(zip, "backup-pw", mergeMode: false));
+        Assert.Single(InventoryStore.Load());
+        Assert.Equal("CERT"u8.ToArray(), Vault.GetFile(entry.Id, "signedCert"));
+    }
 }

@@ -118,11 +118,12 @@ public static class VaultBackupService
         var backupMasterKey = vault.MasterKeyFromBackup(password, backupSalt, backupVer);
         System.Security.Cryptography.CryptographicOperations.ZeroMemory(backupMasterKey);
 
+        var entries = LoadInventoryEntries(backupInventoryPath);
+
         var vaultRoot = vault.VaultDir;
         if (Directory.Exists(vaultRoot)) Directory.Delete(vaultRoot, recursive: true);
         CopyDirectory(backupVaultDir, vaultRoot);
 
-        var entries = LoadInventoryEntries(backupInventoryPath);
         InventoryStore.DeleteAll();
         InventoryStore.Save(entries);
 
@@ -183,7 +184,11 @@ public static class VaultBackupService
                             File.Copy(file, dstFile, overwrite: true);
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        skipped++;
+                        continue;
+                    }
                 }
 
                 InventoryStore.AddEntry(entry);
@@ -209,7 +214,10 @@ public static class VaultBackupService
             var json = File.ReadAllText(path);
             return JsonSerializer.Deserialize<List<InventoryEntry>>(json, _jsonOpts) ?? new();
         }
-        catch { return new(); }
+        catch (Exception ex)
+        {
+            throw new InvalidDataException("Invalid or corrupted backup: inventory.json could not be read.", ex);
+        }
     }
 
     private static void CopyDirectory(string source, string destination)
