@@ -36,9 +36,9 @@ namespace prism
             // Degrees are converted to radians. For example, 1 becomes about 0.01745 rad of turn
             // per frame.
             angle = ang * 0.017453292519943295;
-            // This steps back from c by half the absolute distance to a on each axis. For
+            // This takes the midpoint between a and c on each axis. For
             // c=(350,200) and a=(200,100), the result is (275,150).
-            central_point = new Point(c.X - PABCSystem.PABCSystem.Round(PABCSystem.PABCSystem.Sqrt(PABCSystem.PABCSystem.Sqr(c.X - a.X)) / 2),c.Y - PABCSystem.PABCSystem.Round(PABCSystem.PABCSystem.Sqrt(PABCSystem.PABCSystem.Sqr(c.Y - a.Y)) / 2));
+            central_point = new Point((a.X + c.X) / 2,(a.Y + c.Y) / 2);
             color = col;
         }
         
