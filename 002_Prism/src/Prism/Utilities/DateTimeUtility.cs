@@ -21,9 +21,8 @@ namespace Prism.Utilities
 
         public static DateTime ParseExactUtc(string value, string format)
         {
-            // RoundtripKind keeps any zone marker in the text, such as Z, reflected in the parsed
-            // Kind.
-            return DateTime.ParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            // Text without a zone marker is taken as UTC; any zone marker or offset is converted to UTC.
+            return DateTime.ParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
     }
 }
