@@ -1380,14 +1380,14 @@ namespace Prism.Models
 
 		/// <summary>
 		/// Equality uses Id only, so two accounts with the same Id are equal even when other fields
-		/// differ. A null Id on this account throws.
+		/// differ. A null Id equals only another null Id.
 		/// </summary>
 		public bool Equals(Account other)
 		{
 			if (other == null)
 				return false;
 
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 
 		/// <summary>

@@ -324,7 +324,7 @@ namespace Prism.Models {
 			if (other == null) {
 				return false;
 			}
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 
 		/// <summary>

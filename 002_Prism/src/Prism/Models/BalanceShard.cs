@@ -432,7 +432,7 @@ namespace Prism.Models
             if (other == null)
                 return false;
 
-            return this.Id.Equals(other.Id);
+            return string.Equals(this.Id, other.Id);
         }
 
         #endregion

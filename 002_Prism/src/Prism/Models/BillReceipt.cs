@@ -530,15 +530,15 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Identity is Id alone; the other fields play no part. This instance's Id must be
-		/// non-null, because it is dereferenced directly.
+		/// Identity is Id alone; the other fields play no part. A null Id equals only
+		/// another null Id.
 		/// </summary>
 		public bool Equals(BillReceipt other)
 		{
 			if (other is null)
 				return false;
 
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 
 		/// <summary>

@@ -445,8 +445,7 @@ namespace Prism.Models
 			}
 
 			// Identity is Id alone; two billers with the same Id but different fields are equal.
-			// Throws if this Id is null.
-			return this.Id.Equals(other.Id);
+			return String.Equals(this.Id, other.Id);
 		}
 
 		/// <summary>

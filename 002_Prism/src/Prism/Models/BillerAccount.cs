@@ -473,8 +473,7 @@ namespace Prism.Models
 				return false;
 			}
 
-			// Throws if this Id is null.
-			return this.Id.Equals(other.Id);
+			return String.Equals(this.Id, other.Id);
 		}
 
 		/// <summary>

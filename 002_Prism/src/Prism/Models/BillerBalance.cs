@@ -3,8 +3,8 @@ using System;
 namespace Prism.Models
 {
 	/// <summary>
-	/// Balance details for one account. Equality and ordering use Id only; CompareTo and Equals
-	/// throw when this Id is null.
+	/// Balance details for one account. Equality and ordering use Id only; CompareTo
+	/// throws when this Id is null.
 	/// </summary>
 	public class BillerBalance : Core.Model, IComparable<BillerBalance>, IEquatable<BillerBalance>, IMergeable<BillerBalance>
 	{
@@ -72,7 +72,7 @@ namespace Prism.Models
 				return false;
 			}
 
-			return this.Id.Equals(other.Id);
+			return string.Equals(this.Id, other.Id);
 		}
 
 		/// <summary>

@@ -235,8 +235,8 @@ namespace Prism.Models
                 return false;
             }
 
-            // Throws if this Id is null; GetHashCode is not overridden here alongside Equals.
-            return Id.Equals(other.Id);
+            // GetHashCode is not overridden here alongside Equals.
+            return string.Equals(Id, other.Id);
         }
 
         /// <summary>

@@ -290,8 +290,7 @@ namespace Prism.Models
         }
 
         /// <summary>
-        /// Identity is the Id alone; other fields may differ. This throws if this stub's Id is
-        /// null.
+        /// Identity is the Id alone; other fields may differ.
         /// </summary>
         public bool Equals(Billstub other)
         {
@@ -299,7 +298,7 @@ namespace Prism.Models
                 return false;
             }
 
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
 
         /// <summary>

@@ -518,9 +518,9 @@ namespace Prism.Models
 				return false;
 			}
 
-			// Throws if this Id is null. Equality is by Id only, unlike CompareTo, which orders by
+			// Equality is by Id only, unlike CompareTo, which orders by
 			// state and access time.
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 	}
 }

@@ -287,13 +287,13 @@ namespace Prism.Models
 
 		/// <summary>
 		/// Identity is the Id alone, so two topics with the same Id but different text count as
-		/// equal. This topic's Id must be non-null.
+		/// equal.
 		/// </summary>
 		public bool Equals(HelpTopic other)
 		{
 			if (other == null)
 				return false;			
-			return (this.Id.Equals(other.Id));
+			return (string.Equals(this.Id, other.Id));
 		}
 
 		/// <summary>

@@ -50,7 +50,7 @@ namespace Prism.Models
             if (other is null)
                 return false;
 
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
 
         public Logo Clone()

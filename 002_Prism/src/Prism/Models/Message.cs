@@ -205,8 +205,7 @@ namespace Prism.Models
             if (other is null)
                 return false;
 
-            // Throws if this message's Id is null.
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
     }
 }

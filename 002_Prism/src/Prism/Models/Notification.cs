@@ -280,8 +280,7 @@ namespace Prism.Models
             if (other is null)
                 return false;
 
-            // Throws if this notification's Id is null.
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
 
         public Notification Clone()

@@ -475,8 +475,7 @@ namespace Prism.Models
                 return false;
             }
 
-            // Throws NullReferenceException when this Id is null.
-            return this.Id.Equals(other.Id);
+            return string.Equals(this.Id, other.Id);
         }
 
         #endregion

@@ -648,7 +648,7 @@ namespace Prism.Models
 
             // Only Id is compared, so a receipt with changed amounts or status still equals its
             // older copy.
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
 
         #endregion IEquatable<Receipt>

@@ -221,7 +221,7 @@ namespace Prism.Models
                 return false;
             }
 
-            return Id.Equals(other.Id);
+            return string.Equals(Id, other.Id);
         }
 
         /// <summary>

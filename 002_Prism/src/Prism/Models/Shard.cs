@@ -1054,8 +1054,8 @@ namespace Prism.Models
 				return false;
 			}
 			// Equality is by Id alone, so two entries with different contents but the same Id are
-			// equal. A null Id on this instance throws.
-			return this.Id.Equals(other.Id);
+			// equal.
+			return string.Equals(this.Id, other.Id);
 		}
 
 		string details;
