@@ -74,13 +74,18 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Shallow for new keys: the clone's dictionary holds the same BillCollection instances as
-		/// the source.
+		/// Each per-key BillCollection is copied into a new list, so the clone does not share its
+		/// per-key collections with the source.
 		/// </summary>
 		public BillerBillCollection Clone()
 		{
 			var result = new BillerBillCollection();
-			result.Merge(this);
+			foreach (var item in this.Collections)
+			{
+				var copy = new BillCollection();
+				copy.AddRange(item.Value);
+				result.Collections[item.Key] = copy;
+			}
 			return result;
 		}
 

@@ -64,12 +64,18 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Shallow for new keys: the clone shares the source's BillstubCollection instances.
+		/// Each per-key BillstubCollection is copied into a new list, so the clone does not share
+		/// the source's collections.
 		/// </summary>
 		public BillerBillstubCollection Clone()
 		{
 			var result = new BillerBillstubCollection();
-			result.Merge(this);
+			foreach (var item in this.Collections)
+			{
+				var copy = new BillstubCollection();
+				copy.AddRange(item.Value);
+				result.Collections[item.Key] = copy;
+			}
 			return result;
 		}
 

@@ -58,13 +58,18 @@ namespace Prism.Models
         }
 
         /// <summary>
-        /// The clone shares the PaymentCollection instances of this object, because Merge stores
-        /// them by reference under new keys.
+        /// Each per-key PaymentCollection is copied into a new list, so the clone does not share
+        /// the collections of this object.
         /// </summary>
         public BillerPaymentCollection Clone()
         {
             var clone = new BillerPaymentCollection();
-            clone.Merge(this);
+            foreach (var item in this.Collections)
+            {
+                var copy = new PaymentCollection();
+                copy.AddRange(item.Value);
+                clone.Collections[item.Key] = copy;
+            }
             return clone;
         }
 

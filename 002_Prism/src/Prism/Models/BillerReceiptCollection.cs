@@ -58,13 +58,18 @@ namespace Prism.Models
         }
 
         /// <summary>
-        /// The clone shares the ReceiptCollection instances of this object, because Merge stores
-        /// them by reference under new keys.
+        /// Each per-key ReceiptCollection is copied into a new list, so the clone does not share
+        /// the collections of this object.
         /// </summary>
         public BillerReceiptCollection Clone()
         {
             var clone = new BillerReceiptCollection();
-            clone.Merge(this);
+            foreach (var item in this.Collections)
+            {
+                var copy = new ReceiptCollection();
+                copy.AddRange(item.Value);
+                clone.Collections[item.Key] = copy;
+            }
             return clone;
         }
 
