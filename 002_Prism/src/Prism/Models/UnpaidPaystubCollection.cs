@@ -60,7 +60,7 @@ namespace Prism.Models
 		{
 			// Items are matched by Id and, it appears, the one with the later Updated time wins. A
 			// null Id would throw in CompareTo.
-			return Merge(other, (p1, p2) => p1.Id.CompareTo(p2.Id), (p1, p2) => p1.Updated.CompareTo(p2.Updated));
+			return Merge(other.Where(p => p != null).ToList(), (p1, p2) => p1.Id.CompareTo(p2.Id), (p1, p2) => p1.Updated.CompareTo(p2.Updated));
 		}
 
 		#endregion
