@@ -112,6 +112,7 @@ namespace Prism.Models
 				{
 					this.name = value;
 					this.OnPropertyChanged(nameof(this.Name));
+					this.OnPropertyChanged(nameof(this.DisplayName));
 				}
 			}
 		}
@@ -125,6 +126,7 @@ namespace Prism.Models
 				{
 					this.nickname = value;
 					this.OnPropertyChanged(nameof(this.Nickname));
+					this.OnPropertyChanged(nameof(this.DisplayName));
 				}
 			}
 		}

@@ -66,6 +66,7 @@ namespace Prism.Models
 				{
 					this.name = value;
 					this.OnPropertyChanged(nameof(this.Name));
+					this.OnPropertyChanged(nameof(this.DisplayName));
 				}
 			}
 		}
@@ -79,6 +80,7 @@ namespace Prism.Models
 				{
 					this.nickname = value;
 					this.OnPropertyChanged(nameof(this.Nickname));
+					this.OnPropertyChanged(nameof(this.DisplayName));
 				}
 			}
 		}
