@@ -12,28 +12,28 @@ namespace BrimeMex;
 
 public partial class MainWindow : Window
 {
-    private sealed partial class be
+    private sealed partial class CommunityScope
     {
         internal async void OpenCommunity()
         {
             // The flag is set before the await, so a second call during loading returns at once
             // instead of loading twice; a failed load clears it so the next visit retries.
-            if (agn.communityLoaded)
+            if (owner.communityLoaded)
             {
                 return;
             }
-            agn.communityLoaded = true;
-            // The delegate is cached in ago so repeat calls pass the same instance.
-            if (!await agn.RunCommunity(ago ?? (ago = LoadSession), null, null)) agn.communityLoaded = false;
+            owner.communityLoaded = true;
+            // The delegate is cached in loadSession so repeat calls pass the same instance.
+            if (!await owner.RunCommunity(loadSession ?? (loadSession = LoadSession), null, null)) owner.communityLoaded = false;
         }
 
         internal async Task LoadSession()
         {
-            AccountProfile result = await agn.ProductService.Get<AccountProfile>("account/session");
-            agn.accountUser = result;
-            agn.UpdateAccountUi();
-            agn.RenderAccountPage();
-            await agn.LoadCommunity();
+            AccountProfile result = await owner.ProductService.Get<AccountProfile>("account/session");
+            owner.accountUser = result;
+            owner.UpdateAccountUi();
+            owner.RenderAccountPage();
+            await owner.LoadCommunity();
         }
     }
 
@@ -41,7 +41,7 @@ public partial class MainWindow : Window
     {
         public string category;
 
-        public be parent;
+        public CommunityScope parent;
 
         public Func<Task> load;
 
@@ -53,23 +53,23 @@ public partial class MainWindow : Window
         {
             // The "mine" category needs a signed-in account; if RequireAccount refuses, the
             // current category is kept.
-            if (category == "mine" && !parent.agn.RequireAccount("mine"))
+            if (category == "mine" && !parent.owner.RequireAccount("mine"))
             {
                 return;
             }
 
-            parent.agn.RunCommunity(load ?? (load = LoadCategory), null, null);
+            parent.owner.RunCommunity(load ?? (load = LoadCategory), null, null);
         }
 
         internal async Task LoadCategory()
         {
-            parent.agn.communityMine = category == "mine";
+            parent.owner.communityMine = category == "mine";
             // "mine" is a filter on the author, not a category, so the category is cleared and the
             // page and open post are reset.
-            parent.agn.communityCategory = (parent.agn.communityMine ? "" : category);
-            parent.agn.communityPage = 1;
-            parent.agn.communityPostId = null;
-            await parent.agn.LoadCommunity();
+            parent.owner.communityCategory = (parent.owner.communityMine ? "" : category);
+            parent.owner.communityPage = 1;
+            parent.owner.communityPostId = null;
+            await parent.owner.LoadCommunity();
         }
     }
 
@@ -406,7 +406,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private sealed partial class cc
+    private sealed partial class ShellHandlers
     {
         public MainWindow owner;
 
@@ -422,7 +422,7 @@ public partial class MainWindow : Window
 
         public Action pendingAction;
 
-        public cc()
+        public ShellHandlers()
         {
         }
 

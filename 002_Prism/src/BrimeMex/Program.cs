@@ -14,7 +14,7 @@ namespace BrimeMex;
 
 public partial class MainWindow : Window
 {
-    private sealed partial class du
+    private sealed partial class GuideDialog
     {
         /// <summary>
         /// Rebuilds the reading document from scratch for the given topic; null is allowed and
@@ -32,10 +32,10 @@ public partial class MainWindow : Window
             FlowDocument flowDocument = new FlowDocument()
             {
                 PagePadding = new Thickness(24.0),
-                FontFamily = this.aqs.FontFamily,
+                FontFamily = this.owner.FontFamily,
                 FontSize = 14.0,
                 LineHeight = 25.0,
-                Foreground = this.aqs.BrushKey("Ink"),
+                Foreground = this.owner.BrushKey("Ink"),
                 ColumnWidth = double.PositiveInfinity
             };
             BlockCollection blocks1 = flowDocument.Blocks;
@@ -51,7 +51,7 @@ public partial class MainWindow : Window
                 BlockCollection blocks2 = flowDocument.Blocks;
                 Paragraph paragraph2 = new Paragraph(new Run("试试简短的关键词，例如“连接”“关灯”或“更新”。"))
                 {
-                    Foreground = this.aqs.BrushKey("Muted")
+                    Foreground = this.owner.BrushKey("Muted")
                 };
                 blocks2.Add(paragraph2);
             }
@@ -102,8 +102,8 @@ public partial class MainWindow : Window
             this.buttons.Clear();
             foreach (GuideTopic topic in array)
             {
-                Button button = this.aqs.Button(topic.Title, (Action)(() => this.ShowTopic(topic)), true);
-                button.Style = (Style)this.aqs.FindResource((object)"ChoiceButton");
+                Button button = this.owner.Button(topic.Title, (Action)(() => this.ShowTopic(topic)), true);
+                button.Style = (Style)this.owner.FindResource((object)"ChoiceButton");
                 button.HorizontalContentAlignment = HorizontalAlignment.Left;
                 button.Padding = new Thickness(12.0, 10.0, 12.0, 10.0);
                 button.Margin = new Thickness(0.0, 0.0, 0.0, 5.0);
