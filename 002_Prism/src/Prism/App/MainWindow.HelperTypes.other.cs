@@ -1,5 +1,5 @@
 // Kept out of the build (see the README): members of another version of the window.
-// Places repeats MainWindow.2.cs; the three methods call members that exist nowhere.
+// Places repeats MainWindow.SmokeTest.cs; the three methods call members that exist nowhere.
 using Microsoft.Win32;
 using Prism.Core;
 using System.Collections.ObjectModel;
