@@ -857,6 +857,8 @@ namespace Prism.Models
                 this.BillerIssuesLastRefreshed = update.BillerIssuesLastRefreshed;
                 this.PaydaysLastRefreshed = update.PaydaysLastRefreshed;
                 this.ReceiptsLastRefreshed = update.ReceiptsLastRefreshed;
+                this.PaymentsLastRefreshed = update.PaymentsLastRefreshed;
+                this.DocumentsLastRefreshed = update.DocumentsLastRefreshed;
                 this.HelpTopicsLastRefreshed = update.HelpTopicsLastRefreshed;
                 this.VersionLastChecked = update.VersionLastChecked;
                 this.VersionLastSkipped = update.VersionLastSkipped;

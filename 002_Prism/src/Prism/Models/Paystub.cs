@@ -69,9 +69,6 @@ namespace Prism.Models
             }
         }
 
-        /// <summary>
-        /// Not copied by Merge, so Clone leaves it at its default value.
-        /// </summary>
         public DateTime InitialDate
         {
             get { return this.initialDate; }
@@ -215,6 +212,7 @@ namespace Prism.Models
                 this.Id = update.Id;
                 this.Status = update.Status;
                 this.Date = update.Date;
+                this.InitialDate = update.InitialDate;
                 this.Amount = update.Amount;
                 this.Created = update.Created;
                 this.Updated = update.Updated;
