@@ -282,13 +282,11 @@ public sealed class CommunityPosts
     public List<CommunityPost> Items { get; set; } = [];
 }
 
-#pragma warning disable CS8981 // the names the decompiled callers use
 /// <summary>Body of PUT account/profile.</summary>
-internal sealed record q<T>(T DisplayName);
+internal sealed record ProfileUpdate<T>(T DisplayName);
 
 /// <summary>Body of POST account/password.</summary>
-internal sealed record u<T1, T2>(T1 CurrentPassword, T2 NewPassword);
-#pragma warning restore CS8981
+internal sealed record PasswordChange<T1, T2>(T1 CurrentPassword, T2 NewPassword);
 
 public sealed partial class SyncSettings
 {

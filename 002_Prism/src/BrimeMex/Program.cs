@@ -200,7 +200,7 @@ public partial class MainWindow : Window
 
         internal async Task SendProfile()
         {
-            AccountProfile accountProfile = await this.owner.ProductService.Send<AccountProfile>("account/profile", (object)new q<string>(this.name.Text.Trim()), true);
+            AccountProfile accountProfile = await this.owner.ProductService.Send<AccountProfile>("account/profile", (object)new ProfileUpdate<string>(this.name.Text.Trim()), true);
             // A null profile counts as failure; the throw reaches RunAccount so the draft and the
             // current user stay unchanged.
             this.owner.accountUser = accountProfile ?? throw new ServiceFailure("保存未完成，请重试。", false);
@@ -316,7 +316,7 @@ public partial class MainWindow : Window
 
         internal async Task SendPassword()
         {
-            await this.owner.ProductService.Send<JsonElement>("account/password", (object)new u<string, string>(this.old.Value, this.password.Value), false);
+            await this.owner.ProductService.Send<JsonElement>("account/password", (object)new PasswordChange<string, string>(this.old.Value, this.password.Value), false);
         }
 
         /// <summary>
