@@ -72,8 +72,8 @@ public partial class MainWindow : Window, System.ComponentModel.INotifyPropertyC
             // Cached archive readers for the edited file are dropped so tabs reread the rewritten
             // archive.
             foreach(var tab in Tabs.Where(x=>x.Location.ArchivePath==selected.Value.Path))tab.Archive=null;
-            // Reloading is skipped while busy or while the sizes panel is open, to avoid
-            // navigating under other work.
+            // Reloading is skipped while busy, so it doesn't navigate under other work, or once
+            // folder-size tracking has ended because the window is closing.
             if(!isBusy&&!sizesClosed&&active.Location.ArchivePath==selected.Value.Path)await Navigate(active.Location,false,true);
             ShowNotice($"Archive updated. Original saved as {Path.GetFileName(backup)}",false);
         }
