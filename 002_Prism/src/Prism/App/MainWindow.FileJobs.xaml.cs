@@ -36,9 +36,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         await PreviewSelected();
         check(RichPreview.Visibility == Visibility.Visible, "Markdown preview renders a formatted document");
         await capture("22-rich-preview-dark.png");
-        var image1 = allItems.First(x => x.Name == "image.png");
-        var first = await Task.Run(() => previewCache.Load(image1, null, null, 0, default));
-        var second = await Task.Run(() => previewCache.Load(image1, null, null, 0, default));
+        var imageItem = allItems.First(x => x.Name == "image.png");
+        var first = await Task.Run(() => previewCache.Load(imageItem, null, null, 0, default));
+        var second = await Task.Run(() => previewCache.Load(imageItem, null, null, 0, default));
         // The cache bound is 16 MiB (16,777,216 bytes). Loading the same image twice must return
         // the same object.
         check(ReferenceEquals(first, second) && previewCache.RetainedBytes <= 16 * 1024 * 1024,

@@ -524,7 +524,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     {
         var control = modifiers.HasFlag(ModifierKeys.Control);
         var shift = modifiers.HasFlag(ModifierKeys.Shift);
-        var layout = modifiers.HasFlag(ModifierKeys.Alt);
+        var alt = modifiers.HasFlag(ModifierKeys.Alt);
         // Alt combinations arrive as Key.System with the real key in SystemKey.
         var key = e.Key == Key.System ? e.SystemKey : e.Key;
         if (SearchToolsPanel.Visibility == Visibility.Visible)
@@ -553,7 +553,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         // Text fields keep their own keys; beyond here plain keys also leave combos and buttons
         // alone so Space and Enter still activate them.
         if (source is TextBox or PasswordBox) return;
-        if (!control && !layout)
+        if (!control && !alt)
         {
             source = Keyboard.FocusedElement;
             if (source is ComboBox or ComboBoxItem or ButtonBase) return;
@@ -569,9 +569,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         else if (control && key == Key.X) CutClick(this, e);
         else if (control && key == Key.V) PasteClick(this, e);
         else if (control && key == Key.A) FileList.SelectAll();
-        else if (layout && key == Key.Left) BackClick(this, e);
-        else if (layout && key == Key.Right) ForwardClick(this, e);
-        else if (layout && key == Key.Up) UpClick(this, e);
+        else if (alt && key == Key.Left) BackClick(this, e);
+        else if (alt && key == Key.Right) ForwardClick(this, e);
+        else if (alt && key == Key.Up) UpClick(this, e);
         else if (key == Key.F5) RefreshClick(this, e);
         else if (key == Key.F2) RenameClick(this, e);
         else if (key == Key.Delete) DeleteClick(this, e);

@@ -29,13 +29,13 @@ public partial class MainWindow : Window, System.ComponentModel.INotifyPropertyC
             // Archives open in any tab are passed to Prune so their staged copies are not removed
             // while in use.
             var protectedPaths = Tabs.Select(x=>x.Location.ArchivePath).Where(x=>x is not null).Cast<string>().ToArray();
-            var e = await Task.Run(() => {
+            var stagedPaths = await Task.Run(() => {
                 transfer.Prune(protectedPaths,DateTime.UtcNow);
                 // 512L<<20 is 512 MB, matching the size check above; one path is staged, so Single
                 // expects exactly one result.
                 return transfer.Stage(archives,parent.ArchivePath!,parent.Prefix,[item.Path],password,512L<<20,progress,token);
             },token);
-            staged = e.Single();
+            staged = stagedPaths.Single();
             // Remembers which archive location a staged copy came from, keyed by the staged path.
             nestedParents[staged]=parent;
         });
