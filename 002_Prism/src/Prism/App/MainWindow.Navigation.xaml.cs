@@ -427,8 +427,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             foreach (var job in FileJobs.Where(x => x.IsPending)) job.Cancellation.Cancel();
             try
             {
-                await Task.WhenAll(ScanJobs.Where(x => x.IsPending).Select<FolderScanJob, Task>(x => x.Completion.Task)
-                    .Concat(FileJobs.Where(x => x.IsPending).Select<FileJob, Task>(x => x.Completion.Task))
+                await Task.WhenAll(ScanJobs.Where(x => x.IsPending).Select(x => x.Completion.Task)
+                    .Concat(FileJobs.Where(x => x.IsPending).Select(x => x.Completion.Task))
                     .Append(folderUpdateTask ?? Task.CompletedTask));
                 await Task.Run(() => { SaveIndex(true); catalog?.Dispose(); });
             }

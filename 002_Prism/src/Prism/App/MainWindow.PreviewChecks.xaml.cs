@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Color = System.Windows.Media.Color;
-using Panel = System.Windows.Controls.Panel;
 using OrientationType = System.Windows.Controls.Orientation;
 using Prism.Core;
 
@@ -71,11 +70,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             imageDialog.Show();
             await Task.Delay(100);
             imageDialog.UpdateLayout();
-            ((Panel)imageDialog.Fields).Children.OfType<DockPanel>().Single().Children
+            imageDialog.Fields.Children.OfType<DockPanel>().Single().Children
                 .OfType<Slider>().Single().Value = 4;
             imageDialog.UpdateLayout();
             await Task.Delay(80);
-            var imageScrollViewer = ((Panel)imageDialog.Fields).Children.OfType<ScrollViewer>().Single();
+            var imageScrollViewer = imageDialog.Fields.Children.OfType<ScrollViewer>().Single();
             imageScrollViewer.ScrollToHorizontalOffset(120);
             imageScrollViewer.UpdateLayout();
             check(imageScrollViewer.HorizontalOffset > 0, "Zoomed image scrolls horizontally");

@@ -245,7 +245,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 		});
 		// Details uses the default ListViewItem style found by type key; the other views share the
 		// CardFileItem style.
-		FileList.ItemContainerStyle = (Style)FindResource(details ? typeof(ListViewItem) : (object)"CardFileItem");
+		FileList.ItemContainerStyle = (Style)FindResource(details ? typeof(ListViewItem) : "CardFileItem");
 		FileList.ItemsPanel = (ItemsPanelTemplate)FindResource(view switch
 		{
 			"Icons" => "IconFilePanel",
