@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -23,8 +22,8 @@ public partial class MainWindow : Window
         internal void ShowTopic(GuideTopic topic)
         {
             this.selected = topic;
-            foreach (ValueTuple<GuideTopic, Button> valueTuple in this.buttons)
-                ControlChrome.SetSelected(valueTuple.Item2, valueTuple.Item1 == topic);
+            foreach ((GuideTopic shown, Button button) in this.buttons)
+                ControlChrome.SetSelected(button, shown == topic);
             // Only writes SelectedItem when it differs, so syncing the compact list does not raise
             // a second SelectionChanged for the same topic.
             if (!object.Equals(this.compactTopics.SelectedItem, topic))
@@ -38,57 +37,40 @@ public partial class MainWindow : Window
                 Foreground = this.owner.BrushKey("Ink"),
                 ColumnWidth = double.PositiveInfinity
             };
-            BlockCollection blocks1 = flowDocument.Blocks;
-            Paragraph paragraph1 = new Paragraph(new Run(topic?.Title ?? "没有找到相关说明"))
+            flowDocument.Blocks.Add(new Paragraph(new Run(topic?.Title ?? "没有找到相关说明"))
             {
                 FontSize = 22.0,
                 FontWeight = FontWeights.SemiBold,
                 Margin = new Thickness(0.0, 0.0, 0.0, 18.0)
-            };
-            blocks1.Add(paragraph1);
+            });
             if (topic == null)
             {
-                BlockCollection blocks2 = flowDocument.Blocks;
-                Paragraph paragraph2 = new Paragraph(new Run("试试简短的关键词，例如“连接”“关灯”或“更新”。"))
+                flowDocument.Blocks.Add(new Paragraph(new Run("试试简短的关键词，例如“连接”“关灯”或“更新”。"))
                 {
                     Foreground = this.owner.BrushKey("Muted")
-                };
-                blocks2.Add(paragraph2);
+                });
             }
             else
             {
                 // Blank lines are dropped; spacing comes from paragraph margins instead.
-                foreach (string str1 in Enumerable.Where<string>((IEnumerable<string>)topic.Lines, (Func<string, bool>)(line => !string.IsNullOrWhiteSpace(line))))
+                foreach (string line in topic.Lines.Where(line => !string.IsNullOrWhiteSpace(line)))
                 {
                     // A line starting with "### " becomes a subheading with the four-character
                     // prefix removed, so "### Setup" shows as "Setup"; the comparison is ordinal
                     // so culture rules cannot change the match.
-                    bool flag = str1.StartsWith("### ", StringComparison.Ordinal);
-                    BlockCollection blocks3 = flowDocument.Blocks;
-                    string str2;
-                    if (!flag)
+                    bool heading = line.StartsWith("### ", StringComparison.Ordinal);
+                    flowDocument.Blocks.Add(new Paragraph(new Run(heading ? line[4..] : line))
                     {
-                        str2 = str1;
-                    }
-                    else
-                    {
-                      string str3 = str1;
-                      int startIndex = 4;
-                      str2 = str3.Substring(startIndex, str3.Length - startIndex);
-                    }
-                    Paragraph paragraph3 = new Paragraph(new Run(str2))
-                    {
-                        FontSize = flag ? 16.0 : 14.0,
-                        FontWeight = flag ? FontWeights.SemiBold : FontWeights.Normal,
-                        Margin = flag ? new Thickness(0.0, 12.0, 0.0, 8.0) : new Thickness(0.0, 0.0, 0.0, 14.0)
-                    };
-                    blocks3.Add(paragraph3);
+                        FontSize = heading ? 16.0 : 14.0,
+                        FontWeight = heading ? FontWeights.SemiBold : FontWeights.Normal,
+                        Margin = heading ? new Thickness(0.0, 12.0, 0.0, 8.0) : new Thickness(0.0, 0.0, 0.0, 14.0)
+                    });
                 }
             }
             this.reading.Document = flowDocument;
             // A new document does not reset the reader's scroll position, so the inner
             // ScrollViewer is found and scrolled to the top.
-            Enumerable.FirstOrDefault<ScrollViewer>(Enumerable.OfType<ScrollViewer>((IEnumerable)MainWindow.Descendants((DependencyObject)this.reading)))?.ScrollToTop();
+            MainWindow.Descendants(this.reading).OfType<ScrollViewer>().FirstOrDefault()?.ScrollToTop();
         }
 
         internal void ApplyFilter()
@@ -97,29 +79,29 @@ public partial class MainWindow : Window
             // ignored by OnCompactTopicChanged instead of navigating to whatever item the list
             // lands on.
             this.filtering = true;
-            GuideTopic[] array = Enumerable.ToArray<GuideTopic>(Enumerable.Where<GuideTopic>((IEnumerable<GuideTopic>)this.topics, (Func<GuideTopic, bool>)(topic => topic.Matches(this.search.Text.Trim()))));
+            GuideTopic[] matches = this.topics.Where(topic => topic.Matches(this.search.Text.Trim())).ToArray();
             this.navigation.Children.Clear();
             this.buttons.Clear();
-            foreach (GuideTopic topic in array)
+            foreach (GuideTopic topic in matches)
             {
-                Button button = this.owner.Button(topic.Title, (Action)(() => this.ShowTopic(topic)), true);
-                button.Style = (Style)this.owner.FindResource((object)"ChoiceButton");
+                Button button = this.owner.Button(topic.Title, () => this.ShowTopic(topic), true);
+                button.Style = (Style)this.owner.FindResource("ChoiceButton");
                 button.HorizontalContentAlignment = HorizontalAlignment.Left;
                 button.Padding = new Thickness(12.0, 10.0, 12.0, 10.0);
                 button.Margin = new Thickness(0.0, 0.0, 0.0, 5.0);
-                this.navigation.Children.Add((UIElement)button);
-                this.buttons.Add(new ValueTuple<GuideTopic, Button>(topic, button));
+                this.navigation.Children.Add(button);
+                this.buttons.Add((topic, button));
             }
-            this.compactTopics.ItemsSource = (IEnumerable)array;
+            this.compactTopics.ItemsSource = matches;
             this.filtering = false;
             // The placeholder tests the raw text, so a search of only spaces hides it, while the
             // hint below tests trimmed text and still shows the version line.
             this.placeholder.Visibility = this.search.Text.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
-            this.hint.Text = this.search.Text.Trim().Length == 0 ? "PRISM " + Program.Version + " · 离线可查阅" : $"找到 {array.Length} 个相关主题";
+            this.hint.Text = this.search.Text.Trim().Length == 0 ? "PRISM " + Program.Version + " · 离线可查阅" : $"找到 {matches.Length} 个相关主题";
             // Keeps the current topic when it survives the filter, otherwise falls back to the
             // first match; with no matches FirstOrDefault yields null and ShowTopic renders the
             // "nothing found" page.
-            this.ShowTopic(Enumerable.Contains<GuideTopic>((IEnumerable<GuideTopic>)array, this.selected) ? this.selected : Enumerable.FirstOrDefault<GuideTopic>((IEnumerable<GuideTopic>)array));
+            this.ShowTopic(matches.Contains(this.selected) ? this.selected : matches.FirstOrDefault());
         }
 
         internal void OnCompactTopicChanged(object a, SelectionChangedEventArgs b)
@@ -138,11 +120,11 @@ public partial class MainWindow : Window
         {
             // Below 640 pixels the side navigation collapses to zero width, along with its
             // 20-pixel gap column, and the compact topic list takes its place.
-            bool flag = this.root.ActualWidth < 640.0;
-            this.navigationScroll.Visibility = flag ? Visibility.Collapsed : Visibility.Visible;
-            this.compactTopics.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
-            this.body.ColumnDefinitions[0].Width = new GridLength(flag ? 0.0 : 168.0);
-            this.body.ColumnDefinitions[1].Width = new GridLength(flag ? 0.0 : 20.0);
+            bool compact = this.root.ActualWidth < 640.0;
+            this.navigationScroll.Visibility = compact ? Visibility.Collapsed : Visibility.Visible;
+            this.compactTopics.Visibility = compact ? Visibility.Visible : Visibility.Collapsed;
+            this.body.ColumnDefinitions[0].Width = new GridLength(compact ? 0.0 : 168.0);
+            this.body.ColumnDefinitions[1].Width = new GridLength(compact ? 0.0 : 20.0);
         }
 
         internal void OnDialogKeyDown(object a, System.Windows.Input.KeyEventArgs e)
@@ -182,11 +164,11 @@ public partial class MainWindow : Window
             }
             else
             {
-                this.save.Content = (object)"正在保存…";
+                this.save.Content = "正在保存…";
                 // The delegate is created once and cached, so repeated submits hand RunAccount the
                 // same instance.
                 bool saved = await this.owner.RunAccount(this.saveAction ?? (this.saveAction = this.SendProfile), this.result, this.save);
-                this.save.Content = (object)"保存更改";
+                this.save.Content = "保存更改";
                 // Re-evaluated after the save because SendProfile clears the draft on success,
                 // which leaves the button disabled until the name is edited again.
                 this.save.IsEnabled = this.owner.AccountHasDraft && !string.IsNullOrWhiteSpace(this.name.Text);
@@ -200,11 +182,11 @@ public partial class MainWindow : Window
 
         internal async Task SendProfile()
         {
-            AccountProfile accountProfile = await this.owner.ProductService.Send<AccountProfile>("account/profile", (object)new ProfileUpdate<string>(this.name.Text.Trim()), true);
+            AccountProfile accountProfile = await this.owner.ProductService.Send<AccountProfile>("account/profile", new ProfileUpdate<string>(this.name.Text.Trim()), true);
             // A null profile counts as failure; the throw reaches RunAccount so the draft and the
             // current user stay unchanged.
             this.owner.accountUser = accountProfile ?? throw new ServiceFailure("保存未完成，请重试。", false);
-            this.owner.accountNameDraft = (string)null;
+            this.owner.accountNameDraft = null;
             this.owner.UpdateAccountUi();
         }
 
@@ -223,7 +205,7 @@ public partial class MainWindow : Window
                 return;
             // Enter reuses the button's Click path so keyboard and mouse saves go through the same
             // handler and validation.
-            this.save.RaiseEvent((RoutedEventArgs)new RoutedEventArgs(ButtonBase.ClickEvent));
+            this.save.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
             e.Handled = true;
         }
     }
@@ -238,12 +220,12 @@ public partial class MainWindow : Window
 
         internal async void Confirm()
         {
-            this.logout.Content = (object)"正在退出…";
-            bool flag = await this.owner.RunAccount(this.logoutAction ?? (this.logoutAction = this.SendLogout), this.status, this.logout);
-            this.logout.Content = (object)"确认退出";
+            this.logout.Content = "正在退出…";
+            bool loggedOut = await this.owner.RunAccount(this.logoutAction ?? (this.logoutAction = this.SendLogout), this.status, this.logout);
+            this.logout.Content = "确认退出";
             // The dialog stays open only when logout failed and a user is still signed in; a
             // failure that already cleared the identity still closes it.
-            if (!flag && this.owner.accountUser != null)
+            if (!loggedOut && this.owner.accountUser != null)
                 return;
             this.dialog.Close();
         }
@@ -292,11 +274,11 @@ public partial class MainWindow : Window
                 // The whole form is locked during the request so the secrets cannot change between
                 // validation and sending.
                 this.panel.IsEnabled = false;
-                this.save.Content = (object)"正在更新…";
-                bool flag = await this.owner.RunAccount(this.updateAction ?? (this.updateAction = this.SendPassword), this.status, this.save);
+                this.save.Content = "正在更新…";
+                bool updated = await this.owner.RunAccount(this.updateAction ?? (this.updateAction = this.SendPassword), this.status, this.save);
                 this.panel.IsEnabled = true;
-                this.save.Content = (object)"更新密码";
-                if (flag)
+                this.save.Content = "更新密码";
+                if (updated)
                 {
                     this.old.Clear();
                     this.password.Clear();
@@ -316,7 +298,7 @@ public partial class MainWindow : Window
 
         internal async Task SendPassword()
         {
-            await this.owner.ProductService.Send<JsonElement>("account/password", (object)new PasswordChange<string, string>(this.old.Value, this.password.Value), false);
+            await this.owner.ProductService.Send<JsonElement>("account/password", new PasswordChange<string, string>(this.old.Value, this.password.Value), false);
         }
 
         /// <summary>
@@ -348,35 +330,33 @@ public partial class MainWindow : Window
             this.rows.Children.Clear();
             // Iterates a copy so a delete handler that changes Rules cannot break this
             // enumeration.
-            foreach (AutomationRule rule1 in this.owner.prefs.Rules.ToArray())
+            foreach (AutomationRule rule in this.owner.prefs.Rules.ToArray())
             {
-                // A per-iteration copy so each row's handlers capture their own rule.
-                AutomationRule rule = rule1;
                 WrapPanel wrapPanel = new WrapPanel()
                 {
                     Margin = new Thickness(0.0, 0.0, 0.0, 12.0)
                 };
                 CheckBox check = new CheckBox()
                 {
-                    IsChecked = new bool?(rule.Enabled),
+                    IsChecked = rule.Enabled,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                ((ButtonBase)check).Click += (RoutedEventHandler)((_, _) =>
+                check.Click += (_, _) =>
                 {
                     rule.Enabled = check.IsChecked.GetValueOrDefault();
                     this.owner.SaveSoon();
-                });
-                wrapPanel.Children.Add((UIElement)check);
+                };
+                wrapPanel.Children.Add(check);
                 // Time rules show their time text; scene rules show the scene name, while off and
                 // pause show fixed labels.
-                wrapPanel.Children.Add((UIElement)this.owner.Label((rule.Trigger == "lock" ? "锁屏" : (rule.Trigger == "unlock" ? "解锁" : (rule.Trigger == "resume" ? "唤醒" : rule.Time))) + " · " + (rule.Action == "off" ? "全部关灯" : (rule.Action == "pause" ? "暂停动态" : rule.SceneName)), 13, "Ink"));
-                wrapPanel.Children.Add((UIElement)this.owner.Button("删除", (Action)(() =>
+                wrapPanel.Children.Add(this.owner.Label((rule.Trigger == "lock" ? "锁屏" : (rule.Trigger == "unlock" ? "解锁" : (rule.Trigger == "resume" ? "唤醒" : rule.Time))) + " · " + (rule.Action == "off" ? "全部关灯" : (rule.Action == "pause" ? "暂停动态" : rule.SceneName)), 13, "Ink"));
+                wrapPanel.Children.Add(this.owner.Button("删除", () =>
                 {
                     this.owner.prefs.Rules.Remove(rule);
                     this.RefreshRows();
                     this.owner.SaveSoon();
-                }), true));
-                this.rows.Children.Add((UIElement)wrapPanel);
+                }, true));
+                this.rows.Children.Add(wrapPanel);
             }
         }
 
