@@ -41,7 +41,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var second = await Task.Run(() => previewCache.Load(imageItem, null, null, 0, default));
         // The cache bound is 16 MiB (16,777,216 bytes). Loading the same image twice must return
         // the same object.
-        check(ReferenceEquals(first, second) && previewCache.RetainedBytes <= 16 * 1024 * 1024,
+        check(ReferenceEquals(first, second) && previewCache.RetainedBytes <= PreviewCache.MaximumBytes,
             "Repeated image previews reuse a bounded cache");
         preferences.Thumbnails = true;
         Changed(nameof(ThumbnailsEnabled));

@@ -59,7 +59,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged {
     }
 }
 public sealed class PreviewCache {
-    private const long MaximumBytes = 16 * 1024 * 1024;
+    internal const long MaximumBytes = 16 * 1024 * 1024;
     private sealed record Cached(string Key, PreviewResult Result, long Bytes);
     private readonly LinkedList<Cached> recent = new();
     private long bytes;
