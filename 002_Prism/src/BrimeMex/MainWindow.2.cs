@@ -45,10 +45,6 @@ public partial class MainWindow : Window
 
         public Func<Task> load;
 
-        public CommunityCategoryScope()
-        {
-        }
-
         internal void Select()
         {
             // The "mine" category needs a signed-in account; if RequireAccount refuses, the
@@ -102,10 +98,6 @@ public partial class MainWindow : Window
         public Button save;
 
         public Func<Task> submit;
-
-        public PostEditorScope()
-        {
-        }
 
         internal void FillTemplate()
         {
@@ -185,10 +177,6 @@ public partial class MainWindow : Window
 
         public PostEditorScope editor;
 
-        public CategoryButtonScope()
-        {
-        }
-
         internal void Select()
         {
             editor.SelectCategory(key);
@@ -215,18 +203,14 @@ public partial class MainWindow : Window
 
         public Window window;
 
-        public CalibrationScope()
-        {
-        }
-
         internal void UpdateSwatch()
         {
             // The swatch previews the draft calibration on the scene's primary colour at its
             // current brightness, so each slider move shows its effect before saving.
-            uint num = draft.Apply(SceneCatalog.Pack(owner.Draft.Primary, owner.Draft.Brightness));
+            uint color = draft.Apply(SceneCatalog.Pack(owner.Draft.Primary, owner.Draft.Brightness));
             // Apply returns the colour packed with red in the low byte, then green, then blue, so
             // each channel is taken by shifting 0, 8 and 16 bits.
-            swatch.Background = new SolidColorBrush(Color.FromRgb((byte)num, (byte)(num >> 8), (byte)(num >> 16)));
+            swatch.Background = new SolidColorBrush(Color.FromRgb((byte)color, (byte)(color >> 8), (byte)(color >> 16)));
         }
 
         internal void AddSlider(string title, double min, double max, double value, Action<double> change)
@@ -246,7 +230,7 @@ public partial class MainWindow : Window
                 change(slider.Value);
                 // The label is rebuilt from the title captured at creation, so it always shows the
                 // slider's current value with up to two decimals.
-                text.Text = string.Concat(title, " · ", slider.Value.ToString("0.##"));
+                text.Text = title + " · " + slider.Value.ToString("0.##");
                 UpdateSwatch();
             };
         }
@@ -314,26 +298,22 @@ public partial class MainWindow : Window
 
         public RgbDevice device;
 
-        public NativeModeScope()
-        {
-        }
-
         internal void UpdateSpeed()
         {
             // SelectedIndex must be a valid index into modes; -1 (nothing selected) would throw
             // here.
             RgbMode rgbMode = modes[select.SelectedIndex];
-            bool flag = (rgbMode.Flags & 1) != 0;
-            speed.Visibility = (speedLabel.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed));
-            if (flag)
+            bool hasSpeed = (rgbMode.Flags & 1) != 0;
+            speed.Visibility = (speedLabel.Visibility = (hasSpeed ? Visibility.Visible : Visibility.Collapsed));
+            if (hasSpeed)
             {
                 // Flag bit 1 marks a mode with a speed range; its first two little-endian uint32
                 // values at ParametersOffset are the bounds, in either order, hence the Min/Max
                 // below.
-                uint a = BinaryPrimitives.ReadUInt32LittleEndian(rgbMode.Descriptor.AsSpan(rgbMode.ParametersOffset));
-                uint num = BinaryPrimitives.ReadUInt32LittleEndian(rgbMode.Descriptor.AsSpan(rgbMode.ParametersOffset + 4));
-                speed.Minimum = Math.Min(a, num);
-                speed.Maximum = Math.Max(a, num);
+                uint first = BinaryPrimitives.ReadUInt32LittleEndian(rgbMode.Descriptor.AsSpan(rgbMode.ParametersOffset));
+                uint second = BinaryPrimitives.ReadUInt32LittleEndian(rgbMode.Descriptor.AsSpan(rgbMode.ParametersOffset + 4));
+                speed.Minimum = Math.Min(first, second);
+                speed.Maximum = Math.Max(first, second);
                 // The current speed is the uint32 at ParametersOffset + 24, so the descriptor must
                 // hold at least 28 bytes from ParametersOffset or AsSpan throws.
                 speed.Value = BinaryPrimitives.ReadUInt32LittleEndian(rgbMode.Descriptor.AsSpan(rgbMode.ParametersOffset + 24));
@@ -367,10 +347,6 @@ public partial class MainWindow : Window
 
         public NativeModeScope scope;
 
-        public NativeModeApply()
-        {
-        }
-
         internal async Task Run()
         {
             // Sync is stopped first so a running effect does not overwrite the native mode right
@@ -391,12 +367,12 @@ public partial class MainWindow : Window
             scope.owner.sessionConfirmed = true;
             // Native choices from an existing native session are copied and kept for the other
             // devices; any other session kind is replaced by this single-device map.
-            Dictionary<string, NativeModeChoice> dictionary = ((scope.owner.prefs.Session.Kind == "native") ? new Dictionary<string, NativeModeChoice>(scope.owner.prefs.Session.Native) : new Dictionary<string, NativeModeChoice>());
-            dictionary[scope.device.Identity] = choice;
+            Dictionary<string, NativeModeChoice> choices = ((scope.owner.prefs.Session.Kind == "native") ? new Dictionary<string, NativeModeChoice>(scope.owner.prefs.Session.Native) : new Dictionary<string, NativeModeChoice>());
+            choices[scope.device.Identity] = choice;
             scope.owner.prefs.Session = new LightingSession
             {
                 Kind = "native",
-                Native = dictionary
+                Native = choices
             };
             // The scheduler is held from now so a scheduled scene does not immediately replace the
             // mode the user just picked.
@@ -421,10 +397,6 @@ public partial class MainWindow : Window
         public Func<Task> retryTask;
 
         public Action pendingAction;
-
-        public ShellHandlers()
-        {
-        }
 
         internal void OnSourceInitialized(object _, EventArgs __)
         {
@@ -533,10 +505,10 @@ public partial class MainWindow : Window
             owner.Draft.Secondary = SceneCatalog.SoftenColor(owner.Draft.Secondary);
             // Keys are copied to an array first because the values are rewritten in the loop, and
             // changing a Dictionary while enumerating it throws.
-            string[] array = owner.Draft.Colors.Keys.ToArray();
-            foreach (string text in array)
+            string[] keys = owner.Draft.Colors.Keys.ToArray();
+            foreach (string key in keys)
             {
-                owner.Draft.Colors[text] = SceneCatalog.SoftenColor(owner.Draft.Colors[text]);
+                owner.Draft.Colors[key] = SceneCatalog.SoftenColor(owner.Draft.Colors[key]);
             }
             owner.Draft.Customized = true;
             owner.invalid = false;
