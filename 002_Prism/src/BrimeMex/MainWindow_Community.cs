@@ -230,11 +230,11 @@ public partial class MainWindow
         panel.Children.Add(actions);
         communityItems.Children.Add(CommunityCard(panel));
 
-        var crew = new StackPanel();
+        var commentList = new StackPanel();
         var replyTitle = CommunityText($"全部回复   {post.CommentTotal}", 16, "Ink");
         replyTitle.FontWeight = FontWeights.SemiBold;
         replyTitle.Margin = new Thickness(0, 0, 0, 16);
-        crew.Children.Add(replyTitle);
+        commentList.Children.Add(replyTitle);
         var replyInput = new TextBox
         {
             Style = (Style)FindResource("CommunityInput"), AcceptsReturn = true, TextWrapping = TextWrapping.Wrap,
@@ -255,7 +255,7 @@ public partial class MainWindow
         {
             var noReplies = CommunityText("还没有回复，来聊聊你的看法。", 13, "Muted");
             noReplies.Margin = new Thickness(0, 12, 0, 24);
-            crew.Children.Add(noReplies);
+            commentList.Children.Add(noReplies);
         }
         // Numbering continues across comment pages, assuming 50 comments per page. Page 3 starts
         // at #101.
@@ -263,7 +263,7 @@ public partial class MainWindow
         foreach (var comment in post.Comments)
         {
             ordinal++;
-            crew.Children.Add(CommunityDivider());
+            commentList.Children.Add(CommunityDivider());
             var row = new Grid { Margin = new Thickness(0, 18, 0, 12) };
             row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(46) });
             row.ColumnDefinitions.Add(new ColumnDefinition());
@@ -312,7 +312,7 @@ public partial class MainWindow
             }
 
             text.Children.Add(commentActions);
-            crew.Children.Add(row);
+            commentList.Children.Add(row);
         }
         // The comment pager appears only when the total exceeds one 50-comment page.
         if (post.CommentTotal > 50)
@@ -325,9 +325,9 @@ public partial class MainWindow
             // comments, page 2 covers up to 100, so Next stays enabled, and on page 3 it is
             // disabled.
             next.IsEnabled = communityCommentPage * 50 < post.CommentTotal; commentPager.Children.Add(next);
-            crew.Children.Add(commentPager);
+            commentList.Children.Add(commentPager);
         }
-        communityItems.Children.Add(CommunityCard(crew));
+        communityItems.Children.Add(CommunityCard(commentList));
 
         var replyPanel = new StackPanel();
         if (post.State == "published" && !post.Locked)
