@@ -478,14 +478,14 @@ public sealed class RgbClient : IDisposable
             reader.ReadUInt32();
             var minimum = reader.ReadUInt32();
             var maximum = reader.ReadUInt32();
-            var zoneCount2 = reader.ReadUInt32();
+            var ledCount = reader.ReadUInt32();
             // Keeps the running offset within the 16-bit colour count and rejects reversed bounds.
-            if (zoneCount2 > 0xFFFF || minimum > maximum)
+            if (ledCount > 0xFFFF || minimum > maximum)
                 throw new InvalidDataException("灯珠数量无效。");
             Skip(reader, reader.ReadUInt16());
-            zones.Add(new RgbZone(i, zoneName, minimum, maximum, (int)zoneCount2, offset));
+            zones.Add(new RgbZone(i, zoneName, minimum, maximum, (int)ledCount, offset));
             // checked arithmetic makes an overflowing sum throw instead of wrapping.
-            offset = checked(offset + (int)zoneCount2);
+            offset = checked(offset + (int)ledCount);
         }
         var layoutCount = reader.ReadUInt16();
         for (var i = 0; i < layoutCount; i++) { ReadText(reader); reader.ReadUInt32(); }
