@@ -77,7 +77,7 @@ public partial class MainWindow : Window
 
         public string category;
 
-        public List<(Button Item1, string Item2)> categoryButtons;
+        public List<(Button Button, string Key)> categoryButtons;
 
         public Grid feedbackTools;
 
@@ -121,10 +121,8 @@ public partial class MainWindow : Window
         internal void SelectCategory(string selected)
         {
             category = selected;
-            foreach (var item in categoryButtons)
+            foreach (var (button, key) in categoryButtons)
             {
-                Button button = item.Item1;
-                string key = item.Item2;
                 ControlChrome.SetSelected(button, key == category);
             }
             feedbackTools.Visibility = (category == "feedback" ? Visibility.Visible : Visibility.Collapsed);
