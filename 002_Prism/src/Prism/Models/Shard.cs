@@ -1020,7 +1020,7 @@ namespace Prism.Models
 				throw new ArgumentNullException(nameof(other));
 			}
 
-			var num = 0;
+			var comparison = 0;
 			// Only when both entries are alerts is creation time used. An alert compared with a
 			// non-alert uses the date and type ordering.
 			if (this.IsAlert && other.IsAlert)
@@ -1031,20 +1031,20 @@ namespace Prism.Models
 				var otherCreated = other.Created.TruncateToSecond();
 				if (DateTime.Compare(myCreated, otherCreated) == 0)
 				{
-					num = CompareBillShards(other);
+					comparison = CompareBillShards(other);
 				}
 				else
 				{
-					num = myCreated.CompareTo(otherCreated);
+					comparison = myCreated.CompareTo(otherCreated);
 					// The sign is flipped so that newer alerts come first.
-					num = num * -1;
+					comparison = comparison * -1;
 				}
 			}
 			else
 			{
-				num = CompareBillShards(other);
+				comparison = CompareBillShards(other);
 			}
-			return num;
+			return comparison;
 		}
 
 		public bool Equals(Shard other)
@@ -1083,7 +1083,7 @@ namespace Prism.Models
 
 			// All assignments run inside the tracker scope so their change notifications are
 			// counted together.
-			using (var mon = GetTracker())
+			using (var tracker = GetTracker())
 			{
 				Id = update.Id;
 				ServiceId = update.ServiceId;
@@ -1151,7 +1151,7 @@ namespace Prism.Models
 
 				// Returns true only when the tracker saw at least one property actually change.
 				// Because setters skip equal values, merging an identical entry returns false.
-				return mon.ChangeCount > 0;
+				return tracker.ChangeCount > 0;
 			}
 		}
 
@@ -1160,21 +1160,21 @@ namespace Prism.Models
 			// Ordering is by display day, then type group, then name with leading articles
 			// ignored, then Id. The Id step makes the order stable for entries that match on
 			// everything else.
-			var num = GetDateOrder().CompareTo(other.GetDateOrder());
-			if (num == 0)
+			var comparison = GetDateOrder().CompareTo(other.GetDateOrder());
+			if (comparison == 0)
 			{
-				num = GetTypeOrder().CompareTo(other.GetTypeOrder());
-				if (num == 0)
+				comparison = GetTypeOrder().CompareTo(other.GetTypeOrder());
+				if (comparison == 0)
 				{
-					num = DisplayName.CompareToIgnoreArticle(other.DisplayName);
-					if (num == 0)
+					comparison = DisplayName.CompareToIgnoreArticle(other.DisplayName);
+					if (comparison == 0)
 					{
 						// Id must be non-null here, or a tie on every earlier key throws.
-						num = Id.CompareTo(other.Id);
+						comparison = Id.CompareTo(other.Id);
 					}
 				}
 			}
-			return num;
+			return comparison;
 		}
 		
 		DateTime GetDateOrder()
