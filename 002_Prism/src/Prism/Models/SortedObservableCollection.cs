@@ -28,46 +28,46 @@ namespace Prism.Models
 			var comparer = new Comparer(compare);
 			// Both sides are sorted by the identity comparer so one linear walk pairs matching
 			// items, whatever order CompareItems keeps the list in.
-			using (var listE = Items.OrderBy(item => item, comparer).GetEnumerator())
-			using (var itemsE = items.OrderBy(item => item, comparer).GetEnumerator())
+			using (var listEnumerator = Items.OrderBy(item => item, comparer).GetEnumerator())
+			using (var itemsEnumerator = items.OrderBy(item => item, comparer).GetEnumerator())
 			{
-				List<T> addT = null;
-				List<T> removeT = null;
-				T list = null;
+				List<T> itemsToAdd = null;
+				List<T> itemsToRemove = null;
+				T existingItem = null;
 				T newItem = null;
 				bool changed = false;
 
 				while (true)
 				{
-					if (list == null && listE.MoveNext())
+					if (existingItem == null && listEnumerator.MoveNext())
 					{
-						list = listE.Current;
+						existingItem = listEnumerator.Current;
 					}
 
-					if (newItem == null && itemsE.MoveNext())
+					if (newItem == null && itemsEnumerator.MoveNext())
 					{
-						newItem = itemsE.Current;
+						newItem = itemsEnumerator.Current;
 					}
 
 
-					if (list == null && newItem == null)
+					if (existingItem == null && newItem == null)
 					{
 						// Both lists are exhausted.
 						break;
 					}
-					else if (list == null)
+					else if (existingItem == null)
 					{
 						// The original list is exhausted, add all remaining new items.
-						if (addT == null)
+						if (itemsToAdd == null)
 						{
-							addT = new List<T>();
+							itemsToAdd = new List<T>();
 						}
 
-						addT.Add(newItem);
+						itemsToAdd.Add(newItem);
 
-						while (itemsE.MoveNext())
+						while (itemsEnumerator.MoveNext())
 						{
-							addT.Add(itemsE.Current);
+							itemsToAdd.Add(itemsEnumerator.Current);
 						}
 
 						break;
@@ -75,16 +75,16 @@ namespace Prism.Models
 					else if (newItem == null)
 					{
 						// The new item list is exhausted, remove all remaining original items.
-						if (removeT == null)
+						if (itemsToRemove == null)
 						{
-							removeT = new List<T>();
+							itemsToRemove = new List<T>();
 						}
 
-						removeT.Add(list);
+						itemsToRemove.Add(existingItem);
 
-						while (listE.MoveNext())
+						while (listEnumerator.MoveNext())
 						{
-							removeT.Add(listE.Current);
+							itemsToRemove.Add(listEnumerator.Current);
 						}
 
 						break;
@@ -92,21 +92,21 @@ namespace Prism.Models
 
 					// compare decides identity; diff below 0 means the existing item is older than
 					// the new one.
-					var comp = compare(list, newItem);
+					var comparison = compare(existingItem, newItem);
 
-					if (comp == 0)
+					if (comparison == 0)
 					{
 						// A diff of zero or more leaves the existing item untouched.
-						if (diff(list, newItem) < 0)
+						if (diff(existingItem, newItem) < 0)
 						{
 							// The two are the same, but not equal. Merge the new one into the existing.
-							var mergeable = (list as IMergeable<T>);
+							var mergeable = (existingItem as IMergeable<T>);
 
 							if (mergeable != null)
 							{
 								// Computed before merging, as it compares the item with the
 								// incoming one, which may not sort the same.
-								var isEqual = CompareItems(list, newItem) == 0;
+								var isEqual = CompareItems(existingItem, newItem) == 0;
 
 								if (mergeable.Merge(newItem))
 								{
@@ -118,65 +118,65 @@ namespace Prism.Models
 								if (!isEqual)
 								{
 									// If they don't sort the same way remove and re-add
-									if (addT == null)
+									if (itemsToAdd == null)
 									{
-										addT = new List<T>();
+										itemsToAdd = new List<T>();
 									}
-									if (removeT == null)
+									if (itemsToRemove == null)
 									{
-										removeT = new List<T>();
+										itemsToRemove = new List<T>();
 									}
 
-									addT.Add(list);
-									removeT.Add(list);
+									itemsToAdd.Add(existingItem);
+									itemsToRemove.Add(existingItem);
 								}
 							}
 							else
 							{
-								if (addT == null)
+								if (itemsToAdd == null)
 								{
-									addT = new List<T>();
+									itemsToAdd = new List<T>();
 								}
-								if (removeT == null)
+								if (itemsToRemove == null)
 								{
-									removeT = new List<T>();
+									itemsToRemove = new List<T>();
 								}
 
-								addT.Add(newItem);
-								removeT.Add(list);
+								itemsToAdd.Add(newItem);
+								itemsToRemove.Add(existingItem);
 							}
 						}
 
-						list = null;
+						existingItem = null;
 						newItem = null;
 					}
-					else if (comp < 0)
+					else if (comparison < 0)
 					{
 						// Not found in new list, removed.
-						if (removeT == null)
+						if (itemsToRemove == null)
 						{
-							removeT = new List<T>();
+							itemsToRemove = new List<T>();
 						}
 
-						removeT.Add(list);
-						list = null;
+						itemsToRemove.Add(existingItem);
+						existingItem = null;
 					}
 					else
 					{
 						// Not found in original list, added.
-						if (addT == null)
+						if (itemsToAdd == null)
 						{
-							addT = new List<T>();
+							itemsToAdd = new List<T>();
 						}
 
-						addT.Add(newItem);
+						itemsToAdd.Add(newItem);
 						newItem = null;
 					}
 				}
 
 				// Replacing in place keeps one slot instead of a remove plus an insert; subclasses
 				// opt in.
-				if (removeT != null && addT != null && IsReplaceSupported)
+				if (itemsToRemove != null && itemsToAdd != null && IsReplaceSupported)
 				{
 					// Items of an ObservableCollection built with the default constructor is a
 					// List<T>, so the cast succeeds.
@@ -184,24 +184,24 @@ namespace Prism.Models
 					var itemsComparer = new Comparer(CompareItems);
 
 					// Find pairs that can be replaced rather than removed/added
-					for (int i = removeT.Count - 1; i >= 0 && addT.Count > 0; i--)
+					for (int i = itemsToRemove.Count - 1; i >= 0 && itemsToAdd.Count > 0; i--)
 					{
 						// Find the index in the collection of the object to be removed
-						int oldIndex = sortedItems.BinarySearch(removeT[i], itemsComparer);
+						int oldIndex = sortedItems.BinarySearch(itemsToRemove[i], itemsComparer);
 
 						// The binary search can miss when several items compare equal, or when an
 						// item mutated by merging no longer sorts where it sits, so fall back to a
 						// linear search.
 						if (oldIndex < 0)
 						{
-							oldIndex = sortedItems.IndexOf(removeT[i]);
+							oldIndex = sortedItems.IndexOf(itemsToRemove[i]);
 						}
 
 						// Check to see if an added item should be in the same place
-						for (int j = 0; j < addT.Count; j++)
+						for (int j = 0; j < itemsToAdd.Count; j++)
 						{
 							// Check to see where the item would need to be inserted
-							int insertIndex = sortedItems.BinarySearch(addT[j], itemsComparer);
+							int insertIndex = sortedItems.BinarySearch(itemsToAdd[j], itemsComparer);
 
 							if (insertIndex < 0)
 							{
@@ -220,10 +220,10 @@ namespace Prism.Models
 							// If we were going to insert at the old location, it is a replace
 							if (oldIndex == insertIndex)
 							{
-								SetItem(oldIndex, addT[j]);
+								SetItem(oldIndex, itemsToAdd[j]);
 
-								removeT.RemoveAt(i);
-								addT.RemoveAt(j);
+								itemsToRemove.RemoveAt(i);
+								itemsToAdd.RemoveAt(j);
 								changed = true;
 								break;
 							}
@@ -231,20 +231,20 @@ namespace Prism.Models
 					}
 				}
 
-				if (removeT != null && removeT.Count > 0)
+				if (itemsToRemove != null && itemsToRemove.Count > 0)
 				{
 					changed = true;
 
 					// Removals run before additions so re-added merged items are inserted at their
 					// new sorted place.
-					RemoveRange(removeT);
+					RemoveRange(itemsToRemove);
 				}
 
-				if (addT != null && addT.Count > 0)
+				if (itemsToAdd != null && itemsToAdd.Count > 0)
 				{
 					changed = true;
 
-					AddRange(addT);
+					AddRange(itemsToAdd);
 				}
 
 				return changed;
