@@ -33,50 +33,50 @@ namespace Prism.Models {
 			switch (subtype) {
 				case AccountSubtype.Checking:
 				case AccountSubtype.CheckingOrSavings:
-					return "00000000000000000000000000000001";
+					return Logos.Checking;
 				case AccountSubtype.Savings:
-					return "00000000000000000000000000000002";
+					return Logos.Savings;
 				case AccountSubtype.Visa:
 				case AccountSubtype.VisaOrMasterCard:
 				case AccountSubtype.VisaOrMasterCardOrDiscoverOrAmericanExpress:
 					if (fundingType == AccountFundingType.Prepaid) {
-						return "00000000000000000000000000000029";
+						return Logos.VisaPrepaid;
 					}
 					else if (fundingType == AccountFundingType.Debit) {
-						return "00000000000000000000000000000025";
+						return Logos.VisaDebit;
 					}
 					else {
-						return "00000000000000000000000000000003";
+						return Logos.Visa;
 					}
 				case AccountSubtype.MasterCard:
 					if (fundingType == AccountFundingType.Prepaid) {
-						return "00000000000000000000000000000028";
+						return Logos.MasterCardPrepaid;
 					}
 					else if (fundingType == AccountFundingType.Debit) {
-						return "00000000000000000000000000000024";
+						return Logos.MasterCardDebit;
 					}
 					else {
-						return "00000000000000000000000000000004";
+						return Logos.MasterCard;
 					}
 				case AccountSubtype.Discover:
 					if (fundingType == AccountFundingType.Prepaid) {
-						return "00000000000000000000000000000027";
+						return Logos.DiscoverPrepaid;
 					}
 					else if (fundingType == AccountFundingType.Debit) {
-						return "00000000000000000000000000000023";
+						return Logos.DiscoverDebit;
 					}
 					else {
-						return "00000000000000000000000000000005";
+						return Logos.Discover;
 					}
 				case AccountSubtype.AmericanExpress:
 					if (fundingType == AccountFundingType.Prepaid) {
-						return "00000000000000000000000000000026";
+						return Logos.AmericanExpressPrepaid;
 					}
 					else if (fundingType == AccountFundingType.Debit) {
-						return "00000000000000000000000000000022";
+						return Logos.AmericanExpressDebit;
 					}
 					else {
-						return "00000000000000000000000000000006";
+						return Logos.AmericanExpress;
 					}
 				default:
 					throw new ArgumentOutOfRangeException("subtype");

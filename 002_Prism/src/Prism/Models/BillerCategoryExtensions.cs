@@ -218,43 +218,43 @@ namespace Prism.Models
             // Convert bill category to logo id
             switch (category)
             {
-                case BillerCategory.AutoLoan: return "00000000000000000000000000000007";
-                case BillerCategory.BalanceCash: return "00000000000000000000000000000016";
-                case BillerCategory.BalanceCredit: return "00000000000000000000000000000009";
-                case BillerCategory.BalanceOther: return "00000000000000000000000000000009";
-                case BillerCategory.BalanceLoan: return "00000000000000000000000000000009";
-                case BillerCategory.Bank: return "00000000000000000000000000000016";
-                case BillerCategory.Cable: return "00000000000000000000000000000017";
-                case BillerCategory.Club: return "00000000000000000000000000000008";
-                case BillerCategory.Collections: return "0000000000000000000000000000002a";
-                case BillerCategory.Credit: return "00000000000000000000000000000009";
-                case BillerCategory.Electric: return "00000000000000000000000000000018";
-                case BillerCategory.Gas: return "00000000000000000000000000000019";
-                case BillerCategory.Gift: return "0000000000000000000000000000002c";
-                case BillerCategory.Home: return "0000000000000000000000000000000a";
-                case BillerCategory.Insurance: return "0000000000000000000000000000000b";
-                case BillerCategory.Internet: return "0000000000000000000000000000000c";
-                case BillerCategory.InternetPhoneCable: return "0000000000000000000000000000000c";
-                case BillerCategory.License: return "0000000000000000000000000000000e";
-                case BillerCategory.Media: return "0000000000000000000000000000000f";
-                case BillerCategory.Medical: return "0000000000000000000000000000002b";
-                case BillerCategory.Mortgage: return "0000000000000000000000000000000d";
-                case BillerCategory.MortgageRent: return "00000000000000000000000000000011";
-                case BillerCategory.Parking: return "00000000000000000000000000000010";
-                case BillerCategory.Phone: return "0000000000000000000000000000001a";
-                case BillerCategory.Prepaid: return "0000000000000000000000000000002d";
-                case BillerCategory.Rent: return "00000000000000000000000000000011";
-                case BillerCategory.Security: return "0000000000000000000000000000001b";
-                case BillerCategory.Storage: return "00000000000000000000000000000012";
-                case BillerCategory.StudentLoan: return "00000000000000000000000000000013";
-                case BillerCategory.Utility: return "00000000000000000000000000000014";
-                case BillerCategory.Waste: return "0000000000000000000000000000001c";
-                case BillerCategory.Water: return "0000000000000000000000000000001d";
-                case BillerCategory.Other: return "00000000000000000000000000000015";
-                case BillerCategory.Test: return "0000000000000000000000000000001e";
+                case BillerCategory.AutoLoan: return Logos.AutoLoan;
+                case BillerCategory.BalanceCash: return Logos.Bank;
+                case BillerCategory.BalanceCredit: return Logos.Credit;
+                case BillerCategory.BalanceOther: return Logos.Credit;
+                case BillerCategory.BalanceLoan: return Logos.Credit;
+                case BillerCategory.Bank: return Logos.Bank;
+                case BillerCategory.Cable: return Logos.Cable;
+                case BillerCategory.Club: return Logos.Club;
+                case BillerCategory.Collections: return Logos.Collections;
+                case BillerCategory.Credit: return Logos.Credit;
+                case BillerCategory.Electric: return Logos.Electric;
+                case BillerCategory.Gas: return Logos.Gas;
+                case BillerCategory.Gift: return Logos.Gift;
+                case BillerCategory.Home: return Logos.Home;
+                case BillerCategory.Insurance: return Logos.Insurance;
+                case BillerCategory.Internet: return Logos.InternetPhoneCable;
+                case BillerCategory.InternetPhoneCable: return Logos.InternetPhoneCable;
+                case BillerCategory.License: return Logos.License;
+                case BillerCategory.Media: return Logos.Media;
+                case BillerCategory.Medical: return Logos.Medical;
+                case BillerCategory.Mortgage: return Logos.Mortgage;
+                case BillerCategory.MortgageRent: return Logos.Rent;
+                case BillerCategory.Parking: return Logos.Parking;
+                case BillerCategory.Phone: return Logos.Phone;
+                case BillerCategory.Prepaid: return Logos.Prepaid;
+                case BillerCategory.Rent: return Logos.Rent;
+                case BillerCategory.Security: return Logos.Security;
+                case BillerCategory.Storage: return Logos.Storage;
+                case BillerCategory.StudentLoan: return Logos.StudentLoan;
+                case BillerCategory.Utility: return Logos.Utility;
+                case BillerCategory.Waste: return Logos.Waste;
+                case BillerCategory.Water: return Logos.Water;
+                case BillerCategory.Other: return Logos.Other;
+                case BillerCategory.Test: return Logos.Test;
                 // None and any unlisted value get the same id as Other, so this method never
                 // throws.
-                default: return "00000000000000000000000000000015";
+                default: return Logos.Other;
             }
         }
     }
