@@ -30,17 +30,17 @@ namespace Prism.Models
         /// </summary>
         public static ServiceError SecureChannelFailure()
         {
-            return new ServiceError("ClientNetworkUnavailable", Strings.SecureChannelFailure);
+            return new ServiceError(ServiceErrorCode.ClientNetworkUnavailable, Strings.SecureChannelFailure);
         }
 
         public static ServiceError ResourceNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.ResourceNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.ResourceNotFound);
         }
 
         public static ServiceError RequestCanceled()
         {
-            return new ServiceError("RequestCanceled", Strings.RequestCanceled);
+            return new ServiceError(ServiceErrorCode.RequestCanceled, Strings.RequestCanceled);
         }
 
         /// <summary>
@@ -48,17 +48,17 @@ namespace Prism.Models
         /// </summary>
         public static ServiceError Timeout()
         {
-            return new ServiceError("Timeout", Strings.ServerInternalError);
+            return new ServiceError(ServiceErrorCode.Timeout, Strings.ServerInternalError);
         }
 
         public static ServiceError ServerInternalError()
         {
-            return new ServiceError("ServerInternalError", Strings.ServerInternalError);
+            return new ServiceError(ServiceErrorCode.ServerInternalError, Strings.ServerInternalError);
         }
 
         public static ServiceError ClientNetworkUnavailable()
         {
-            return new ServiceError("ClientNetworkUnavailable", Strings.NetworkUnavailable);
+            return new ServiceError(ServiceErrorCode.ClientNetworkUnavailable, Strings.NetworkUnavailable);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Prism.Models
         /// </summary>
         public static ServiceError RequestTooMany(string description)
         {
-            return new ServiceError("RequestTooMany", description);
+            return new ServiceError(ServiceErrorCode.RequestTooMany, description);
         }
 
         /// <summary>
@@ -75,27 +75,27 @@ namespace Prism.Models
         /// </summary>
         public static ServiceError ServiceNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.ServiceNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.ServiceNotFound);
         }
 
         public static ServiceError ReminderNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.ReminderNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.ReminderNotFound);
         }
 
         public static ServiceError AccountNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.AccountNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.AccountNotFound);
         }
 
         public static ServiceError BillNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.BillNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.BillNotFound);
         }
 
         public static ServiceError PaymentNotFound()
         {
-            return new ServiceError("ResourceNotFound", Strings.PaymentNotFound);
+            return new ServiceError(ServiceErrorCode.ResourceNotFound, Strings.PaymentNotFound);
         }
     }
 }
