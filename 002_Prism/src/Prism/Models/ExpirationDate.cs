@@ -140,7 +140,7 @@ namespace Prism.Models
         public static bool IsExpirationDateValid(string expirationDate, out string message)
         {
             message = null;
-            var exp = (ExpirationDate)null;
+            ExpirationDate exp = null;
             if (!TryParse(expirationDate, out exp))
             {
                 message = Strings.ExpirationDateEmpty;
