@@ -223,11 +223,11 @@ namespace Prism.Utilities
 
         static object GetOrCreateInstance(Type type, IDictionary dict, JsonToken token)
         {
-            var generics = type.GetGenericArguments();
+            var genericArguments = type.GetGenericArguments();
 
-            if (generics.Length == 2)
+            if (genericArguments.Length == 2)
             {
-                return GetOrCreateInstance(generics[1], token);
+                return GetOrCreateInstance(genericArguments[1], token);
             }
 
             throw new NotSupportedException("IDictionary<> not supported.");
@@ -270,11 +270,11 @@ namespace Prism.Utilities
                 return type.GetElementType();
             }
 
-            foreach (var inter in type.GetInterfaces())
+            foreach (var interfaceType in type.GetInterfaces())
             {
-                if (inter.IsGenericType && inter.GetGenericTypeDefinition() == typeof(IList<>))
+                if (interfaceType.IsGenericType && interfaceType.GetGenericTypeDefinition() == typeof(IList<>))
                 {
-                    return inter.GenericTypeArguments[0];
+                    return interfaceType.GenericTypeArguments[0];
                 }
             }
 
@@ -291,9 +291,9 @@ namespace Prism.Utilities
                 return (IEnumerable)value;
             }
 
-            foreach (var inter in type.GetInterfaces())
+            foreach (var interfaceType in type.GetInterfaces())
             {
-                if (inter.IsGenericType && inter.GetGenericTypeDefinition() == typeof(IList<>))
+                if (interfaceType.IsGenericType && interfaceType.GetGenericTypeDefinition() == typeof(IList<>))
                 {
                     return (IEnumerable)value;
                 }
@@ -377,8 +377,8 @@ namespace Prism.Utilities
                         // the tick count of 1970-01-01 UTC. For example, 1420070400000 ms gives
                         // 2015-01-01 00:00 UTC. Any offset has already been dropped, so it does
                         // not change the result.
-                        var numTicks = (ticks * TimeSpan.TicksPerMillisecond) + 621355968000000000;
-                        var dateTime = new DateTime(numTicks, DateTimeKind.Utc);
+                        var utcTicks = (ticks * TimeSpan.TicksPerMillisecond) + 621355968000000000;
+                        var dateTime = new DateTime(utcTicks, DateTimeKind.Utc);
 
                         return dateTime;
                     }
