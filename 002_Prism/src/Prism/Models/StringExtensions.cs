@@ -196,14 +196,14 @@ namespace Prism.Models
 			q = RegexUtility.Replace(q, @"[^a-zA-Z0-9\s]", "");
 			q = q.ToLowerInvariant();
 			// Only spaces split words; tabs and newlines survive the regex and stay inside a word.
-			var sWordArr = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			var qWordArr = q.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int j = 0; j < sWordArr.Length; j++)
+			var sourceWords = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			var queryWords = q.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int j = 0; j < sourceWords.Length; j++)
 			{
-				for (int i = 0; i < qWordArr.Length; i++)
+				for (int i = 0; i < queryWords.Length; i++)
 				{
-					string word = sWordArr[j];
-					string miniQ = qWordArr[i];
+					string word = sourceWords[j];
+					string miniQ = queryWords[i];
 					// True on the first word pair where a query word equals a word or sits inside
 					// a longer one, e.g. "elec" matches "electric"; an empty query matches
 					// nothing.
