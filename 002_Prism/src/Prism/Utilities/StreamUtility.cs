@@ -12,13 +12,13 @@ namespace Prism.Utilities
 
             // Reads in fixed-size chunks and grows the result array by exactly what each read
             // returned.
-            var temp = new byte[8092];
+            var chunk = new byte[8092];
             int length;
 
-            while ((length = stream.Read(temp, 0, temp.Length)) != 0)
+            while ((length = stream.Read(chunk, 0, chunk.Length)) != 0)
             {
                 Array.Resize(ref buffer, buffer.Length + length);
-                Array.Copy(temp, 0, buffer, buffer.Length - length, length);
+                Array.Copy(chunk, 0, buffer, buffer.Length - length, length);
             }
 
             return buffer;
