@@ -187,7 +187,7 @@ public static class CertificateService
             }
 
             progress?.Report($"Chain built: {chain.Count} certificate(s).");
-            return (IReadOnlyList<X509Certificate2>)chain.AsReadOnly();
+            return chain.AsReadOnly();
         });
     }
 
@@ -478,9 +478,9 @@ public static class CertificateService
         // certificate whose issuers can be fetched.
         if (certs.Count > 1) return ChainInputMode.P7BBundle;
         if (certs.Count == 0) return ChainInputMode.PublicCA;
-        bool hasAio = certs[0].Extensions.Cast<X509Extension>()
+        bool hasAia = certs[0].Extensions.Cast<X509Extension>()
             .Any(e => e.Oid?.Value == "1.3.6.1.5.5.7.1.1");
-        return hasAio ? ChainInputMode.PublicCA : ChainInputMode.PrivateCA;
+        return hasAia ? ChainInputMode.PublicCA : ChainInputMode.PrivateCA;
     }
 
     public static IReadOnlyList<X509Certificate2> SortChain(IReadOnlyList<X509Certificate2> certs)
