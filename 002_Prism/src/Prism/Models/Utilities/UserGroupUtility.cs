@@ -20,7 +20,7 @@ namespace Prism.Models.Utilities
 
             // Scales to a two-digit hex cutoff; 50% gives 127, "7f". The cutoff is compared as a
             // string, not a number.
-            var cutoffValue = ((int)(percentage / 100.0M * (decimal)byte.MaxValue)).ToString("x2");
+            var cutoffValue = ((int)(percentage / 100.0M * byte.MaxValue)).ToString("x2");
             var result = string.Compare(userId, cutoffValue, StringComparison.CurrentCultureIgnoreCase);
             // Ids sorting at or before the cutoff are in the group, so the result depends on the
             // leading characters of the id.
