@@ -113,9 +113,9 @@ public static class VaultBackupService
     {
         var vault = VaultService.Instance;
         var backupSalt = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.salt"));
-        var backupVer  = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.verifier.enc"));
+        var backupVerifier = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.verifier.enc"));
         // Verify password — throws on wrong password
-        var backupMasterKey = vault.MasterKeyFromBackup(password, backupSalt, backupVer);
+        var backupMasterKey = vault.MasterKeyFromBackup(password, backupSalt, backupVerifier);
         System.Security.Cryptography.CryptographicOperations.ZeroMemory(backupMasterKey);
 
         var entries = LoadInventoryEntries(backupInventoryPath);
@@ -138,8 +138,8 @@ public static class VaultBackupService
             throw new InvalidOperationException("Vault is locked. Unlock the vault before merging a backup.");
 
         var backupSalt = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.salt"));
-        var backupVer  = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.verifier.enc"));
-        var backupMasterKey = vault.MasterKeyFromBackup(password, backupSalt, backupVer);
+        var backupVerifier = File.ReadAllBytes(Path.Combine(backupVaultDir, "app.verifier.enc"));
+        var backupMasterKey = vault.MasterKeyFromBackup(password, backupSalt, backupVerifier);
         try
         {
             // Build dedup set from existing entries
