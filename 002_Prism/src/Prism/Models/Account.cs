@@ -886,7 +886,7 @@ namespace Prism.Models
 					{
 						// A card account is valid only with the default subtype; specific card
 						// brands are rejected here.
-						case default(AccountSubtype):
+						case AccountSubtype.None:
 							return true;
 						default:
 							return false;
