@@ -498,12 +498,11 @@ namespace PRISM
 
         private async Task ShowWhatsNewDialogAsync()
         {
-            string currentVersion = "7.3.3";
             string lastSeen = AppSettings.Get("lastSeenVersion");
 
-            if (lastSeen == currentVersion) return;
+            if (lastSeen == AppInfo.Version) return;
 
-            AppSettings.Set("lastSeenVersion", currentVersion);
+            AppSettings.Set("lastSeenVersion", AppInfo.Version);
 
             var dialog = new Views.WhatsNewDialog
             {

@@ -35,8 +35,7 @@ public static class UpdateService
 
             if (latestVersion is null) return null;
 
-            var localVersion = "7.3.3";
-            if (!IsNewer(latestVersion, localVersion)) return null;
+            if (!IsNewer(latestVersion, AppInfo.Version)) return null;
 
             return new UpdateInfo(
                 Version:     latestVersion,
