@@ -26,7 +26,7 @@ namespace PRISM
         private string? _pendingUpdatePath;
         private CancellationTokenSource? _downloadCts;
 
-        private static readonly string _settingsPath = Path.Combine(
+        private static readonly string _windowStatePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "PRISM", "windowstate.json");
         private const int MinWidth = 900;
@@ -371,8 +371,8 @@ namespace PRISM
             WindowState? saved = null;
             try
             {
-                if (File.Exists(_settingsPath))
-                    saved = JsonSerializer.Deserialize<WindowState>(File.ReadAllText(_settingsPath));
+                if (File.Exists(_windowStatePath))
+                    saved = JsonSerializer.Deserialize<WindowState>(File.ReadAllText(_windowStatePath));
             }
             catch { }
 
@@ -404,9 +404,9 @@ namespace PRISM
                 {
                     var pos = AppWindow.Position;
                     var size = AppWindow.Size;
-                    var dir = Path.GetDirectoryName(_settingsPath);
+                    var dir = Path.GetDirectoryName(_windowStatePath);
                     if (dir is not null) Directory.CreateDirectory(dir);
-                    File.WriteAllText(_settingsPath, JsonSerializer.Serialize(
+                    File.WriteAllText(_windowStatePath, JsonSerializer.Serialize(
                         new WindowState(pos.X, pos.Y, size.Width, size.Height)));
                 }
                 catch { }
@@ -572,7 +572,7 @@ namespace PRISM
                 "adfs" => typeof(Views.ADFSPage),
                 "help" => typeof(Views.HelpPage),
                 "settings" => typeof(Views.SettingsPage),
-                _ => (Type?)null
+                _ => null
             };
             if (pageType is not null)
             {
