@@ -185,7 +185,7 @@ public sealed partial class ClearPassViewModel : ObservableObject
 
             var pfxBytes = await File.ReadAllBytesAsync(PfxFilePath);
             var pfxB64 = Convert.ToBase64String(pfxBytes);
-            var serviceMap = ServiceType switch
+            var serviceName = ServiceType switch
             {
                 "HTTPS ECC" => "https_ecc",
                 "RADIUS Server" => "radius_server",
@@ -203,7 +203,7 @@ public sealed partial class ClearPassViewModel : ObservableObject
                     var payload = new
                     {
                         server = server.IP,
-                        service = serviceMap,
+                        service = serviceName,
                         data = pfxB64,
                         password = PfxPassword
                     };
