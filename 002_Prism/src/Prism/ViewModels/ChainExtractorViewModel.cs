@@ -214,14 +214,12 @@ public sealed partial class ChainExtractorViewModel : ObservableObject
 
 		// These labels must match the role strings set in Classify exactly. Any other string falls
 		// through to the intermediate name.
-		string suffix = role switch
+		return role switch
 		{
 			"Server Certificate" => $"{cn}_server.pem",
 			"Root CA" => $"{cn}_root.pem",
 			_ => $"{cn}_intermediate{interIdx}.pem",
 		};
-
-		return suffix;
 	}
 
 	private static string GetCN(string dn)
