@@ -223,7 +223,7 @@ public sealed partial class InventoryViewModel : ObservableObject
             : s;
         // Every field is quoted and inner quotes doubled, so commas, quotes and line breaks in
         // notes survive; Sanitize runs first so the added apostrophe lands inside the quotes.
-        string Q(string fp) => "\"" + Sanitize(fp).Replace("\"", "\"\"") + "\"";
+        string Q(string value) => "\"" + Sanitize(value).Replace("\"", "\"\"") + "\"";
         string[] headers = { "Common Name","Issuer CN","Subject","Issuer","Valid From","Valid Until","Key Algorithm","Key Size","Signature Algorithm","Serial Number","Is Self-Signed","Is CA","SANs","Tags","Notes","Source File","Date Added" };
         var sb = new StringBuilder();
         sb.AppendLine(string.Join(",", headers.Select(Q)));
