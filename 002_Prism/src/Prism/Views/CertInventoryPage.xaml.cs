@@ -648,15 +648,14 @@ public sealed partial class CertInventoryPage : Page
                 // file has gone shows a warning instead.
                 if (path is not null && System.IO.File.Exists(path))
                 {
-                    string capturedPath = path;
                     var openBtn = new Button { Content = "Open", Padding = new Thickness(8,4,8,4), FontSize = 11 };
-                    openBtn.Click += (_, _) => TryOpenFile(capturedPath);
+                    openBtn.Click += (_, _) => TryOpenFile(path);
                     fileRow.Children.Add(openBtn);
                     var copyBtn = new Button { Content = "Copy Path", Padding = new Thickness(8,4,8,4), FontSize=11 };
                     copyBtn.Click += (_,_) =>
                     {
                         var pkg = new Windows.ApplicationModel.DataTransfer.DataPackage();
-                        pkg.SetText(capturedPath);
+                        pkg.SetText(path);
                         Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(pkg);
                     };
                     fileRow.Children.Add(copyBtn);
@@ -692,10 +691,8 @@ public sealed partial class CertInventoryPage : Page
                         Padding = new Thickness(8,4,8,4),
                         FontSize = 11
                     };
-                    string slotCapture  = vaultSlot;
-                    var    entryCapture = entry;
                     decryptBtn.Click += async (_, _) =>
-                        await ExportVaultFileAsync(entryCapture, slotCapture, label);
+                        await ExportVaultFileAsync(entry, vaultSlot, label);
                     fileRow.Children.Add(decryptBtn);
                 }
                 filesPanel.Children.Add(fileRow);
@@ -741,7 +738,6 @@ public sealed partial class CertInventoryPage : Page
                     var filesPanel = new StackPanel { Spacing = 6 };
                     foreach (string filePath in files)
                     {
-                        string capturedPath = filePath;
                         var fileRow = new StackPanel
                         {
                             Orientation = Orientation.Horizontal,
@@ -761,7 +757,7 @@ public sealed partial class CertInventoryPage : Page
                             Padding  = new Thickness(8, 4, 8, 4),
                             FontSize = 11
                         };
-                        openBtn.Click += (_, _) => TryOpenFile(capturedPath);
+                        openBtn.Click += (_, _) => TryOpenFile(filePath);
                         fileRow.Children.Add(openBtn);
                         filesPanel.Children.Add(fileRow);
                     }
@@ -805,8 +801,7 @@ public sealed partial class CertInventoryPage : Page
                 Padding   = new Thickness(8, 4, 8, 4),
                 FontSize  = 12
             };
-            var entryCap = entry;
-            enableBtn.Click += async (_, _) => await EnableVaultStorageAsync(entryCap);
+            enableBtn.Click += async (_, _) => await EnableVaultStorageAsync(entry);
             panel.Children.Add(enableBtn);
         }
 
