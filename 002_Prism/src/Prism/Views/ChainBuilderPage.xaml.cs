@@ -150,15 +150,15 @@ public sealed partial class ChainBuilderPage : Page
     private async void SetWorkingDir_Click(object sender, RoutedEventArgs e)
     {
         // FileTypeFilter is given "*" so the folder picker accepts any folder.
-        var panel = new FolderPicker
+        var picker = new FolderPicker
         {
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
             FileTypeFilter = { "*" }
         };
         // In a desktop WinUI 3 app the picker must be tied to the main window handle before it is
         // shown.
-        InitializeWithWindow.Initialize(panel, WindowNative.GetWindowHandle(App.MainWindow));
-        var folder = await panel.PickSingleFolderAsync();
+        InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.MainWindow));
+        var folder = await picker.PickSingleFolderAsync();
         if (folder != null)
             App.ViewModel.SaveDirectory = folder.Path;
     }
