@@ -536,12 +536,12 @@ public sealed partial class SettingsPage : Page
     private async void SetupVault_Click(object sender, RoutedEventArgs e)
     {
         var pwBox  = new PasswordBox { PlaceholderText = "New password (min 8 characters)" };
-        var pwBox2 = new PasswordBox { PlaceholderText = "Confirm password" };
+        var confirmBox = new PasswordBox { PlaceholderText = "Confirm password" };
         var errorText = new TextBlock { Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 207, 102, 121)), FontSize = 12, TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, Visibility = Visibility.Collapsed };
 
         var content = new StackPanel { Spacing = 0 };
         content.Children.Add(pwBox);
-        content.Children.Add(pwBox2);
+        content.Children.Add(confirmBox);
         content.Children.Add(errorText);
 
         var dialog = new ContentDialog
@@ -569,7 +569,7 @@ public sealed partial class SettingsPage : Page
                 args.Cancel          = true;
                 return;
             }
-            if (pwBox.Password != pwBox2.Password)
+            if (pwBox.Password != confirmBox.Password)
             {
                 errorText.Text       = "Passwords do not match.";
                 errorText.Visibility = Visibility.Visible;
