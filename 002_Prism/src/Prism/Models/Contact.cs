@@ -46,7 +46,12 @@ namespace Prism.Models
 
 			set
 			{
-				this.value = value;
+				if (this.value != value)
+				{
+					this.value = value;
+					OnPropertyChanged(nameof(Value));
+					OnPropertyChanged(nameof(DisplayValue));
+				}
 			}
 		}
 
@@ -59,7 +64,11 @@ namespace Prism.Models
 
 			set
 			{
-				type = value;
+				if (type != value)
+				{
+					type = value;
+					OnPropertyChanged(nameof(Type));
+				}
 			}
 		}
 
@@ -98,7 +107,6 @@ namespace Prism.Models
 
 		/// <summary>
 		/// The tracker counts property changes made while it is open; update must not be null.
-		/// Value and Type raise no change notifications themselves here.
 		/// </summary>
 		public bool Merge(Contact update)
 		{
