@@ -20,7 +20,6 @@ namespace Prism.Models
 				case SyncStatus.Syncing:
 				case SyncStatus.ProofsInvalid:
 				case SyncStatus.Pending:
-				case SyncStatus.ProofsValid:
 				case SyncStatus.ProofsMissing:
 				case SyncStatus.Verifying:
 				case SyncStatus.VerificationFailed:
