@@ -479,8 +479,8 @@ namespace Prism.Models
 		}
 
 		/// <summary>
-		/// Clone goes through Merge, so a clone ends up sharing the source BalanceInfo and
-		/// RecurringRules instances (see the BalanceInfo assignment below).
+		/// Clone goes through Merge, so a clone ends up sharing the source RecurringRules instance
+		/// and holds its own BalanceInfo.
 		/// </summary>
 		public BillerAccount Clone()
 		{
@@ -537,9 +537,6 @@ namespace Prism.Models
 				this.DocumentEnrollmentStatus = update.DocumentEnrollmentStatus;
 				this.LatestDocumentId = update.LatestDocumentId;
 				this.RecurringRules = update.RecurringRules;
-				// Replaces the BalanceInfo just merged into with update's own instance, so after
-				// Merge both accounts share one BillerBalance.
-				this.BalanceInfo = update.BalanceInfo;
 				this.Updated = update.Updated;
 				this.Notice = update.Notice;
 
