@@ -340,7 +340,8 @@ namespace Prism.Utilities
 
             if (type.IsEnum)
             {
-                return Enum.ToObject(type, value);
+                // An enum arrives as its number or as its name.
+                return value is string name ? Enum.Parse(type, name) : Enum.ToObject(type, value);
             }
             else if (type == typeof(byte[]))
             {
@@ -349,6 +350,10 @@ namespace Prism.Utilities
             }
             else if (type == typeof(DateTime))
             {
+                // A DateTime token is already a date; only text is parsed below.
+                if (value is DateTime dateValue)
+                    return dateValue;
+
                 var json = (string)value;
                 // Support .NET style JSON date format: /Date(1420070400000-0800)/
                 if (json.StartsWith("/Date(") && json.EndsWith(")/"))
