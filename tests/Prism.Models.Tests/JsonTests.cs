@@ -38,6 +38,8 @@ public class JsonTests
         Assert.Equal(BillerCategory.Electric, biller.Category);
         Assert.Equal(SyncStatus.Synced, biller.SyncStatus);
         Assert.Equal("Home", biller.Accounts.Single().Name);
+
+        Assert.Equal(BillerCategory.Electric, JsonUtility.Deserialize<Biller>(@"{ ""Category"": ""Electric"" }").Category);
     }
 
     [Fact]

@@ -31,6 +31,29 @@ public class MergeTests
         Assert.True(bill.Merge(update));
         Assert.Equal(new[] { nameof(Bill.AmountDue) }, changed);
         Assert.False(new Bill().Equals(bill));
+
+        var contact = new Contact { Type = ContactType.CallCustomerSupport, Value = "tel:+15555551234" };
+        Assert.True(contact.Merge(new Contact { Type = ContactType.EmailCustomerSupport, Value = "mailto:help@example.com" }));
+        Assert.Equal("help@example.com", contact.DisplayValue);
+    }
+
+    [Fact]
+    public void AccountCloneKeepsItsOwnBalance()
+    {
+        var account = new BillerAccount { Id = "ba1" };
+        account.BalanceInfo.Apr = "5%";
+        var clone = account.Clone();
+        clone.BalanceInfo.Apr = "9%";
+
+        Assert.Equal("5%", account.BalanceInfo.Apr);
+    }
+
+    [Fact]
+    public void SyncWaitsOnlyForWorkInProgressOrBadProofs()
+    {
+        Assert.True(SyncStatus.ProofsValid.IsSyncAllowed());
+        Assert.True(SyncStatus.Synced.IsSyncAllowed());
+        Assert.False(SyncStatus.ProofsInvalid.IsSyncAllowed());
     }
 
     [Fact]
