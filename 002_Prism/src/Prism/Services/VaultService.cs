@@ -352,10 +352,15 @@ public sealed class VaultService
                 TrySetFilePermissions(keyPath);
                 _entryKeys[entryId] = entryKey;
             }
+            // A copy, so that a Lock (such as the auto-lock timer) cannot zero the key while the
+            // slot is encrypted below.
+            entryKey = (byte[])entryKey.Clone();
         }
 
-        // The slot is written outside the lock with a key captured while the lock was held.
+        // The slot is written outside the lock with a copy of the key taken while the lock was
+        // held; the copy is wiped once the slot is encrypted.
         var encrypted = Encrypt(data, entryKey);
+        CryptographicOperations.ZeroMemory(entryKey);
         // The slot name goes into the path unchanged, so it must be a valid file name.
         var filePath  = Path.Combine(_vaultDir, entryId.ToString(), $"{slot}.enc");
         WriteAtomic(filePath, encrypted);
