@@ -511,8 +511,24 @@ public sealed partial class CertInventoryPage : Page
         WinRT.Interop.InitializeWithWindow.Initialize(
             picker, WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindow));
         var file = await picker.PickSaveFileAsync();
-        if (file is not null)
+        if (file is null) return;
+        try
+        {
             await System.IO.File.WriteAllTextAsync(file.Path, ViewModel.ExportCsv());
+        }
+        catch (Exception ex)
+        {
+            // A locked or read-only target is reported instead of ending the app.
+            ContentDialog errDialog = new()
+            {
+                Title           = "Export Failed",
+                Content         = ex.Message,
+                CloseButtonText = "OK",
+                XamlRoot        = this.XamlRoot,
+                RequestedTheme  = ElementTheme.Dark
+            };
+            await errDialog.ShowAsync();
+        }
     }
 
     private void DeleteRow_Click(object sender, RoutedEventArgs e)
