@@ -44,6 +44,19 @@ namespace PrismDemo.Tests
         }
 
         [Fact]
+        public void AWholeTurnBringsTheCornersBack()
+        {
+            var prism = Prism(1);
+            var before = new[] { prism.a, prism.b, prism.c, prism.d };
+
+            for (int i = 0; i < 360; i++)
+                prism.rotate_base();
+
+            for (int i = 0; i < 4; i++)
+                Assert.InRange(Distance(before[i], new[] { prism.a, prism.b, prism.c, prism.d }[i]), 0, 1);
+        }
+
+        [Fact]
         public void RenderLeavesTheCornersWhereTheyWere()
         {
             var prism = Prism(1);

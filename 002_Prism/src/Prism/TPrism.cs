@@ -26,6 +26,11 @@ namespace prism
         
         public Color color;
         
+        // The corners as they were made, and how many times rotate_base has turned them.
+        Point start_a, start_b, start_c, start_d;
+        
+        int turns;
+        
         public TPrism(Point aa, Point bb, Point cc, Point dd, int len, double ang, Color col)
         {
             a = aa;
@@ -40,6 +45,7 @@ namespace prism
             // c=(350,200) and a=(200,100), the result is (275,150).
             central_point = new Point((a.X + c.X) / 2,(a.Y + c.Y) / 2);
             color = col;
+            start_a = a; start_b = b; start_c = c; start_d = d;
         }
         
         public void render()
@@ -76,11 +82,13 @@ namespace prism
         }
         
         /// <summary>
-        /// Point is a struct, so changing p here leaves the caller's point untouched. The result is
-        /// rounded to whole pixels.
+        /// Point is a struct, so changing p here leaves the caller's point untouched. p is turned
+        /// by the whole angle turned so far (angle times turns); the result is rounded to whole
+        /// pixels.
         /// </summary>
         public Point rotate(Point cp, Point p)
         {
+            var angle = this.angle * turns;
             p.X -= cp.X;
             p.Y -= cp.Y;
             Point newp = new Point(PABCSystem.PABCSystem.Round(p.X * PABCSystem.PABCSystem.Cos(angle) - p.Y * PABCSystem.PABCSystem.Sin(angle)) + cp.X,PABCSystem.PABCSystem.Round(p.X * PABCSystem.PABCSystem.Sin(angle) + p.Y * PABCSystem.PABCSystem.Cos(angle)) + cp.Y);
@@ -90,11 +98,14 @@ namespace prism
         public void rotate_base()
         {
             TPrism o = this;
-            // All four top corners turn by the same angle around the fixed central point.
-            a = o.rotate(central_point,a);
-            b = o.rotate(central_point,b);
-            c = o.rotate(central_point,c);
-            d = o.rotate(central_point,d);
+            // All four top corners turn by the same angle around the fixed central point. Each
+            // is worked out from its starting corner, so pixel rounding does not add up frame
+            // after frame.
+            turns++;
+            a = o.rotate(central_point,start_a);
+            b = o.rotate(central_point,start_b);
+            c = o.rotate(central_point,start_c);
+            d = o.rotate(central_point,start_d);
         }
         
         protected internal TPrism()
