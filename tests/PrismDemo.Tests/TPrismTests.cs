@@ -52,8 +52,9 @@ namespace PrismDemo.Tests
             for (int i = 0; i < 360; i++)
                 prism.rotate_base();
 
+            var after = new[] { prism.a, prism.b, prism.c, prism.d };
             for (int i = 0; i < 4; i++)
-                Assert.InRange(Distance(before[i], new[] { prism.a, prism.b, prism.c, prism.d }[i]), 0, 1);
+                Assert.InRange(Distance(before[i], after[i]), 0, 1);
         }
 
         [Fact]
